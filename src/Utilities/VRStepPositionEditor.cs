@@ -1,0 +1,38 @@
+using System;
+using UnityEngine;
+using UnityEditor;
+using BriraDor.Unity.Elements.Runtime.Tools;
+using BriraDor.Unity.Elements.Runtime.Experience;
+using BriraDor.Unity.Elements.Editor.CentralControl.WindowPanel;
+using Log = BriraDor.Unity.Elements.Editor.CentralControl.Log;
+
+namespace BriraDor.Unity.Elements.Editor.Utilities
+{
+    [CustomEditor (typeof(VRStepPosition))]
+    public class VRStepPositionEditor : UnityEditor.Editor
+    {
+        SerializedProperty teleportParameters;
+
+        /// <summary>
+        /// Caches the current step when the inspector opens, before OnInspectorGUI looks up that
+        /// step's index.
+        /// </summary>
+        void OnEnable()
+        {
+            teleportParameters = serializedObject.FindProperty("teleportParameters");
+            ((VRStepPosition)target).SaveStepCache(CachedStateSystem.currentStepId);
+        }
+
+        public override void OnInspectorGUI()
+        {
+            serializedObject.Update();
+            // The index into teleportParameters is the position of the current step id in stepIDs;
+            // the two lists are read as parallel.
+            var index = ((VRStepPosition)target).stepIDs.IndexOf(CachedStateSystem.currentStepId);
+            EditorGUILayout.PropertyField(teleportParameters.GetArrayElementAtIndex(index));
+
+            serializedObject.ApplyModifiedProperties();
+        }
+
+    }
+}
