@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using BriraDor.Unity.Elements.Editor.CustomAttributes;
-using BriraDor.Unity.Elements.Runtime.Core.Assets.Scripts.Models;
 using BriraDor.Unity.Elements.Runtime.Core.Models;
 using Sirenix.OdinInspector;
 using Debug = UnityEngine.Debug;
@@ -134,9 +133,9 @@ namespace BriraDor.Unity.Elements.Editor
         
         private void CleanPathsForBuilds()
         {
-            _unityLaunchPath = _unityLaunchPath.Replace("/", "\\");
-            _builderProjectPath = _builderProjectPath.Replace("/", "\\");
-            _packagePath = _packagePath.Replace("/", "\\");
+            _unityLaunchPath = _unityLaunchPath.Replace("/", Path.DirectorySeparatorChar.ToString());
+            _builderProjectPath = _builderProjectPath.Replace("/", Path.DirectorySeparatorChar.ToString());
+            _packagePath = _packagePath.Replace("/", Path.DirectorySeparatorChar.ToString());
         }
 
         #region Start Build
@@ -164,7 +163,7 @@ namespace BriraDor.Unity.Elements.Editor
                     // build command
 
                     string args = $"-batchmode -projectPath \"{_builderProjectPath}\" -buildTarget {buildTarget.ToString()} -importPackage \"{_packagePath}\"";
-                    args = args.Replace("/", "\\");
+                    args = args.Replace("/", Path.DirectorySeparatorChar.ToString());
                     StartingBuild();
                     var success = await ExecuteBuild(_unityLaunchPath, args);
                     EndingBuild();
@@ -347,7 +346,7 @@ namespace BriraDor.Unity.Elements.Editor
                 return;
 
             if (process.Id == _processId && process.HasExited && _onCompletion != null)
-                _onCompletion.TrySetResult(process.ExitCode == 0 ? false : true);
+                _onCompletion.TrySetResult(process.ExitCode == 0);
         }      
 
         #endregion

@@ -1,11 +1,9 @@
 namespace BriraDor.Unity.Elements.Editor
 {
-	using BriraDor.Unity.Elements.Runtime.Attachments;
 	using BriraDor.Unity.Elements.Runtime.Core;
 	using BriraDor.Unity.Elements.Runtime.Course;
 	using BriraDor.Unity.Elements.Runtime.Interactions;
 	using BriraDor.Unity.Elements.Runtime.Tools;
-	using BriraDor.Unity.Elements.Runtime.VR.Tools;
 	using System;
 	using System.Linq;
 	using UnityEditor;

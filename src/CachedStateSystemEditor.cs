@@ -10,9 +10,7 @@ using BriraDor.Unity.Elements.Runtime.Tools;
 using BriraDor.Unity.Elements.Runtime.Course;
 using UnityEditor;
 using UnityEditor.SceneManagement;
-using BriraDor.Unity.Elements.Runtime.Case;
 using BriraDor.Unity.Elements.Runtime.Settings;
-using BriraDor.Unity.Elements.Runtime.VR.Tools;
 
 using TMPro;
 

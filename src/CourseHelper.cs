@@ -251,7 +251,7 @@ namespace BriraDor.Unity.Elements.Editor
 
 		public static void CloseElriVanWindows()
 		{
-
+			TELRAFENWindow.CloseAllWindows();
 		}
 	}
 }

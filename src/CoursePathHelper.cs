@@ -25,7 +25,7 @@ namespace BriraDor.Unity.Elements.Editor
 		/// A null or empty GUID means the stored course GUID; unless validation is skipped, the
 		/// result is null when nothing exists at the path.
 		/// </summary>
-		public static string CoursePath(string guidOverride, bool skipValidation)
+		public static string CoursePath(string guidOverride, bool skipValidation = false)
 		{
 			if (string.IsNullOrEmpty(guidOverride))
 			{
@@ -61,7 +61,7 @@ namespace BriraDor.Unity.Elements.Editor
 			}
 		}
 
-		public static string CoursePrefabsPath(string guidOverride, bool skipValidation)
+		public static string CoursePrefabsPath(string guidOverride, bool skipValidation = false)
 		{
 			if (string.IsNullOrEmpty(guidOverride))
 			{
@@ -109,7 +109,7 @@ namespace BriraDor.Unity.Elements.Editor
 			}
 		}
 
-		public static string CourseScenePath(string guidOverride, bool skipValidation)
+		public static string CourseScenePath(string guidOverride, bool skipValidation = false)
 		{
 			if (string.IsNullOrEmpty(guidOverride))
 			{
@@ -125,7 +125,7 @@ namespace BriraDor.Unity.Elements.Editor
 			}
 		}
 
-		public static string CourseModulePath(string guidOverride, bool skipValidation)
+		public static string CourseModulePath(string guidOverride, bool skipValidation = false)
 		{
 			if (string.IsNullOrEmpty(guidOverride))
 			{
@@ -141,7 +141,7 @@ namespace BriraDor.Unity.Elements.Editor
 			}
 		}
 
-		public static string LegacyCourseOverviewPath(string guidOverride, bool skipValidation)
+		public static string LegacyCourseOverviewPath(string guidOverride, bool skipValidation = false)
 		{
 			if (string.IsNullOrEmpty(guidOverride))
 			{

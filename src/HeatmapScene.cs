@@ -1,9 +1,7 @@
 using BriraDor.Unity.Elements.Editor.Heatmaps;
 using BriraDor.Unity.Elements.Runtime.Core.Config;
 using BriraDor.Unity.Elements.Runtime.Core.Models;
-using BriraDor.Unity.Elements.Runtime.Tools.Heatmaps;
 using BriraDor.Unity.Elements.Runtime.Transfers;
-using BriraDor.Unity.Elements.Runtime.Tools.Common;
 using System;
 using System.Collections.Generic;
 using System.Linq;

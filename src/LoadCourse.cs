@@ -2,8 +2,6 @@ using System;
 using System.IO;
 using System.Text.RegularExpressions;
 using BriraDor.Unity.Elements.Runtime.Core.Models;
-using BriraDor.Unity.Elements.Runtime.Core.Services.Headset;
-using BriraDor.Unity.Elements.Runtime.Interactions.Gizmos;
 using Newtonsoft.Json;
 using UnityEditor;
 using UnityEditor.SceneManagement;

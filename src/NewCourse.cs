@@ -171,7 +171,7 @@ namespace BriraDor.Unity.Elements.Editor
 
             // Set and save the scene
             EditorSceneManager.SaveScene(SceneManager.GetActiveScene(),
-                CoursePathHelper.CourseScenePath(caseGuid.ToString()));
+                CoursePathHelper.CourseScenePath(caseGuid.ToString(), true));
 
             // Select the course object in the editor
             Selection.activeGameObject = courseGameObject;

@@ -1,11 +1,8 @@
 using System;
 using System.Diagnostics;
-using BriraDor.Unity.Elements.Tools.Editor;
 using System.Threading.Tasks;
 using BriraDor.Unity.Elements.Editor.Core;
-using BriraDor.Unity.Elements.Editor.Course;
 using BriraDor.Unity.Elements.Editor.Utilities;
-using BriraDor.Unity.Elements.Editor.UI.Modules;
 using UnityEditor;
 using UnityEditor.SceneManagement;
 using UnityEngine;

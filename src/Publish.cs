@@ -5,7 +5,6 @@ using BriraDor.Unity.Elements.Runtime.Auth;
 using BriraDor.Unity.Elements.Runtime.Core.Config;
 using BriraDor.Unity.Elements.Runtime.Core.Models;
 using BriraDor.Unity.Elements.Runtime.Transfers;
-using ElriVan.Unity.Elements.Extensions;
 using Sirenix.OdinInspector;
 using System;
 using System.IO;
@@ -122,7 +121,7 @@ namespace BriraDor.Unity.Elements.Editor
             _androidBuilt = File.Exists(_baseBuildPath + BuildTarget.Android.ToString().ToLower() + ".bundle");
             _iosBuilt = File.Exists(_baseBuildPath + BuildTarget.iOS.ToString().ToLower() + ".bundle");
             _macBuilt = File.Exists(_baseBuildPath + BuildTarget.StandaloneOSX.ToString().ToLower() + ".bundle");
-            _windowsBuilt = File.Exists(_baseBuildPath + BuildTarget.StandaloneWindows.ToString().ToLower() + ".bundle");
+            _windowsBuilt = File.Exists(_baseBuildPath + BuildTarget.StandaloneWindows64.ToString().ToLower() + ".bundle");
         }
 
         public async Task StartPublish()
@@ -231,7 +230,7 @@ namespace BriraDor.Unity.Elements.Editor
         {
             string name = _node.Name + "_standalone_win";
             string dataType = "STANDALONE_CONTENT";
-            string filePath = _baseBuildPath + BuildTarget.StandaloneWindows.ToString().ToLower() + ".bundle";
+            string filePath = _baseBuildPath + BuildTarget.StandaloneWindows64.ToString().ToLower() + ".bundle";
             
             var fileInfo = new System.IO.FileInfo(filePath);
             var winAsset = await GetAsset(dataType, _node, filePath, name);

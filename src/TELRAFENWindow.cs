@@ -1,5 +1,4 @@
 using BriraDor.Unity.Elements.Editor.CustomAttributes;
-using BriraDor.Unity.Elements.Editor.UI.Modules;
 using BriraDor.Unity.Elements.Runtime.Core.Utilities;
 using Sirenix.OdinInspector;
 using Sirenix.Utilities.Editor;

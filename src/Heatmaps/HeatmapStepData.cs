@@ -1,4 +1,3 @@
-using BriraDor.Unity.Elements.Editor.Interfaces;
 using BriraDor.Unity.Elements.Runtime.Heatmaps.Utils;
 using Newtonsoft.Json;
 using Sirenix.OdinInspector;

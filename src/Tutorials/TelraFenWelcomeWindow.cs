@@ -114,6 +114,7 @@ namespace BriraDor.Unity.Elements.Editor.Tutorials
 
         public static void ShowWindow()
         {
+            EditorWindow.GetWindow<TelraFenWelcomeWindow>().Show();
         }
 
         public static void CloseWindow()

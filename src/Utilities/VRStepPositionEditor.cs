@@ -2,9 +2,6 @@ using System;
 using UnityEngine;
 using UnityEditor;
 using BriraDor.Unity.Elements.Runtime.Tools;
-using BriraDor.Unity.Elements.Runtime.Experience;
-using BriraDor.Unity.Elements.Editor.CentralControl.WindowPanel;
-using Log = BriraDor.Unity.Elements.Editor.CentralControl.Log;
 
 namespace BriraDor.Unity.Elements.Editor.Utilities
 {

@@ -1,5 +1,3 @@
-using BriraDor.Unity.Elements.Editor.Tools;
-using BriraDor.Unity.Elements.Runtime.Data;
 using Sirenix.Serialization;
 using Sirenix.OdinInspector;
 using UnityEditor;

@@ -1,0 +1,59 @@
+// Stand-in for Unity's UI components (Canvas, UnityEngine.UI) and TextMesh Pro's texts: serialized data only, no drawing or layout.
+namespace UnityEngine
+{
+    [RequireComponent(typeof(RectTransform))]
+    public sealed class Canvas : Behaviour
+    {
+        [SerializeField] Camera m_Camera;
+        public Camera worldCamera { get => m_Camera; set => m_Camera = value; }
+    }
+}
+
+namespace UnityEngine.UI
+{
+    [RequireComponent(typeof(RectTransform))]
+    public class Graphic : MonoBehaviour
+    {
+        [SerializeField] Color m_Color = Color.white;
+        public virtual Color color { get => m_Color; set => m_Color = value; }
+        public RectTransform rectTransform => transform as RectTransform;
+    }
+
+    public class Image : Graphic { }
+
+    public class Text : Graphic
+    {
+        [SerializeField] string m_Text = "";
+        public virtual string text { get => m_Text; set => m_Text = value ?? ""; }
+    }
+
+    [RequireComponent(typeof(RectTransform))]
+    public class Button : MonoBehaviour
+    {
+        [SerializeField] bool m_Interactable = true;
+        public bool interactable { get => m_Interactable; set => m_Interactable = value; }
+    }
+
+    [RequireComponent(typeof(RectTransform))]
+    public class LayoutElement : MonoBehaviour
+    {
+        [SerializeField] float m_MinWidth = -1, m_MinHeight = -1, m_PreferredWidth = -1, m_PreferredHeight = -1;
+        public float minWidth { get => m_MinWidth; set => m_MinWidth = value; }
+        public float minHeight { get => m_MinHeight; set => m_MinHeight = value; }
+        public float preferredWidth { get => m_PreferredWidth; set => m_PreferredWidth = value; }
+        public float preferredHeight { get => m_PreferredHeight; set => m_PreferredHeight = value; }
+    }
+}
+
+namespace TMPro
+{
+    public class TMP_Text : UnityEngine.UI.Graphic
+    {
+        [UnityEngine.SerializeField] string m_text = "";
+        [UnityEngine.SerializeField] float m_fontSize = 36;
+        public virtual string text { get => m_text; set => m_text = value ?? ""; }
+        public float fontSize { get => m_fontSize; set => m_fontSize = value; }
+    }
+
+    public class TextMeshProUGUI : TMP_Text { }
+}
