@@ -45,6 +45,7 @@ namespace BriraDor.Host
         /// scene reopened silently, [InitializeOnLoad]/[InitializeOnLoadMethod] run, then one delayCall round.</summary>
         public static EditorHost Start(string projectDir)
         {
+            BusyWorkers();
             var dir = Path.GetFullPath(projectDir ?? ".");
             Directory.CreateDirectory(dir);
             Directory.SetCurrentDirectory(dir);
@@ -261,11 +262,19 @@ namespace BriraDor.Host
             HostIO.Print($"(wait: still busy after {limit.TotalSeconds:0} s)");
         }
 
+        /// <summary>Workers busy before the editor started (a test runner's own), not counted as the editor's work.</summary>
+        static int s_OtherWorkers = -1;
+
         static int BusyWorkers()
         {
+            if (s_OtherWorkers < 0)
+            {
+                s_OtherWorkers = 0;
+                s_OtherWorkers = BusyWorkers();
+            }
             ThreadPool.GetMaxThreads(out var max, out _);
             ThreadPool.GetAvailableThreads(out var available, out _);
-            return max - available - (Thread.CurrentThread.IsThreadPoolThread ? 1 : 0);
+            return max - available - (Thread.CurrentThread.IsThreadPoolThread ? 1 : 0) - s_OtherWorkers;
         }
 
         void Frame()
