@@ -1,5 +1,4 @@
-// The editor host: plays the Unity Editor for the editor assembly (start-up hooks, menus, windows as text,
-// queued input, inspector and scene view of the selection, the main-thread loop, quit).
+// The editor host: plays the Unity Editor for the editor assembly (hooks, menus, windows as text, input, inspector, quit).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -41,8 +40,7 @@ namespace BriraDor.Host
             m_Context = new HostContext();
         }
 
-        /// <summary>Starts the editor on a project folder: chdir, Application.dataPath, the main-thread context, the last
-        /// scene reopened silently, [InitializeOnLoad]/[InitializeOnLoadMethod] run, then one delayCall round.</summary>
+        /// <summary>Starts the editor on a project: chdir, dataPath, last scene reopened, load hooks run, one delayCall round.</summary>
         public static EditorHost Start(string projectDir)
         {
             BusyWorkers();
@@ -54,7 +52,6 @@ namespace BriraDor.Host
             foreach (var window in EditorHooks.OpenWindows())
                 window.Close();
             Selection.activeObject = null;
-            SynchronizationContext.SetSynchronizationContext(host.m_Context);
             if (string.IsNullOrEmpty(EditorApplication.applicationPath))
                 EditorApplication.applicationPath = DefaultApplicationPath();
             host.StartOutput = host.Capture(() =>
@@ -68,7 +65,6 @@ namespace BriraDor.Host
             return host;
         }
 
-        /// <summary>The native apphost next to this assembly (what Build launches as the Unity builder).</summary>
         public static string DefaultApplicationPath()
         {
             var dir = Path.GetDirectoryName(typeof(EditorHost).Assembly.Location) ?? ".";
@@ -115,10 +111,14 @@ namespace BriraDor.Host
             }
         }
 
+        /// <summary>Host work runs with the main-thread context installed (removed after, so callers' awaits stay out of it).</summary>
         string Capture(Action action)
         {
+            var old = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(m_Context);
             m_Out.Begin();
-            action();
+            try { action(); }
+            finally { SynchronizationContext.SetSynchronizationContext(old); }
             return m_Out.End();
         }
 
@@ -127,7 +127,6 @@ namespace BriraDor.Host
         /// <summary>Runs one command line and returns what it printed (also echoed to the host's output).</summary>
         public string Run(string commandLine) => Capture(() =>
         {
-            SynchronizationContext.SetSynchronizationContext(m_Context);
             Invoke(() => Execute((commandLine ?? "").Trim()));
             Drain();
             var tree = Tree();
@@ -243,8 +242,7 @@ namespace BriraDor.Host
             }
         }
 
-        /// <summary>Pumps until idle: nothing posted or queued, no async void method or tracked task running, no busy
-        /// worker thread, for half a second; gives up after the limit.</summary>
+        /// <summary>Pumps until idle (nothing posted, no async void or tracked task, no busy worker) for 0.5 s, or the limit.</summary>
         void Wait(TimeSpan limit)
         {
             var start = DateTime.UtcNow;
