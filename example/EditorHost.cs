@@ -1,6 +1,7 @@
 // The editor host: plays the Unity Editor for the editor assembly (hooks, menus, windows as text, input, inspector, quit).
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -359,6 +360,12 @@ namespace BriraDor.Host
             {
                 if (selected is GameObject go)
                 {
+                    if (HostIO.TakeToggle("active"))
+                        go.SetActive(!go.activeSelf);
+                    var xyz = HostIO.TakeText("position", out var typed) ? typed.Trim('(', ')').Split(',') : new string[0];
+                    if (xyz.Length == 3 && xyz.All(v => float.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out _)))
+                        go.transform.localPosition = new Vector3(float.Parse(xyz[0], CultureInfo.InvariantCulture), float.Parse(xyz[1], CultureInfo.InvariantCulture), float.Parse(xyz[2], CultureInfo.InvariantCulture));
+
                     var t = go.transform;
                     HostIO.Line($"{go.name}  [{(go.activeSelf ? "x" : " ")}] active  tag {go.tag}");
                     HostIO.Line($"-- Transform --  position {t.localPosition}  rotation {t.localEulerAngles}  scale {t.localScale}");
