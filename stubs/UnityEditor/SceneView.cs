@@ -88,9 +88,10 @@ namespace UnityEditor
             Place();
         }
 
+        /// <summary>Backs the camera off the pivot so that size fits: size / sin(fov / 2) in perspective.</summary>
         void Place()
         {
-            var distance = orthographic ? size * 2f : size / Mathf.Tan(camera.fieldOfView * 0.5f * Mathf.Deg2Rad);
+            var distance = orthographic ? size * 2f : size / Mathf.Sin(camera.fieldOfView * 0.5f * Mathf.Deg2Rad);
             camera.transform.position = pivot - camera.transform.rotation * Vector3.forward * distance;
         }
 
