@@ -360,6 +360,8 @@ namespace BriraDor.Host
                 if (selected is GameObject go)
                 {
                     var t = go.transform;
+                    if (HostIO.TakeChoice("Tag", out var tag))
+                        go.tag = tag;
                     HostIO.Line($"{go.name}  [{(go.activeSelf ? "x" : " ")}] active  tag {go.tag}");
                     HostIO.Line($"-- Transform --  position {t.localPosition}  rotation {t.localEulerAngles}  scale {t.localScale}");
                 }

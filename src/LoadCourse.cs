@@ -63,7 +63,7 @@ namespace BriraDor.Unity.Elements.Editor
                 return;
             }
             
-            string path = CoursePathHelper.CourseScenePath(courseLoad.courseGUID);
+            string path = CoursePathHelper.CourseScenePath(courseLoad.courseGUID, true);
             string module = CoursePathHelper.CourseModulePath(courseLoad.courseGUID);
             string overview = CoursePathHelper.LegacyCourseOverviewPath(courseLoad.courseGUID);
                 
