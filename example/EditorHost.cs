@@ -484,8 +484,11 @@ namespace BriraDor.Host
                     Walk(t.GetChild(i), prefix + t.name + "/");
             }
             for (int i = 0; i < SceneManager.sceneCount; i++)
+            {
+                sb.Append(SceneManager.GetSceneAt(i).path).Append('\n');
                 foreach (var root in SceneManager.GetSceneAt(i).GetRootGameObjects())
                     Walk(root.transform, "");
+            }
             return sb.ToString();
         }
 
