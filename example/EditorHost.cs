@@ -367,6 +367,8 @@ namespace BriraDor.Host
                         go.transform.localPosition = new Vector3(float.Parse(xyz[0], CultureInfo.InvariantCulture), float.Parse(xyz[1], CultureInfo.InvariantCulture), float.Parse(xyz[2], CultureInfo.InvariantCulture));
 
                     var t = go.transform;
+                    if (HostIO.TakeChoice("Tag", out var tag))
+                        go.tag = tag;
                     HostIO.Line($"{go.name}  [{(go.activeSelf ? "x" : " ")}] active  tag {go.tag}");
                     HostIO.Line($"-- Transform --  position {t.localPosition}  rotation {t.localEulerAngles}  scale {t.localScale}");
                 }
@@ -489,8 +491,11 @@ namespace BriraDor.Host
                     Walk(t.GetChild(i), prefix + t.name + "/");
             }
             for (int i = 0; i < SceneManager.sceneCount; i++)
+            {
+                sb.Append(SceneManager.GetSceneAt(i).path).Append('\n');
                 foreach (var root in SceneManager.GetSceneAt(i).GetRootGameObjects())
                     Walk(root.transform, "");
+            }
             return sb.ToString();
         }
 
