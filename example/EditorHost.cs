@@ -1,6 +1,7 @@
 // The editor host: plays the Unity Editor for the editor assembly (hooks, menus, windows as text, input, inspector, quit).
 using System;
 using System.Collections.Generic;
+using DiagnosticListener = System.Diagnostics.DiagnosticListener;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -45,6 +46,7 @@ namespace BriraDor.Host
         public static EditorHost Start(string projectDir)
         {
             BusyWorkers();
+            HttpRequests.Watch();
             var dir = Path.GetFullPath(projectDir ?? ".");
             Directory.CreateDirectory(dir);
             Directory.SetCurrentDirectory(dir);
@@ -251,7 +253,7 @@ namespace BriraDor.Host
             while (DateTime.UtcNow - start < limit)
             {
                 Drain();
-                bool busy = m_Context.Pending > 0 || m_Context.Operations > 0 || EditorHooks.HasPendingTasks || BusyWorkers() > 0;
+                bool busy = m_Context.Pending > 0 || m_Context.Operations > 0 || EditorHooks.HasPendingTasks || BusyWorkers() > 0 || HttpRequests.InFlight > 0;
                 if (busy)
                     quietSince = DateTime.UtcNow;
                 else if (DateTime.UtcNow - quietSince > TimeSpan.FromMilliseconds(500))
@@ -259,6 +261,32 @@ namespace BriraDor.Host
                 m_Context.RunOne(20);
             }
             HostIO.Print($"(wait: still busy after {limit.TotalSeconds:0} s)");
+        }
+
+        /// <summary>HTTP requests in flight (HttpClient's diagnostics), so `wait` also waits for work started and not awaited.</summary>
+        sealed class HttpRequests : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+        {
+            public static int InFlight;
+            static IDisposable s_Subscription;
+
+            public static void Watch() => s_Subscription ??= DiagnosticListener.AllListeners.Subscribe(new HttpRequests());
+
+            public void OnNext(DiagnosticListener listener)
+            {
+                if (listener.Name == "HttpHandlerDiagnosticListener")
+                    listener.Subscribe(this);
+            }
+
+            public void OnNext(KeyValuePair<string, object> e)
+            {
+                if (e.Key == "System.Net.Http.Request")
+                    Interlocked.Increment(ref InFlight);
+                else if (e.Key == "System.Net.Http.Response")
+                    Interlocked.Decrement(ref InFlight);
+            }
+
+            public void OnCompleted() { }
+            public void OnError(Exception error) { }
         }
 
         /// <summary>Workers busy before the editor started (a test runner's own), not counted as the editor's work.</summary>
