@@ -414,16 +414,17 @@ namespace BriraDor.Host
             return null;
         }
 
+        /// <summary>Selects the objects at one or more paths ("A, B" as a ctrl-click would).</summary>
         static void Select(string path)
         {
-            var found = path == "" ? null : Find(path);
-            if (found == null && path != "")
+            var found = path == "" ? new Object[0] : path.Split(", ").Select(Find).ToArray();
+            if (found.Contains(null))
             {
                 HostIO.Print($"(nothing at '{path}')");
                 return;
             }
-            Selection.activeObject = found;
-            HostIO.Print(found == null ? "Selection cleared" : "Selected " + path);
+            Selection.objects = found;
+            HostIO.Print(found.Length == 0 ? "Selection cleared" : "Selected " + path);
         }
 
         static void Cube(string parentPath, string name)
