@@ -17,7 +17,7 @@ namespace BriraDor.Tests
         /// <summary>A new course made with BriraDor/Course/File/New; returns its id.</summary>
         static string NewCourse()
         {
-            Run("menu BriraDor/Course/File/New", "frame", "type \"Course Name\" Tour", "click OK", "frame", "wait");
+            Run("menu BriraDor/Course/File/New", "frame", $"type \"Course Name\" \"Tour {System.Guid.NewGuid():N}\"", "click OK", "frame", "wait");
             return UnityEngine.Object.FindObjectOfType<Course>().id.ToString();
         }
 

@@ -18,31 +18,20 @@ namespace UnityEngine
         public static string tooltip { get; set; } = "";
         public static GUISkin skin { get => s_Skin ??= GUISkin.CreateDefault(); set => s_Skin = value; }
 
-        public static void Label(Rect r, string text) => Controls.Label(text);
-        public static void Label(Rect r, string text, GUIStyle style) => Controls.Label(text);
-        public static void Label(Rect r, GUIContent content) => Controls.Label(Controls.Text(content));
-        public static void Label(Rect r, GUIContent content, GUIStyle style) => Controls.Label(Controls.Text(content));
+        public static void Label(Rect r, string text, GUIStyle style = null) => Controls.Label(text);
+        public static void Label(Rect r, GUIContent content, GUIStyle style = null) => Controls.Label(Controls.Text(content));
         public static void Label(Rect r, Texture image) => Controls.Label(Controls.Text(new GUIContent(image)));
-        public static bool Button(Rect r, string text) => Controls.Button(text, skin.button);
-        public static bool Button(Rect r, string text, GUIStyle style) => Controls.Button(text, style);
-        public static bool Button(Rect r, GUIContent content) => Controls.Button(Controls.Name(content), skin.button);
-        public static bool Button(Rect r, GUIContent content, GUIStyle style) => Controls.Button(Controls.Name(content), style);
-        public static bool Button(Rect r, Texture image) => Controls.Button(image?.name, skin.button);
-        public static bool Button(Rect r, Texture image, GUIStyle style) => Controls.Button(image?.name, style);
-        public static void Box(Rect r, string text) => Controls.Label(text);
-        public static void Box(Rect r, string text, GUIStyle style) => Controls.Label(text);
-        public static void Box(Rect r, GUIContent content) => Controls.Label(content?.text);
-        public static void Box(Rect r, GUIContent content, GUIStyle style) => Controls.Label(content?.text);
+        public static bool Button(Rect r, string text, GUIStyle style = null) => Controls.Button(text, style ?? skin.button);
+        public static bool Button(Rect r, GUIContent content, GUIStyle style = null) => Controls.Button(Controls.Name(content), style ?? skin.button);
+        public static bool Button(Rect r, Texture image, GUIStyle style = null) => Controls.Button(image?.name, style ?? skin.button);
+        public static void Box(Rect r, string text, GUIStyle style = null) => Controls.Label(text);
+        public static void Box(Rect r, GUIContent content, GUIStyle style = null) => Controls.Label(content?.text);
         public static void Box(Rect r, Texture image) { }
-        public static void DrawTexture(Rect r, Texture image) { }
-        public static void DrawTexture(Rect r, Texture image, ScaleMode scaleMode) { }
-        public static void DrawTexture(Rect r, Texture image, ScaleMode scaleMode, bool alphaBlend, float imageAspect = 0) { }
+        public static void DrawTexture(Rect r, Texture image, ScaleMode scaleMode = ScaleMode.StretchToFill, bool alphaBlend = true, float imageAspect = 0) { }
         public static bool Toggle(Rect r, bool value, string text) => Controls.Toggle(text, value);
         public static string TextField(Rect r, string text) => Controls.TextField(null, text);
-        public static void BeginGroup(Rect r) { }
-        public static void BeginGroup(Rect r, GUIStyle style) { }
+        public static void BeginGroup(Rect r, GUIStyle style = null) { }
         public static void EndGroup() { }
-        public static void EndScrollView() { }
 
         public abstract class Scope : IDisposable
         {
@@ -58,8 +47,7 @@ namespace UnityEngine
 
         public class GroupScope : Scope
         {
-            public GroupScope(Rect position) { BeginGroup(position); }
-            public GroupScope(Rect position, GUIStyle style) { BeginGroup(position, style); }
+            public GroupScope(Rect position, GUIStyle style = null) { BeginGroup(position, style); }
             protected override void CloseScope() => EndGroup();
         }
     }
@@ -107,7 +95,6 @@ namespace UnityEngine
         public static void EndArea() { }
         public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options) => scrollPosition;
         public static void EndScrollView() { }
-
     }
 
     /// <summary>Plausible rects only: one 20-pixel row per control drawn so far.</summary>
@@ -116,8 +103,7 @@ namespace UnityEngine
         const float Row = 20, RowWidth = 400;
         static float Y => HostIO.ControlIndex * Row;
         public static Rect GetLastRect() => new Rect(0, Math.Max(0, Y - Row), RowWidth, Row);
-        public static Rect GetRect(float width, float height) => new Rect(0, Y, Math.Max(width, RowWidth), height);
-        public static Rect GetRect(float width, float height, params GUILayoutOption[] options) => GetRect(width, height);
+        public static Rect GetRect(float width, float height, params GUILayoutOption[] options) => new Rect(0, Y, Math.Max(width, RowWidth), height);
         public static Rect GetRect(float width, float height, GUIStyle style, params GUILayoutOption[] options) => GetRect(width, height);
         public static Rect GetRect(GUIContent content, GUIStyle style, params GUILayoutOption[] options) => GetRect(0, style?.lineHeight ?? Row);
         public static Rect GetRect(float minWidth, float maxWidth, float minHeight, float maxHeight, params GUILayoutOption[] options) => GetRect(maxWidth, minHeight);
