@@ -264,6 +264,8 @@ namespace BriraDor.Unity.Elements.Editor
             _courseNode.MetaData.DataType = "COURSE";
             _courseNode = await _courseNode.UpdateNodeAsync();
             await _courseNode.WriteLocalNodeAsync(_configPaths.FullCourseDirPath);
+            // The work objects made at selection hold the pre-publish node; they take the created one.
+            Build._node = Export._node = HeatmapScene._node = _courseNode;
         }
 
         private void CheckBuild()
