@@ -48,6 +48,8 @@ namespace BriraDor.Unity.Elements.Editor
         }
         public event EventHandler<StepHeatmapArgs> HeatmapStepsValueChanged;
 
+        private void OnEnable() => HeatmapStepsValueChanged += HeatmapPublishHooks.WriteStepFlags;
+
         public void Init(ref Node node)
         {
             _node = node;
