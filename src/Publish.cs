@@ -145,6 +145,8 @@ namespace BriraDor.Unity.Elements.Editor
 
                 if (_windowsBuilt)
                     await UploadStandaloneWinBundleAsset();
+
+                _isPublishing = false;
             }
             catch (Exception)
             {
