@@ -78,7 +78,7 @@ namespace BriraDor.Tests
             Sync(() => new AssetCreate { NodeID = node.Id, Name = name, Length = 0, MetaData = new AssetMetaData { DataType = type } }.CreateAssetAsync());
 
         [Fact]
-        public void PublishCreatesTheCourseBuildsUploadsStampsAndResets()
+        public void PublishWithoutTheHeatmapFeatureCreatesBuildsUploadsStampsAndResets()
         {
             SignIn("editor@brirador.test", "editor123");
             var category = Category();
