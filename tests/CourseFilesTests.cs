@@ -123,6 +123,7 @@ namespace BriraDor.Tests
             var output = Run("menu BriraDor/Course/File/Save");
             Assert.Contains("[Dialog] Error!: Unable to load node data, appears to be missing or is damaged.", output);
             Assert.Contains("[Dialog] Error: Unable to save course. Check logs for further information.", output);
+            Directory.Delete(CoursePath(guid), true);
         }
 
         [Fact]

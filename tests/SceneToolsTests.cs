@@ -49,6 +49,7 @@ namespace BriraDor.Tests
             output = Run("click D", "sceneview", "frame");
             Assert.Contains("[Preview PreviewMenuSpace", Window(output, "Desktop Preview: Desktop (1920x1080)"));
             Assert.Contains("[Apply to all steps]", Window(Run("click CopyState", "sceneview", "frame"), "Copy Objects properties"));
+            Run("click Accept", "frame");
         }
 
         [Fact]
