@@ -15,7 +15,6 @@ namespace UnityEditor
     public class Editor : ScriptableObject
     {
         [ThreadStatic] static Object[] s_NextTargets;
-        static Dictionary<Type, (Type editor, bool children)> s_Editors;
         Object[] m_Targets = new Object[0];
         SerializedObject m_SerializedObject;
 
@@ -67,17 +66,7 @@ namespace UnityEditor
         /// <summary>The [CustomEditor] type for an inspected type (exact, else one for a base class with editorForChildClasses).</summary>
         internal static Type CustomEditorType(Type inspected)
         {
-            if (s_Editors == null)
-            {
-                s_Editors = new Dictionary<Type, (Type, bool)>();
-                foreach (var t in EditorHooks.EditorTypes().Where(t => typeof(Editor).IsAssignableFrom(t) && !t.IsAbstract))
-                    foreach (var a in t.GetCustomAttributes<CustomEditor>(false))
-                        s_Editors[a.inspectedType] = (t, a.editorForChildClasses);
-            }
-            for (var t = inspected; t != null; t = t.BaseType)
-                if (s_Editors.TryGetValue(t, out var e) && (t == inspected || e.children))
-                    return e.editor;
-            return null;
+            return EditorHooks.Registered<Editor, CustomEditor>(inspected, a => a.inspectedType, a => a.editorForChildClasses);
         }
     }
 

@@ -224,21 +224,10 @@ namespace UnityEditor
             finally { HostIO.Indent--; }
         }
 
-        static Dictionary<Type, (Type drawer, bool children)> s_Drawers;
-
         static PropertyDrawer DrawerFor(Type type)
         {
-            if (s_Drawers == null)
-            {
-                s_Drawers = new Dictionary<Type, (Type, bool)>();
-                foreach (var t in EditorHooks.EditorTypes().Where(t => typeof(PropertyDrawer).IsAssignableFrom(t) && !t.IsAbstract))
-                    foreach (var a in t.GetCustomAttributes<CustomPropertyDrawer>(false))
-                        s_Drawers[a.type] = (t, a.useForChildren);
-            }
-            for (var t = type; t != null; t = t.BaseType)
-                if (s_Drawers.TryGetValue(t, out var d) && (t == type || d.children))
-                    return (PropertyDrawer)Activator.CreateInstance(d.drawer);
-            return null;
+            var drawer = EditorHooks.Registered<PropertyDrawer, CustomPropertyDrawer>(type, a => a.type, a => a.useForChildren);
+            return drawer == null ? null : (PropertyDrawer)Activator.CreateInstance(drawer);
         }
     }
 

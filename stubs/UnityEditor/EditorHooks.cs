@@ -68,6 +68,24 @@ namespace UnityEditor.StandIn
                 s_Tasks.Add(task);
         }
 
+        static readonly Dictionary<Type, Dictionary<Type, (Type type, bool children)>> s_Registered = new Dictionary<Type, Dictionary<Type, (Type, bool)>>();
+
+        /// <summary>The editor type that attribute A on a TBase subclass registers for a type: exact, else for a base class when A covers children.</summary>
+        public static Type Registered<TBase, A>(Type target, Func<A, Type> forType, Func<A, bool> children) where A : Attribute
+        {
+            if (!s_Registered.TryGetValue(typeof(A), out var map))
+            {
+                s_Registered[typeof(A)] = map = new Dictionary<Type, (Type, bool)>();
+                foreach (var t in EditorTypes().Where(t => typeof(TBase).IsAssignableFrom(t) && !t.IsAbstract))
+                    foreach (var a in t.GetCustomAttributes<A>(false))
+                        map[forType(a)] = (t, children(a));
+            }
+            for (var t = target; t != null; t = t.BaseType)
+                if (map.TryGetValue(t, out var e) && (t == target || e.children))
+                    return e.type;
+            return null;
+        }
+
         public static bool HasPendingTasks
         {
             get { lock (s_Tasks) { s_Tasks.RemoveAll(t => t.IsCompleted); return s_Tasks.Count > 0; } }
