@@ -17,20 +17,11 @@ namespace BriraDor.Tests
     /// <summary>Course menu (New, Load, Save, Duplicate), editor start and quit, the hierarchy watcher and the course inspector.</summary>
     public class CourseFilesTests
     {
-        static string Unique(string name) => name + " " + Guid.NewGuid().ToString("N").Substring(0, 6);
-
         static string CourseGuid => PlayerPrefs.GetString("CourseGUID");
 
         static string CoursePath(string guid, string file = "") => Path.Combine(Project, "Assets", "Resources", "Courses", guid, file);
 
         static string ScenePath(string guid) => CoursePath(guid, Path.Combine("Prefabs", guid + ".unity"));
-
-        /// <summary>Makes a course through the New menu item and returns its GUID.</summary>
-        static string NewCourse(string name)
-        {
-            Run("menu BriraDor/Course/File/New", "frame", $"type \"Course Name\" \"{name}\"", "click OK", "frame", "wait");
-            return CourseGuid;
-        }
 
         static string LoadCourse(string name) => Run("menu BriraDor/Course/File/Load", "frame", "click Courses", "frame", $"choose #2 \"{name}\"",
             "frame", "frame", "click Load", "frame", "wait");

@@ -65,6 +65,16 @@ namespace BriraDor.Tests
             return Run("menu BriraDor/Editor", $"type E-Mail {email}", $"type Password {password}", "click Login", "frame", "wait", "frame");
         }
 
+        /// <summary>A course name no other test uses (the Load popup refuses two local courses of one name).</summary>
+        public static string Unique(string name) => name + " " + Guid.NewGuid().ToString("N").Substring(0, 6);
+
+        /// <summary>Makes a course through BriraDor/Course/File/New and returns its GUID.</summary>
+        public static string NewCourse(string name)
+        {
+            Run("menu BriraDor/Course/File/New", "frame", $"type \"Course Name\" \"{name}\"", "click OK", "frame", "wait");
+            return UnityEngine.PlayerPrefs.GetString("CourseGUID");
+        }
+
         public static void SignOut() => Run("menu BriraDor/Editor", "click User", "frame", "click Logout", "frame", "wait");
 
         /// <summary>The last drawn frame of the window with that title.</summary>

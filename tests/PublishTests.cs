@@ -48,8 +48,9 @@ namespace BriraDor.Tests
         /// <summary>A course made with New and saved; its id.</summary>
         static string NewCourse(string name)
         {
-            OnMain("menu BriraDor/Course/File/New", $"type \"Course Name\" {name}", "click OK", "frame", "wait", "menu BriraDor/Course/File/Save", "wait");
-            return UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
+            var id = Editor.NewCourse(name);
+            OnMain("menu BriraDor/Course/File/Save", "wait");
+            return id;
         }
 
         static string PublishPage(string course, string category, params string[] commands) =>

@@ -9,9 +9,12 @@ namespace BriraDor.Tests
     public class SceneToolsTests
     {
         /// <summary>New course, a second step, slide texts, a Box under Models, saved; the Course selected and its overlay drawn.</summary>
-        static void NewCourse() => Run("menu BriraDor/Course/File/New", $"type \"Course Name\" \"Tools {System.Guid.NewGuid():N}\"", "click OK", "frame", "wait",
-            "select Module/Course", "click \"+ Steps\"", "inspector", "type \"Slide Text [0]\" \"Slide one\"", "type \"Slide Text [1]\" \"Slide two\"",
-            "inspector", "cube Module/Models Box", "menu BriraDor/Course/File/Save", "select Module/Course", "sceneview");
+        static void NewCourse()
+        {
+            Editor.NewCourse(Unique("Tools"));
+            Run("select Module/Course", "click \"+ Steps\"", "inspector", "type \"Slide Text [0]\" \"Slide one\"", "type \"Slide Text [1]\" \"Slide two\"",
+                "inspector", "cube Module/Models Box", "menu BriraDor/Course/File/Save", "select Module/Course", "sceneview");
+        }
 
         /// <summary>Clicks on the step navigator (the Course selected) and draws the scene view.</summary>
         static string Navigator(params string[] commands) =>

@@ -14,12 +14,7 @@ namespace BriraDor.Tests
     /// <summary>Tutorial, welcome and Odin windows, and the public build and indicator helpers.</summary>
     public class TutorialTests
     {
-        /// <summary>A new course made with BriraDor/Course/File/New; returns its id.</summary>
-        static string NewCourse()
-        {
-            Run("menu BriraDor/Course/File/New", "frame", $"type \"Course Name\" \"Tour {System.Guid.NewGuid():N}\"", "click OK", "frame", "wait");
-            return UnityEngine.Object.FindObjectOfType<Course>().id.ToString();
-        }
+        static string NewCourse() => Editor.NewCourse(Unique("Tour"));
 
         static string Popup(params string[] commands) => Window(Run(commands), "TutorialPopUp");
 
