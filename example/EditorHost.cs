@@ -45,7 +45,8 @@ namespace BriraDor.Host
         /// <summary>Starts the editor on a project: chdir, dataPath, last scene reopened, load hooks run, one delayCall round.</summary>
         public static EditorHost Start(string projectDir)
         {
-            BusyWorkers();
+            if (s_OtherWorkers < 0)
+                s_OtherWorkers = PoolThreadsBusy();
             HttpRequests.Watch();
             var dir = Path.GetFullPath(projectDir ?? ".");
             Directory.CreateDirectory(dir);
@@ -292,16 +293,13 @@ namespace BriraDor.Host
         /// <summary>Workers busy before the editor started (a test runner's own), not counted as the editor's work.</summary>
         static int s_OtherWorkers = -1;
 
-        static int BusyWorkers()
+        static int BusyWorkers() => PoolThreadsBusy() - s_OtherWorkers;
+
+        static int PoolThreadsBusy()
         {
-            if (s_OtherWorkers < 0)
-            {
-                s_OtherWorkers = 0;
-                s_OtherWorkers = BusyWorkers();
-            }
             ThreadPool.GetMaxThreads(out var max, out _);
             ThreadPool.GetAvailableThreads(out var available, out _);
-            return max - available - (Thread.CurrentThread.IsThreadPoolThread ? 1 : 0) - s_OtherWorkers;
+            return max - available - (Thread.CurrentThread.IsThreadPoolThread ? 1 : 0);
         }
 
         void Frame()
