@@ -23,9 +23,6 @@ namespace BriraDor.Unity.Elements.Runtime.Course
         /// <summary>Raised by HeatmapCheck with the course's steps (id, index, name, heatmap flag).</summary>
         public static event Action<List<HeatmapStepInfo>> HeatmapStepsChecked;
 
-        /// <summary>The steps of the last course checked, for subscribers that come later.</summary>
-        public static List<HeatmapStepInfo> LastHeatmapSteps { get; private set; }
-
         /// <summary>The course GUID (kept as text so the scene keeps it).</summary>
         public Guid id
         {
@@ -69,8 +66,7 @@ namespace BriraDor.Unity.Elements.Runtime.Course
         }
 
         /// <summary>
-        /// Hands the course's steps to the heatmap publisher: raises HeatmapStepsChecked and keeps
-        /// the list in LastHeatmapSteps.
+        /// Hands the course's steps to the heatmap publisher by raising HeatmapStepsChecked.
         /// </summary>
         public void HeatmapCheck()
         {
@@ -87,7 +83,6 @@ namespace BriraDor.Unity.Elements.Runtime.Course
                     heatmapEnabled = step.heatmapEnabled
                 });
             }
-            LastHeatmapSteps = list;
             HeatmapStepsChecked?.Invoke(list);
         }
 
