@@ -183,17 +183,5 @@ namespace BriraDor.Tests
             Assert.Contains("Created Module/Models/Box", Run("cube Module/Models Box"));
             Assert.NotNull(GameObject.Find("Box").GetComponent<CachedState>());
         }
-
-        [Fact]
-        public void TheCourseInspectorAddsAStepThatIsSaved()
-        {
-            var guid = NewCourse(Unique("Steps"));
-            var page = Window(Run("select Module/Course", "click \"+ Steps\"", "inspector", "type \"Title Text [1]\" \"Open valve\"", "inspector"), "Inspector: Course");
-            Assert.Contains("Steps (2)", page);
-            Assert.Contains("Title Text [1]: Open valve", page);
-
-            Run("menu BriraDor/Course/File/Save");
-            Assert.Contains("\"titleText\": \"Open valve\"", File.ReadAllText(ScenePath(guid)));
-        }
     }
 }

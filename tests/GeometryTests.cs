@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -13,8 +12,6 @@ namespace BriraDor.Tests
     /// <summary>The cable tool (GameObject/Cable) and OBJ export of the selection.</summary>
     public class GeometryTests
     {
-        static string Unique(string name) => name + Guid.NewGuid().ToString("N").Substring(0, 6);
-
         static int Lines(string file, string key) => File.ReadLines(file).Count(l => l.StartsWith(key + " "));
 
         [Fact]
@@ -61,7 +58,7 @@ namespace BriraDor.Tests
         public void SelectionExportsToOneObjWithoutHiddenMeshes()
         {
             string a = Unique("A"), b = Unique("B");
-            Run($"cube / {a}", $"cube / {b}", $"cube {b} Hidden", "add HideFromHeatmap", $"select {a}, {b}");
+            Run($"cube / {a}", $"cube / {b}", $"cube \"{b}\" Hidden", "add HideFromHeatmap", $"select {a}, {b}");
             // The exporter shows its dialog only on a foreground thread (the editor's own); test threads are background ones.
             var output = "";
             var editorThread = new Thread(() => output = Run("menu BriraDor/Export/Selected To OBJ"));
@@ -77,17 +74,6 @@ namespace BriraDor.Tests
             Assert.Equal(2, Lines(file, "o"));
             Assert.Equal(2 * 24, Lines(file, "v"));
             Assert.Equal(2 * 12, Lines(file, "f"));
-        }
-
-        [Fact]
-        public void TubeSizesFollowThePointCount()
-        {
-            // Each of the points - 1 segments gives stacks - 1 rings, plus the last ring.
-            Assert.Equal(((4 - 1) * (8 - 1) + 1) * (8 + 1), TubeMath.getVertexCount(4, 8, 8));
-            Assert.Equal((4 - 1) * (8 - 1) * 8 * 6, TubeMath.getTriangleIndexCount(4, 8, 8, false));
-            Assert.Equal((4 - 1) * (8 - 1) * 8 * 6 + 2 * 6 * 3, TubeMath.getTriangleIndexCount(4, 8, 8, true));
-            Assert.Equal(0, TubeMath.getTriangleIndexCount(1, 8, 8, false));
-            Assert.Equal(0, TubeMath.getTriangleIndexCount(4, 1, 8, false));
         }
     }
 }

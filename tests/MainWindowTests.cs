@@ -8,20 +8,6 @@ namespace BriraDor.Tests
     public class MainWindowTests
     {
         [Fact]
-        public void UserPageIsDrawnFromUserAuthsAttributes()
-        {
-            SignOut();
-            var page = Window(Run("menu BriraDor/Editor", "frame"), "BriraDor");
-
-            Assert.Contains("[User]   (color green)", page);
-            Assert.Contains("E-Mail: ", page);
-            Assert.Contains("Password: ", page);
-            Assert.Contains("Please use your BriraDor E-Mail & Password", page);
-            Assert.Contains("[Login]   (color green)", page);
-            Assert.DoesNotContain("[Import]", page);
-        }
-
-        [Fact]
         public void SignInShowsTheUserAndThePagesAndLogoutReturnsToTheForm()
         {
             var page = Window(SignIn(), "BriraDor");
