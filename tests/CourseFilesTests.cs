@@ -123,7 +123,8 @@ namespace BriraDor.Tests
             var guid = NewCourse(Unique("Pipe"));
             var name = Unique("Pipe copy");
 
-            var output = Run("menu BriraDor/Course/Utilities/Duplicate Current Course", "frame", $"type \"Course Name\" \"{name}\"", "click OK", "frame", "wait");
+            Assert.Contains("[Dialog] Unable to save Course: Please specify a valid course name.", Run("menu BriraDor/Course/Utilities/Duplicate Current Course", "frame", "click OK", "frame"));
+            var output = Run($"type \"Course Name\" \"{name}\"", "click OK", "frame", "wait");
             var copy = CourseGuid;
             Assert.NotEqual(guid, copy);
             Assert.Contains("Please remember to run BriraDor/Course/Utilities/Correct Asset References!", output);

@@ -1,4 +1,6 @@
 using System.Linq;
+using BriraDor.Unity.Elements.Runtime.Course;
+using UnityEngine;
 using Xunit;
 using static BriraDor.Tests.Editor;
 
@@ -28,6 +30,10 @@ namespace BriraDor.Tests
         {
             NewCourse();
             Assert.Contains("Current Step: 1", Navigator());
+            Navigator("type #8 45", "sceneview", "click RecordCamera");
+            var recorded = Object.FindObjectOfType<Course>().steps[0].cameraSettings.position;
+            Navigator("click Next", "sceneview", "click Prev", "sceneview", "click RecordCamera");
+            Assert.True(Vector3.Distance(recorded, Object.FindObjectOfType<Course>().steps[0].cameraSettings.position) < 1e-4f);
             Inspect("Module/Models/Box", "type position 1,2,3");
 
             var overlay = Navigator("click Next");
@@ -110,9 +116,9 @@ namespace BriraDor.Tests
             Assert.Contains("Axis Higher Angular Limit: 45", joint);
 
             Assert.Contains("Element 0", Inspect("Module/Room/VRPosition(Clone)"));
-            var vr = Inspect("Module/Room/VRPosition(Clone)", "toggle Fade", "type Fadein 1.5");
+            var vr = Inspect("Module/Room/VRPosition(Clone)", "toggle Fade", "type Fadein 0.8");
             Assert.Contains("[ ] Fade", vr);
-            Assert.Contains("Fadein: 1.5", vr);
+            Assert.Contains("Fadein: 0.8", vr);
 
             Navigator("click Next");
             vr = Inspect("Module/Room/VRPosition(Clone)", "type Fadeout 2");
@@ -121,7 +127,7 @@ namespace BriraDor.Tests
             Assert.Contains("Fadeout: 2", vr);
 
             Navigator("click Prev");
-            Assert.Matches(@"Element 0\s+\[ \] Fade\s+Fadein: 1.5\s+Fadeout: 0.5", Inspect("Module/Room/VRPosition(Clone)"));
+            Assert.Matches(@"Element 0\s+\[ \] Fade\s+Fadein: 0.8\s+Fadeout: 0.5", Inspect("Module/Room/VRPosition(Clone)"));
         }
     }
 }

@@ -186,8 +186,10 @@ namespace UnityEditor
                 next = EditorGUI.Toggle(text, (bool)value);
             else if (type == typeof(string))
                 next = EditorGUI.Text(text, (string)value, false);
-            else if (type == typeof(float) || type == typeof(double))
-                next = Convert.ChangeType(EditorGUI.Number(text, Convert.ToDouble(value)), type);
+            else if (type == typeof(float))
+                next = EditorGUI.Number(text, (float)value);
+            else if (type == typeof(double))
+                next = EditorGUI.Number(text, (double)value);
             else if (type.IsPrimitive)
                 next = Convert.ChangeType(EditorGUI.Number(text, Convert.ToInt64(value)), type);
             else if (type.IsEnum)

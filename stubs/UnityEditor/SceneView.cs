@@ -69,6 +69,7 @@ namespace UnityEditor
                 camera.fieldOfView = m_Settings.fieldOfView;
                 camera.nearClipPlane = m_Settings.nearClip;
                 camera.farClipPlane = m_Settings.farClip;
+                Place();
             }
         }
 
@@ -88,7 +89,7 @@ namespace UnityEditor
             Place();
         }
 
-        /// <summary>Backs the camera off the pivot so that size fits: size / sin(fov / 2) in perspective.</summary>
+        /// <summary>Backs the camera off the pivot so that size fits: size / sin(fov / 2) in perspective, with the current fov.</summary>
         void Place()
         {
             var distance = orthographic ? size * 2f : size / Mathf.Sin(camera.fieldOfView * 0.5f * Mathf.Deg2Rad);

@@ -46,16 +46,17 @@ namespace UnityEngine.StandIn
             return value;
         }
 
-        /// <summary>"Label: value": takes the text typed into this field, once.</summary>
+        /// <summary>"Label: value": takes the text typed into this field, once; a null value comes back empty.</summary>
         public static string TextField(string label, string value, bool password = false, GUIStyle style = null)
         {
+            value ??= "";
             var name = HostIO.ControlName(label, style);
             if (GUI.enabled && HostIO.TakeText(name, out var typed))
             {
                 value = typed ?? "";
                 GUI.changed = true;
             }
-            var shown = password ? new string('*', value?.Length ?? 0) : value;
+            var shown = password ? new string('*', value.Length) : value;
             HostIO.Line($"{name}: {shown}{Disabled}");
             return value;
         }
