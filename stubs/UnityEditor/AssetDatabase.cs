@@ -137,20 +137,6 @@ namespace UnityEditor
             return found;
         }
 
-        public static bool IsValidFolder(string path)
-        {
-            path = Rel(path);
-            return (path == "Assets" || path.StartsWith("Assets/")) && Directory.Exists(ProjectPaths.Full(path));
-        }
-
-        public static string CreateFolder(string parentFolder, string newFolderName)
-        {
-            if (!IsValidFolder(parentFolder))
-                return "";
-            Directory.CreateDirectory(ProjectPaths.Full(Rel(parentFolder) + "/" + newFolderName));
-            return Guid.NewGuid().ToString("N");
-        }
-
         public static string[] GetDependencies(string pathName) => GetDependencies(new[] { pathName }, true);
         public static string[] GetDependencies(string pathName, bool recursive) => GetDependencies(new[] { pathName }, recursive);
 

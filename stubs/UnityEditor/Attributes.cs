@@ -64,9 +64,7 @@ namespace UnityEditor
     public struct AssetBundleBuild
     {
         public string assetBundleName;
-        public string assetBundleVariant;
         public string[] assetNames;
-        public string[] addressableNames;
     }
 
     public static class EditorUserBuildSettings

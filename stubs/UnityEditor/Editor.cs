@@ -176,12 +176,6 @@ namespace UnityEditor
 
         internal IEnumerable<SerializedProperty> Children() => m_Object.Fields(valueType, this);
 
-        public int intValue { get => Convert.ToInt32(Value); set => Value = Convert.ChangeType(value, valueType); }
-        public float floatValue { get => Convert.ToSingle(Value); set => Value = Convert.ChangeType(value, valueType); }
-        public bool boolValue { get => (bool)Value; set => Value = value; }
-        public string stringValue { get => Value as string; set => Value = value; }
-        public Object objectReferenceValue { get => Value as Object; set => Value = value; }
-        public Vector3 vector3Value { get => (Vector3)Value; set => Value = value; }
         public string[] enumNames => valueType.IsEnum ? Enum.GetNames(valueType) : new string[0];
         public int enumValueIndex
         {

@@ -1,4 +1,4 @@
-// Stand-in for Unity's EditorApplication, Selection, Undo and EditorUtility (dialogs, progress bars, file panels).
+// Stand-in for Unity's EditorApplication, Selection, Undo and EditorUtility (dialogs, file panels).
 using System;
 
 using System.Linq;
@@ -22,7 +22,6 @@ namespace UnityEditor
         /// <summary>The executable that plays the Unity builder (the host's native apphost); set by the host or a test.</summary>
         public static string applicationPath { get; set; } = "";
         public static bool isPlaying { get; set; }
-        public static bool isCompiling => false;
 
         internal static void RaiseQuitting() => quitting?.Invoke();
         internal static void RaiseHierarchyChanged() => hierarchyChanged?.Invoke();
@@ -78,12 +77,6 @@ namespace UnityEditor
             set => activeObject = value;
         }
 
-        public static Transform activeTransform
-        {
-            get => activeGameObject?.transform;
-            set => activeObject = value?.gameObject;
-        }
-
         public static GameObject[] gameObjects => objects.Select(o => o as GameObject ?? (o as Component)?.gameObject).Where(g => g != null).Distinct().ToArray();
     }
 
@@ -94,13 +87,10 @@ namespace UnityEditor
 
         /// <summary>No undo history here: recording an object marks it (or its scene) modified, as a change would.</summary>
         public static void RecordObject(Object objectToUndo, string name) => EditorUtility.SetDirty(objectToUndo);
-        public static void RegisterCreatedObjectUndo(Object objectToUndo, string name) => EditorUtility.SetDirty(objectToUndo);
     }
 
     public static class EditorUtility
     {
-        static string s_Progress;
-
         /// <summary>Prints "[Dialog] Title: message" and answers from the host's queue: none → the first button.</summary>
         public static bool DisplayDialog(string title, string message, string ok, string cancel = "")
         {
@@ -123,17 +113,7 @@ namespace UnityEditor
 
         static bool Is(string answer, string button) => !string.IsNullOrEmpty(button) && string.Equals(answer.Trim(), button.Trim(), StringComparison.OrdinalIgnoreCase);
 
-        public static void DisplayProgressBar(string title, string info, float progress)
-        {
-            var text = $"[Progress] {title}: {info} ({Mathf.RoundToInt(progress * 100)}%)";
-            if (text != s_Progress)
-                HostIO.Print(s_Progress = text);
-        }
-
-        public static void ClearProgressBar() => s_Progress = null;
-
         public static string SaveFilePanel(string title, string directory, string defaultName, string extension) => Panel("Save File", title);
-        public static string OpenFilePanel(string title, string directory, string extension) => Panel("Open File", title);
 
         /// <summary>A file panel's answer is the text typed for its title (<c>type "title" path</c>); none: cancelled ("").</summary>
         static string Panel(string kind, string title)

@@ -150,8 +150,6 @@ namespace UnityEditor
         public static string TextField(string label, string text, params GUILayoutOption[] options) => EditorGUI.Text(label, text, false);
         public static string PasswordField(string label, string password, params GUILayoutOption[] options) => EditorGUI.Text(label, password, true);
         public static string PasswordField(GUIContent label, string password, params GUILayoutOption[] options) => EditorGUI.Text(label?.text, password, true);
-        public static int IntField(string label, int value, params GUILayoutOption[] options) => EditorGUI.Number(label, value);
-        public static float FloatField(string label, float value, params GUILayoutOption[] options) => EditorGUI.Number(label, value);
         public static float Slider(float value, float leftValue, float rightValue, params GUILayoutOption[] options) => Slider(null, value, leftValue, rightValue);
         public static float Slider(string label, float value, float leftValue, float rightValue, params GUILayoutOption[] options) =>
             Mathf.Clamp(EditorGUI.Number(label, value, $" ({leftValue}..{rightValue})"), leftValue, rightValue);
