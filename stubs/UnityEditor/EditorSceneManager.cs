@@ -16,9 +16,6 @@ namespace UnityEditor.SceneManagement
     public class SceneSetup
     {
         public string path;
-        public bool isLoaded;
-        public bool isActive;
-        public bool isSubScene;
     }
 
     public static class EditorSceneManager
@@ -110,31 +107,9 @@ namespace UnityEditor.SceneManagement
                 SceneStore.SetDirty(scene, true);
         }
 
-        public static bool MarkSceneDirty(Scene scene)
-        {
-            if (!scene.IsValid())
-                return false;
-            SceneStore.SetDirty(scene, true);
-            return true;
-        }
-
         public static SceneSetup[] GetSceneManagerSetup()
         {
-            var active = SceneManager.GetActiveScene();
-            return LoadedScenes().Where(s => s.path != "")
-                .Select(s => new SceneSetup { path = s.path, isLoaded = true, isActive = s == active }).ToArray();
-        }
-
-        public static void RestoreSceneManagerSetup(SceneSetup[] value)
-        {
-            bool first = true;
-            foreach (var setup in value.Where(v => v.isLoaded))
-            {
-                var scene = SceneStore.Open(setup.path, !first);
-                first = false;
-                if (setup.isActive)
-                    SceneManager.SetActiveScene(scene);
-            }
+            return LoadedScenes().Where(s => s.path != "").Select(s => new SceneSetup { path = s.path }).ToArray();
         }
 
         static Scene[] LoadedScenes() => Enumerable.Range(0, SceneManager.sceneCount).Select(SceneManager.GetSceneAt).ToArray();

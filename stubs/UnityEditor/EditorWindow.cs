@@ -29,7 +29,6 @@ namespace UnityEditor
         public Rect position { get; set; } = new Rect(200, 150, 500, 400);
         public Vector2 minSize { get; set; } = new Vector2(100, 100);
         public Vector2 maxSize { get; set; } = new Vector2(4000, 4000);
-        public bool hasFocus => s_Focused == this;
         public static EditorWindow focusedWindow => s_Focused;
 
         public void Show()
@@ -38,8 +37,6 @@ namespace UnityEditor
             Focus();
         }
 
-        public void ShowUtility() => Show();
-        public void ShowModal() => Show();
         public void ShowPopup() => Open();
 
         internal void Open()
@@ -77,8 +74,6 @@ namespace UnityEditor
             }
             DestroyImmediate(this);
         }
-
-        public static bool HasOpenInstances<T>() where T : EditorWindow => s_Open.Any(w => w is T && w != null);
 
         public static T GetWindow<T>() where T : EditorWindow => (T)GetWindow(typeof(T));
         public static T GetWindow<T>(string title) where T : EditorWindow => (T)GetWindow(typeof(T), false, title);
