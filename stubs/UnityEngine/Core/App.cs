@@ -16,13 +16,9 @@ namespace UnityEngine
     {
         public static string dataPath => ProjectPaths.DataPath;
         public static string temporaryCachePath => ProjectPaths.Folder("Temp/CachePath");
-        public static string persistentDataPath => ProjectPaths.Folder("Library/PersistentData");
         public static bool isPlaying => false;
-        public static bool isEditor => true;
         public static RuntimePlatform platform =>
             OperatingSystem.IsWindows() ? RuntimePlatform.WindowsEditor : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXEditor : RuntimePlatform.LinuxEditor;
-        public static string unityVersion => "2021.3.0f1";
-        public static string productName { get; set; } = "BriraDor";
         public static event Action quitting;
         public static event Action<string, string, LogType> logMessageReceived;
         internal static void RaiseLog(string text, string stack, LogType type) => logMessageReceived?.Invoke(text, stack, type);
@@ -47,7 +43,6 @@ namespace UnityEngine
         public static void LogError(object message, Object context) => LogError(message);
         public static void LogException(Exception e) => Write(LogType.Exception, "Error", e);
         public static void LogException(Exception e, Object context) => LogException(e);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
         public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Error", "Assertion failed"); }
         public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, "Error", "Assertion failed: " + Text(message)); }
     }
@@ -81,16 +76,12 @@ namespace UnityEngine
 
         public static void SetString(string key, string value) => Set(key, value ?? "");
         public static void SetInt(string key, int value) => Set(key, (long)value);
-        public static void SetFloat(string key, float value) => Set(key, (double)value);
         public static string GetString(string key) => GetString(key, "");
         public static string GetString(string key, string defaultValue) => Get(key) is string s ? s : defaultValue;
         public static int GetInt(string key) => GetInt(key, 0);
         public static int GetInt(string key, int defaultValue) => Get(key) is long l ? (int)l : defaultValue;
         public static float GetFloat(string key) => GetFloat(key, 0);
         public static float GetFloat(string key, float defaultValue) => Get(key) switch { double d => (float)d, long l => l, _ => defaultValue };
-        public static bool HasKey(string key) => Get(key) != null;
-        public static void DeleteKey(string key) { lock (Gate) { Values.Remove(key); Save(); } }
-        public static void DeleteAll() { lock (Gate) { Values.Clear(); Save(); } }
 
         public static void Save()
         {
@@ -166,8 +157,6 @@ namespace UnityEngine
     {
         static readonly Stopwatch Clock = Stopwatch.StartNew();
         public static float time => (float)Clock.Elapsed.TotalSeconds;
-        public static float realtimeSinceStartup => time;
-        public static float deltaTime => 1f / 60f;
     }
 
     public static class Screen
