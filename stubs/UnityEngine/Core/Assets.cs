@@ -70,19 +70,6 @@ namespace UnityEngine
             m_Bounds = b;
         }
 
-        /// <summary>Area-weighted face normals summed per vertex.</summary>
-        public void RecalculateNormals()
-        {
-            var n = new Vector3[m_Vertices.Length];
-            var t = triangles;
-            for (int i = 0; i + 2 < t.Length; i += 3)
-            {
-                var f = Vector3.Cross(m_Vertices[t[i + 1]] - m_Vertices[t[i]], m_Vertices[t[i + 2]] - m_Vertices[t[i]]);
-                n[t[i]] += f; n[t[i + 1]] += f; n[t[i + 2]] += f;
-            }
-            m_Normals = n.Select(v => v.normalized).ToArray();
-        }
-
         /// <summary>A cube (or a quad/plane) as Unity builds it: four vertices per face.</summary>
         static readonly Dictionary<PrimitiveType, Mesh> Primitives = new Dictionary<PrimitiveType, Mesh>();
         internal static Mesh Primitive(PrimitiveType type) =>
@@ -135,7 +122,6 @@ namespace UnityEngine
         [SerializeField] Material[] m_Materials = new Material[0];
         public bool enabled { get => m_Enabled; set => m_Enabled = value; }
         public Material sharedMaterial { get => m_Materials.FirstOrDefault(); set => m_Materials = new[] { value }; }
-        public Material[] sharedMaterials { get => (Material[])m_Materials.Clone(); set => m_Materials = (Material[])(value ?? new Material[0]).Clone(); }
         public Material material { get => sharedMaterial; set => sharedMaterial = value; }
         internal virtual Mesh BoundsMesh => GetComponent<MeshFilter>()?.sharedMesh;
         public Bounds bounds => Mesh.WorldBounds(BoundsMesh != null ? BoundsMesh.bounds : new Bounds(), transform.localToWorldMatrix);
@@ -164,15 +150,13 @@ namespace UnityEngine
     {
         [SerializeField] Shader m_Shader;
         [SerializeField] Color m_Color = Color.white;
-        [SerializeField] Texture m_MainTexture;
         static Material s_Default;
         internal static Material Default => s_Default ??= new Material(Shader.Find("Standard")) { name = "Default-Material" };
         public Material(Shader shader) { m_Shader = shader; }
-        public Material(Material source) { m_Shader = source.m_Shader; m_Color = source.m_Color; m_MainTexture = source.m_MainTexture; name = source.name; }
+        public Material(Material source) { m_Shader = source.m_Shader; m_Color = source.m_Color; name = source.name; }
         Material() { }
         public Shader shader { get => m_Shader; set => m_Shader = value; }
         public Color color { get => m_Color; set => m_Color = value; }
-        public Texture mainTexture { get => m_MainTexture; set => m_MainTexture = value; }
     }
 
     public class Texture : Object
@@ -195,16 +179,10 @@ namespace UnityEngine
         Color[] Pixels => m_Pixels != null && m_Pixels.Length == m_Width * m_Height ? m_Pixels : m_Pixels = new Color[Math.Max(0, m_Width * m_Height)];
         bool Inside(int x, int y) => x >= 0 && y >= 0 && x < m_Width && y < m_Height;
         public void SetPixel(int x, int y, Color c) { if (Inside(x, y)) Pixels[y * m_Width + x] = c; }
-        public Color GetPixel(int x, int y) => Inside(x, y) ? Pixels[y * m_Width + x] : Color.clear;
-        public void SetPixels(Color[] colors) { if (colors != null && colors.Length == Pixels.Length) m_Pixels = (Color[])colors.Clone(); }
-        public Color[] GetPixels() => (Color[])Pixels.Clone();
         public void Apply() { }
 
         /// <summary>Nothing is rendered, so reading pixels leaves the placeholder as it is.</summary>
         public void ReadPixels(Rect source, int destX, int destY) { }
-
-        /// <summary>Not a real PNG: the raw RGBA bytes of the placeholder.</summary>
-        public byte[] EncodeToPNG() => Pixels.SelectMany(c => { Color32 p = c; return new[] { p.r, p.g, p.b, p.a }; }).ToArray();
     }
 
     public class RenderTexture : Texture
@@ -273,9 +251,7 @@ namespace UnityEngine
     public class Collider : Component
     {
         [SerializeField] bool m_Enabled = true;
-        [SerializeField] bool m_IsTrigger;
         public bool enabled { get => m_Enabled; set => m_Enabled = value; }
-        public bool isTrigger { get => m_IsTrigger; set => m_IsTrigger = value; }
         internal virtual Bounds LocalBounds => new Bounds();
         public Bounds bounds => Mesh.WorldBounds(LocalBounds, transform.localToWorldMatrix);
     }
@@ -293,10 +269,8 @@ namespace UnityEngine
     {
         [SerializeField] LightType m_Type = LightType.Point;
         [SerializeField] Color m_Color = Color.white;
-        [SerializeField] float m_Intensity = 1;
         public LightType type { get => m_Type; set => m_Type = value; }
         public Color color { get => m_Color; set => m_Color = value; }
-        public float intensity { get => m_Intensity; set => m_Intensity = value; }
     }
 
     public sealed class AnimationClip : Object
@@ -313,9 +287,4 @@ namespace UnityEngine.Experimental.Rendering
 {
     public enum GraphicsFormat { None = 0, R8G8B8A8_UNorm = 4, R8G8B8A8_SRGB = 8, D24_UNorm_S8_UInt = 92 }
     [Flags] public enum TextureCreationFlags { None = 0, MipChain = 1 }
-}
-
-namespace UnityEngine.Rendering
-{
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
 }
