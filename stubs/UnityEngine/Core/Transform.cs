@@ -52,12 +52,6 @@ namespace UnityEngine
         public Vector3 TransformPoint(Vector3 p) => localToWorldMatrix.MultiplyPoint3x4(p);
         public Vector3 InverseTransformPoint(Vector3 p) => worldToLocalMatrix.MultiplyPoint3x4(p);
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-
-        public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
-
-        public void Translate(Vector3 v, Space relativeTo = Space.Self) =>
-            position += relativeTo == Space.World ? v : TransformDirection(v);
 
         public void Rotate(Vector3 euler, Space relativeTo = Space.Self)
         {
@@ -135,16 +129,6 @@ namespace UnityEngine
             return t;
         }
 
-        public int GetSiblingIndex() => m_Parent != null ? m_Parent.m_Children.IndexOf(this) : 0;
-        public void SetSiblingIndex(int index)
-        {
-            if (m_Parent == null)
-                return;
-            m_Parent.m_Children.Remove(this);
-            m_Parent.m_Children.Insert(Mathf.Clamp(index, 0, m_Parent.m_Children.Count), this);
-        }
-
-
         /// <summary>This transform and all its descendants, depth first.</summary>
         internal IEnumerable<Transform> Walk()
         {
@@ -155,18 +139,5 @@ namespace UnityEngine
         }
     }
 
-    public class RectTransform : Transform
-    {
-        [SerializeField] Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
-        [SerializeField] Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);
-        [SerializeField] Vector2 m_AnchoredPosition;
-        [SerializeField] Vector2 m_SizeDelta = new Vector2(100, 100);
-        [SerializeField] Vector2 m_Pivot = new Vector2(0.5f, 0.5f);
-        public Vector2 anchorMin { get => m_AnchorMin; set => m_AnchorMin = value; }
-        public Vector2 anchorMax { get => m_AnchorMax; set => m_AnchorMax = value; }
-        public Vector2 anchoredPosition { get => m_AnchoredPosition; set => m_AnchoredPosition = value; }
-        public Vector2 sizeDelta { get => m_SizeDelta; set => m_SizeDelta = value; }
-        public Vector2 pivot { get => m_Pivot; set => m_Pivot = value; }
-        public Rect rect => new Rect(-m_Pivot.x * m_SizeDelta.x, -m_Pivot.y * m_SizeDelta.y, m_SizeDelta.x, m_SizeDelta.y);
-    }
+    public class RectTransform : Transform { }
 }
