@@ -227,8 +227,6 @@ namespace UnityEngine
                     Messages.EnabledChanged(this, value);
             }
         }
-
-        public bool isActiveAndEnabled => m_Enabled && gameObject != null && gameObject.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour

@@ -99,8 +99,6 @@ namespace UnityEngine
             lock (Live) Live.Remove(this);
         }
 
-        public static void DontDestroyOnLoad(Object target) { }
-
         public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false);
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object =>

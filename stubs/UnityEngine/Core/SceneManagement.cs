@@ -20,7 +20,6 @@ namespace UnityEngine.SceneManagement
         public bool isDirty => Data?.dirty ?? false;
         public int buildIndex => -1;
         public bool IsValid() => Data != null;
-        public int rootCount => GetRootGameObjects().Length;
 
         public GameObject[] GetRootGameObjects()
         {
@@ -41,22 +40,12 @@ namespace UnityEngine.SceneManagement
     public static class SceneManager
     {
         public static int sceneCount => SceneStore.Loaded.Count;
-        public static int sceneCountInBuildSettings => 0;
         public static Scene GetActiveScene() => new Scene(SceneStore.ActiveHandle);
         public static Scene GetSceneAt(int index) => new Scene(SceneStore.Loaded[index].handle);
         public static Scene GetSceneByPath(string path) =>
             new Scene(SceneStore.Loaded.FirstOrDefault(d => SamePath(d.path, path))?.handle ?? 0);
-        public static Scene GetSceneByName(string name) =>
-            new Scene(SceneStore.Loaded.FirstOrDefault(d => d.name == name || SamePath(d.path, name))?.handle ?? 0);
         static bool SamePath(string a, string b) =>
             !string.IsNullOrEmpty(a) && !string.IsNullOrEmpty(b) && string.Equals(a, ProjectPaths.Relative(b), StringComparison.OrdinalIgnoreCase);
-
-        public static Scene CreateScene(string sceneName)
-        {
-            var s = SceneStore.NewScene(true);
-            s.name = sceneName;
-            return s;
-        }
 
         public static bool SetActiveScene(Scene scene)
         {
