@@ -24,9 +24,8 @@ namespace UnityEngine
         public FontStyle fontStyle;
         public TextAnchor alignment;
         public bool wordWrap;
-        public bool richText = true;
         public float fixedWidth, fixedHeight;
-        public bool stretchWidth = true, stretchHeight;
+        public bool stretchHeight;
 
         public GUIStyle() { }
 
@@ -47,14 +46,6 @@ namespace UnityEngine
         /// <summary>A style by name; Unity's built-in editor styles are not in the stand-in's skin, so an unknown name gives a plain style of that name.</summary>
         public static implicit operator GUIStyle(string str) => GUI.skin.FindStyle(str) ?? new GUIStyle { name = str };
         public float lineHeight => fontSize > 0 ? fontSize * 1.3f : 16;
-
-        public Vector2 CalcSize(GUIContent content)
-        {
-            var text = content?.text ?? "";
-            var w = fixedWidth > 0 ? fixedWidth : text.Split('\n').Max(l => l.Length) * (fontSize > 0 ? fontSize * 0.6f : 7) + padding.horizontal;
-            var h = fixedHeight > 0 ? fixedHeight : text.Split('\n').Length * lineHeight + padding.vertical;
-            return new Vector2(w, h);
-        }
 
         /// <summary>Drawing is not shown in the text frame.</summary>
         public void Draw(Rect position, GUIContent content, int controlID) { }
@@ -85,14 +76,6 @@ namespace UnityEngine
             .Concat(customStyles ?? new GUIStyle[0]).Where(s => s != null).ToArray();
 
         public GUIStyle FindStyle(string styleName) => All.FirstOrDefault(s => string.Equals(s.name, styleName, StringComparison.OrdinalIgnoreCase));
-
-        public GUIStyle GetStyle(string styleName)
-        {
-            var s = FindStyle(styleName);
-            if (s != null) return s;
-            Debug.LogWarning($"Unable to find style '{styleName}' in skin '{name}'");
-            return GUIStyle.none;
-        }
     }
 
     [Serializable]
@@ -148,15 +131,6 @@ namespace UnityEngine
         public char character { get; set; }
         public Vector2 mousePosition { get; set; }
         public int button { get; set; }
-        public bool isKey => type == EventType.KeyDown || type == EventType.KeyUp;
-        public bool isMouse => type <= EventType.MouseDrag || type == EventType.ContextClick;
         public void Use() => type = EventType.Used;
-
-        /// <summary>A KeyDown event for a KeyCode name ("Return", "a", "Escape").</summary>
-        public static Event KeyboardEvent(string key)
-        {
-            Enum.TryParse(key, true, out KeyCode code);
-            return new Event { type = EventType.KeyDown, keyCode = code, character = key.Length == 1 ? key[0] : code == KeyCode.Return ? '\n' : '\0' };
-        }
     }
 }

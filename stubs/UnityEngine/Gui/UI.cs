@@ -2,11 +2,7 @@
 namespace UnityEngine
 {
     [RequireComponent(typeof(RectTransform))]
-    public sealed class Canvas : Behaviour
-    {
-        [SerializeField] Camera m_Camera;
-        public Camera worldCamera { get => m_Camera; set => m_Camera = value; }
-    }
+    public sealed class Canvas : Behaviour { }
 }
 
 namespace UnityEngine.UI
@@ -16,7 +12,6 @@ namespace UnityEngine.UI
     {
         [SerializeField] Color m_Color = Color.white;
         public virtual Color color { get => m_Color; set => m_Color = value; }
-        public RectTransform rectTransform => transform as RectTransform;
     }
 
     public class Image : Graphic { }
@@ -37,11 +32,9 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(RectTransform))]
     public class LayoutElement : MonoBehaviour
     {
-        [SerializeField] float m_MinWidth = -1, m_MinHeight = -1, m_PreferredWidth = -1, m_PreferredHeight = -1;
+        [SerializeField] float m_MinWidth = -1, m_MinHeight = -1;
         public float minWidth { get => m_MinWidth; set => m_MinWidth = value; }
         public float minHeight { get => m_MinHeight; set => m_MinHeight = value; }
-        public float preferredWidth { get => m_PreferredWidth; set => m_PreferredWidth = value; }
-        public float preferredHeight { get => m_PreferredHeight; set => m_PreferredHeight = value; }
     }
 }
 
