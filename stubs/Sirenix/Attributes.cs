@@ -139,10 +139,9 @@ namespace Sirenix.OdinInspector
 
     public class InlineEditorAttribute : Attribute
     {
-        public InlineEditorModes DrawMode;
         public InlineEditorObjectFieldModes ObjectFieldMode;
         public bool Expanded;
-        public InlineEditorAttribute(InlineEditorModes mode = InlineEditorModes.GUIAndHeader) { DrawMode = mode; }
+        public InlineEditorAttribute(InlineEditorModes mode = InlineEditorModes.GUIAndHeader) { }
     }
 
     public class TableListAttribute : Attribute
@@ -165,8 +164,7 @@ namespace Sirenix.OdinInspector
     public class TableColumnWidthAttribute : Attribute
     {
         public int Width;
-        public bool Resizable;
-        public TableColumnWidthAttribute(int width, bool resizable = true) { Width = width; Resizable = resizable; }
+        public TableColumnWidthAttribute(int width, bool resizable = true) { Width = width; }
     }
 
     public class InfoBoxAttribute : Attribute
@@ -200,11 +198,9 @@ namespace Sirenix.OdinInspector
     public class BoxGroupAttribute : PropertyGroupAttribute
     {
         public bool ShowLabel;
-        public bool CenterLabel;
         public BoxGroupAttribute(string group, bool showLabel = true, bool centerLabel = false, float order = 0) : base(group, order)
         {
             ShowLabel = showLabel;
-            CenterLabel = centerLabel;
         }
     }
 
@@ -216,12 +212,11 @@ namespace Sirenix.OdinInspector
     public class HorizontalGroupAttribute : PropertyGroupAttribute
     {
         public float Width;
-        public int MarginLeft, MarginRight;
+        public int MarginLeft;
         public HorizontalGroupAttribute(string group, float width = 0, int marginLeft = 0, int marginRight = 0, float order = 0) : base(group, order)
         {
             Width = width;
             MarginLeft = marginLeft;
-            MarginRight = marginRight;
         }
     }
 
