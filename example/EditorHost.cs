@@ -29,8 +29,6 @@ namespace BriraDor.Host
         string m_Tree;
 
         public string ProjectDir { get; }
-        /// <summary>What start-up printed (the init hooks and the first delayCall round).</summary>
-        public string StartOutput { get; private set; }
         public bool HasQuit { get; private set; }
 
         EditorHost(string projectDir)
@@ -58,7 +56,7 @@ namespace BriraDor.Host
             Selection.activeObject = null;
             if (string.IsNullOrEmpty(EditorApplication.applicationPath))
                 EditorApplication.applicationPath = DefaultApplicationPath();
-            host.StartOutput = host.Capture(() =>
+            host.Capture(() =>
             {
                 var types = LoadEditorTypes();
                 ReopenLastScene();
