@@ -43,8 +43,6 @@ namespace BriraDor.Unity.Elements.Runtime.Transfers
         /// </summary>
         public Task CompleteUploadAsync(string uploadId) => Send<object>(HttpMethod.Post, $"/upload/{uploadId}/complete");
 
-        public Task AbortUploadAsync(string uploadId) => Send<object>(HttpMethod.Delete, "/upload/" + uploadId);
-
         private Task<T> Send<T>(HttpMethod method, string path, HttpContent content = null)
         {
             var request = new HttpRequestMessage(method, URI + path) { Content = content };

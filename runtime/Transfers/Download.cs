@@ -64,17 +64,6 @@ namespace BriraDor.Unity.Elements.Runtime.Transfers
                         received = await Receive(response, partial, received, total, onChunk).ConfigureAwait(false);
                     }
 
-                    if (IsCancelled)
-                    {
-                        File.Delete(partial);
-                        return;
-                    }
-
-                    if (IsStopped)
-                    {
-                        return;
-                    }
-
                     File.Move(partial, FilePath, true);
                     ReportProgress(total, total);
                 }
@@ -93,7 +82,7 @@ namespace BriraDor.Unity.Elements.Runtime.Transfers
             using (var file = new FileStream(partial, received > 0 ? FileMode.Append : FileMode.Create))
             {
                 ReportProgress(received, total);
-                while (!Halted)
+                while (true)
                 {
                     var count = await stream.ReadAtLeastAsync(buffer, buffer.Length, false).ConfigureAwait(false);
                     if (count == 0)

@@ -76,7 +76,7 @@ namespace BriraDor.Unity.Elements.Runtime.Transfers
             using (var file = File.OpenRead(FilePath))
             {
                 ReportProgress(Sent(), Token.Length);
-                for (var part = 0; part < Token.PartCount && !Halted; part++)
+                for (var part = 0; part < Token.PartCount; part++)
                 {
                     if (Token.CompletedParts.Contains(part))
                     {
@@ -91,17 +91,6 @@ namespace BriraDor.Unity.Elements.Runtime.Transfers
                     ReportProgress(Sent(), Token.Length);
                     await onToken(JsonConvert.SerializeObject(Token)).ConfigureAwait(false);
                 }
-            }
-
-            if (IsCancelled)
-            {
-                await _api.AbortUploadAsync(Token.UploadId).ConfigureAwait(false);
-                return;
-            }
-
-            if (IsStopped)
-            {
-                return;
             }
 
             await _api.CompleteUploadAsync(Token.UploadId).ConfigureAwait(false);

@@ -151,20 +151,6 @@ namespace ContentServer
                 }
             });
 
-            signed.MapDelete("/upload/{id}", (HttpContext context, string id) =>
-            {
-                lock (store)
-                {
-                    if (store.Upload(id, SessionOf(context).OrganizationId) == null)
-                    {
-                        return Expired();
-                    }
-
-                    store.RemoveUpload(id);
-                    return Results.Ok(new { uploadId = id });
-                }
-            });
-
             // A presigned address for the key's file, valid for an hour.
             signed.MapGet("/download/{key}", (HttpContext context, string key) =>
             {
