@@ -1,5 +1,5 @@
 // Stand-in for the product's back end: the transfer service. Chunked, resumable uploads by
-// asset key, and presigned (signed, expiring) download addresses that support byte ranges.
+// asset key, and presigned (signed, expiring) download addresses.
 using System;
 using System.IO;
 using System.Linq;
@@ -180,7 +180,7 @@ namespace ContentServer
 
                 var path = store.ObjectPath(key);
                 return File.Exists(path)
-                    ? Results.File(path, "application/octet-stream", enableRangeProcessing: true)
+                    ? Results.File(path, "application/octet-stream")
                     : Fail(404, "No file uploaded for key " + key);
             });
         }
