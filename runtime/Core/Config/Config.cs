@@ -7,8 +7,8 @@ using Newtonsoft.Json;
 namespace BriraDor.Unity.Elements.Runtime.Core.Config
 {
     /// <summary>
-    /// Process-wide settings: the project's Assets folder, the editor's temp folder and the server
-    /// addresses of the chosen environment, read from the settings file shipped under Assets.
+    /// Process-wide settings: the project's Assets folder and the server addresses of the chosen
+    /// environment, read from the settings file shipped under Assets.
     /// </summary>
     public static class Config
     {
@@ -36,26 +36,21 @@ namespace BriraDor.Unity.Elements.Runtime.Core.Config
             set { _dataPath = value; }
         }
 
-        public static string TemporaryCachePath { get; set; }
-
-        public static SERVER_ENVIROMENT Environment { get; private set; } = SERVER_ENVIROMENT.DEV;
-
         /// <summary>
-        /// The server addresses in use; settable so a caller can point the runtime at another server.
+        /// The server addresses in use.
         /// </summary>
-        public static ServerURIs URIs { get; set; } = new ServerURIs();
+        public static ServerURIs URIs { get; private set; } = new ServerURIs();
 
         /// <summary>
-        /// Sets the paths and reads the environment's addresses from the settings file. The small
-        /// file is read at once, so the addresses are set when this returns; a failure is in the task.
+        /// Sets the Assets folder and reads the environment's addresses from the settings file
+        /// (temporaryCachePath is not kept). The small file is read at once, so the addresses are
+        /// set when this returns; a failure is in the task.
         /// </summary>
         public static Task InitEditorAsync(string dataPath, string temporaryCachePath, SERVER_ENVIROMENT environment)
         {
             try
             {
                 DataPath = dataPath;
-                TemporaryCachePath = temporaryCachePath;
-                Environment = environment;
                 URIs = ReadURIs(Path.Combine(dataPath, SETTINGS_FILE), environment);
                 return Task.CompletedTask;
             }
@@ -92,20 +87,5 @@ namespace BriraDor.Unity.Elements.Runtime.Core.Config
         public string ContentURI;
         public string TransferURI;
         public string HeatmapURI;
-
-        /// <summary>
-        /// The addresses of one server that hosts every service under its usual path.
-        /// </summary>
-        public static ServerURIs ForServer(string baseUrl)
-        {
-            baseUrl = baseUrl.TrimEnd('/');
-            return new ServerURIs
-            {
-                AuthURI = baseUrl + "/auth",
-                ContentURI = baseUrl + "/content",
-                TransferURI = baseUrl + "/transfer",
-                HeatmapURI = baseUrl + "/heatmap"
-            };
-        }
     }
 }
