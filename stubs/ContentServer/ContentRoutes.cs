@@ -59,12 +59,6 @@ namespace ContentServer
                 var org = SessionOf(context).OrganizationId;
                 lock (store)
                 {
-                    var error = Check(store, body, org);
-                    if (error != null)
-                    {
-                        return error;
-                    }
-
                     var node = new Node { Id = store.NextId(), OrganizationId = org };
                     Apply(node, body);
                     store.Nodes[node.Id] = node;
@@ -81,12 +75,6 @@ namespace ContentServer
                     if (node == null)
                     {
                         return NoNode(id);
-                    }
-
-                    var error = Check(store, body, org) ?? (body.ParentId == id ? Fail(400, "A node cannot be its own parent") : null);
-                    if (error != null)
-                    {
-                        return error;
                     }
 
                     Apply(node, body);
@@ -152,26 +140,6 @@ namespace ContentServer
             });
 
             content.MapGet("/access", () => Results.Ok(store.AccessTypes.OrderBy(a => a.DisplayOrder)));
-        }
-
-        static IResult Check(Store store, NodeBody body, int org)
-        {
-            if (string.IsNullOrWhiteSpace(body.Name))
-            {
-                return Fail(400, "A node needs a name");
-            }
-
-            if (body.ParentId != 0 && store.NodeInOrg(body.ParentId, org) == null)
-            {
-                return Fail(400, "Parent node " + body.ParentId + " not found");
-            }
-
-            if (body.AccessID != null && store.AccessTypes.All(a => a.Id != body.AccessID))
-            {
-                return Fail(400, "Unknown access type " + body.AccessID);
-            }
-
-            return null;
         }
 
         static void Apply(Node node, NodeBody body)

@@ -68,9 +68,7 @@ namespace ContentServer
         public int PartCount { get; set; }
         public List<int> CompletedParts { get; set; } = new List<int>();
         public bool Completed { get; set; }
-        internal DateTime LastUsed;
         internal int OrganizationId;
-        public long PartLength(int part) => Math.Min(ChunkSize, Length - (long)part * ChunkSize);
     }
 
     internal class HeatmapMetaData
@@ -93,11 +91,6 @@ namespace ContentServer
 
     internal class Store
     {
-        /// <summary>
-        /// An upload untouched for this long is forgotten (its token has expired).
-        /// </summary>
-        public static TimeSpan UploadLifetime = TimeSpan.FromHours(1);
-
         static readonly JsonSerializerOptions Json = new JsonSerializerOptions(JsonSerializerDefaults.Web);
 
         public readonly string Root;
@@ -138,24 +131,10 @@ namespace ContentServer
             Assets.Values.FirstOrDefault(a => a.Key == key && NodeInOrg(a.NodeID, org) != null);
 
         /// <summary>
-        /// The upload if it is known and not expired.
+        /// The upload if it is known in the organisation.
         /// </summary>
-        public UploadState Upload(string id, int org)
-        {
-            if (!Uploads.TryGetValue(id, out var upload) || upload.OrganizationId != org)
-            {
-                return null;
-            }
-
-            if (DateTime.UtcNow - upload.LastUsed > UploadLifetime)
-            {
-                RemoveUpload(id);
-                return null;
-            }
-
-            upload.LastUsed = DateTime.UtcNow;
-            return upload;
-        }
+        public UploadState Upload(string id, int org) =>
+            Uploads.TryGetValue(id, out var upload) && upload.OrganizationId == org ? upload : null;
 
         public void RemoveUpload(string id)
         {

@@ -17,8 +17,6 @@ namespace ContentServer
 
     internal static class TransferRoutes
     {
-        public const int MaxChunkSize = 64 * 1024 * 1024;
-
         public static void Map(RouteGroupBuilder open, RouteGroupBuilder signed, Store store, Jwt jwt)
         {
             var secret = RandomNumberGenerator.GetBytes(32);
@@ -31,11 +29,6 @@ namespace ContentServer
             signed.MapPost("/upload", (HttpContext context, UploadRequest request) =>
             {
                 var org = SessionOf(context).OrganizationId;
-                if (request.Length < 0 || request.ChunkSize <= 0 || request.ChunkSize > MaxChunkSize)
-                {
-                    return Fail(400, "Length or chunk size out of range");
-                }
-
                 lock (store)
                 {
                     if (store.AssetByKey(request.Key, org) == null)
@@ -50,7 +43,6 @@ namespace ContentServer
                         Length = request.Length,
                         ChunkSize = request.ChunkSize,
                         PartCount = (int)((request.Length + request.ChunkSize - 1) / request.ChunkSize),
-                        LastUsed = DateTime.UtcNow,
                         OrganizationId = org
                     };
                     store.Uploads[upload.UploadId] = upload;
@@ -81,22 +73,11 @@ namespace ContentServer
                     return Expired();
                 }
 
-                if (part < 0 || part >= upload.PartCount)
-                {
-                    return Fail(400, "Part " + part + " is outside the upload");
-                }
-
                 var path = Path.Combine(store.UploadsDir, id, part.ToString());
                 var temp = path + "." + Guid.NewGuid().ToString("N");
                 await using (var file = File.Create(temp))
                 {
                     await context.Request.Body.CopyToAsync(file);
-                }
-
-                if (new FileInfo(temp).Length != upload.PartLength(part))
-                {
-                    File.Delete(temp);
-                    return Fail(400, $"Part {part} must be {upload.PartLength(part)} bytes");
                 }
 
                 lock (store)
