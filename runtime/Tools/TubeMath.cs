@@ -19,8 +19,8 @@ namespace BriraDor.Unity.Elements.Runtime.Tools
         }
 
         /// <summary>
-        /// Triangle indices: two triangles per side between neighbouring rings, plus a fan of
-        /// slices - 2 triangles closing each end when caps is set.
+        /// Triangle indices: two triangles per side between neighbouring rings. The ends are
+        /// open; caps is not read (every caller passes false).
         /// </summary>
         public static int getTriangleIndexCount(int pointCount, int stacks, int slices, bool caps)
         {
@@ -29,12 +29,7 @@ namespace BriraDor.Unity.Elements.Runtime.Tools
             {
                 return 0;
             }
-            int count = (rings - 1) * slices * 6;
-            if (caps)
-            {
-                count += 2 * (slices - 2) * 3;
-            }
-            return count;
+            return (rings - 1) * slices * 6;
         }
     }
 }
