@@ -1,5 +1,5 @@
 // Stand-in for the product's back end: the transfer service. Chunked, resumable uploads by
-// asset key, and presigned (signed, expiring) download addresses that support byte ranges.
+// asset key, and presigned (signed, expiring) download addresses.
 using System;
 using System.IO;
 using System.Linq;
@@ -17,8 +17,6 @@ namespace ContentServer
 
     internal static class TransferRoutes
     {
-        public const int MaxChunkSize = 64 * 1024 * 1024;
-
         public static void Map(RouteGroupBuilder open, RouteGroupBuilder signed, Store store, Jwt jwt)
         {
             var secret = RandomNumberGenerator.GetBytes(32);
@@ -31,11 +29,6 @@ namespace ContentServer
             signed.MapPost("/upload", (HttpContext context, UploadRequest request) =>
             {
                 var org = SessionOf(context).OrganizationId;
-                if (request.Length < 0 || request.ChunkSize <= 0 || request.ChunkSize > MaxChunkSize)
-                {
-                    return Fail(400, "Length or chunk size out of range");
-                }
-
                 lock (store)
                 {
                     if (store.AssetByKey(request.Key, org) == null)
@@ -50,7 +43,6 @@ namespace ContentServer
                         Length = request.Length,
                         ChunkSize = request.ChunkSize,
                         PartCount = (int)((request.Length + request.ChunkSize - 1) / request.ChunkSize),
-                        LastUsed = DateTime.UtcNow,
                         OrganizationId = org
                     };
                     store.Uploads[upload.UploadId] = upload;
@@ -81,22 +73,11 @@ namespace ContentServer
                     return Expired();
                 }
 
-                if (part < 0 || part >= upload.PartCount)
-                {
-                    return Fail(400, "Part " + part + " is outside the upload");
-                }
-
                 var path = Path.Combine(store.UploadsDir, id, part.ToString());
                 var temp = path + "." + Guid.NewGuid().ToString("N");
                 await using (var file = File.Create(temp))
                 {
                     await context.Request.Body.CopyToAsync(file);
-                }
-
-                if (new FileInfo(temp).Length != upload.PartLength(part))
-                {
-                    File.Delete(temp);
-                    return Fail(400, $"Part {part} must be {upload.PartLength(part)} bytes");
                 }
 
                 lock (store)
@@ -151,20 +132,6 @@ namespace ContentServer
                 }
             });
 
-            signed.MapDelete("/upload/{id}", (HttpContext context, string id) =>
-            {
-                lock (store)
-                {
-                    if (store.Upload(id, SessionOf(context).OrganizationId) == null)
-                    {
-                        return Expired();
-                    }
-
-                    store.RemoveUpload(id);
-                    return Results.Ok(new { uploadId = id });
-                }
-            });
-
             // A presigned address for the key's file, valid for an hour.
             signed.MapGet("/download/{key}", (HttpContext context, string key) =>
             {
@@ -194,7 +161,7 @@ namespace ContentServer
 
                 var path = store.ObjectPath(key);
                 return File.Exists(path)
-                    ? Results.File(path, "application/octet-stream", enableRangeProcessing: true)
+                    ? Results.File(path, "application/octet-stream")
                     : Fail(404, "No file uploaded for key " + key);
             });
         }
