@@ -80,8 +80,6 @@ namespace UnityEngine
         public static string GetString(string key, string defaultValue) => Get(key) is string s ? s : defaultValue;
         public static int GetInt(string key) => GetInt(key, 0);
         public static int GetInt(string key, int defaultValue) => Get(key) is long l ? (int)l : defaultValue;
-        public static float GetFloat(string key) => GetFloat(key, 0);
-        public static float GetFloat(string key, float defaultValue) => Get(key) switch { double d => (float)d, long l => l, _ => defaultValue };
 
         public static void Save()
         {

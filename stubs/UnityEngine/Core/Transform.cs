@@ -6,8 +6,6 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum Space { World, Self }
-
     public class Transform : Component, IEnumerable
     {
         [SerializeField] internal Vector3 m_LocalPosition;
@@ -52,23 +50,6 @@ namespace UnityEngine
         public Vector3 TransformPoint(Vector3 p) => localToWorldMatrix.MultiplyPoint3x4(p);
         public Vector3 InverseTransformPoint(Vector3 p) => worldToLocalMatrix.MultiplyPoint3x4(p);
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
-
-        public void Rotate(Vector3 euler, Space relativeTo = Space.Self)
-        {
-            var q = Quaternion.Euler(euler);
-            if (relativeTo == Space.Self)
-                localRotation = m_LocalRotation * q;
-            else
-                rotation = q * rotation;
-        }
-
-        public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self)
-        {
-            if (relativeTo == Space.Self)
-                localRotation = m_LocalRotation * Quaternion.AngleAxis(angle, axis);
-            else
-                rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-        }
 
         public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
         public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);

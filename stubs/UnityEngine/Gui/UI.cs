@@ -32,8 +32,7 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(RectTransform))]
     public class LayoutElement : MonoBehaviour
     {
-        [SerializeField] float m_MinWidth = -1, m_MinHeight = -1;
-        public float minWidth { get => m_MinWidth; set => m_MinWidth = value; }
+        [SerializeField] float m_MinHeight = -1;
         public float minHeight { get => m_MinHeight; set => m_MinHeight = value; }
     }
 }
