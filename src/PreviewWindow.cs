@@ -83,6 +83,9 @@ namespace BriraDor.Unity.Elements.Editor
             // texture size.
             window.minSize = window.maxSize;
 
+            // A window that is already open lets go of its previous textures first.
+            if (window.previewTexture != null) { DestroyImmediate(window.previewTexture); DestroyImmediate(window.camTexture); }
+
             // The texture width truncates height before multiplying and again after, matching the
             // width used in OnGUI so the captured image fills the drawn rect.
             window.previewTexture = new RenderTexture((int)(window.ratio * (int)window.height), (int)window.height, 16, RenderTextureFormat.ARGB32);
@@ -154,12 +157,13 @@ namespace BriraDor.Unity.Elements.Editor
 
         private void OnDestroy()
         {
-            // Restores the full viewport and detaches the preview texture before it is destroyed,
-            // so the scene camera renders normally again.
+            // Restores the full viewport and detaches the preview texture before it and the
+            // captured image are destroyed, so the scene camera renders normally again.
             Rect rect = new Rect(0, 0, 1, 1);
             sceneCam.rect = rect;
             sceneCam.targetTexture = null;
             DestroyImmediate(previewTexture);
+            DestroyImmediate(camTexture);
         }
 
         private void OnLostFocus()
