@@ -390,10 +390,11 @@ namespace BriraDor.Unity.Elements.Editor
                 HandleUtility.GetHandleSize(vector4);
                 EditorGUI.BeginChangeCheck();
                 Quaternion quaternion = Handles.RotationHandle(Quaternion.LookRotation(vector4 - cable.points[k], upControl), cable.points[k]);
-                // Distance from the point to the dragged control point; the rotation handle
-                // supplies the direction and this supplies the length.
+                // Distance from the point to the dragged control point, at least 0.01 so the
+                // control point never sits on its point; the rotation handle supplies the
+                // direction and this supplies the length.
                 float num = (Handles.FreeMoveHandle(vector4, Quaternion.identity, 0.2f * HandleUtility.GetHandleSize(vector4), Vector3.one * 0.1f, Handles.CubeHandleCap) - cable.points[k]).magnitude;
-                num = Mathf.Clamp(num, 0.01f * num, num);
+                num = Mathf.Max(num, 0.01f);
                 if (num < 0f)
                 {
                     return;
