@@ -52,9 +52,9 @@ namespace BriraDor.Unity.Elements.Editor
                 SceneIsOpening(scene.path, OpenSceneMode.Single);
                 var activeScene = SceneManager.GetSceneByPath(scene.path);
 
-                // Blocks the editor main thread until the scene reports loaded.
-                do { }
-                while (!activeScene.isLoaded);
+                // A scene that is not loaded yet is left to sceneOpened, which runs when it loads;
+                // waiting for it here would block the main thread that loads it.
+                if (!activeScene.isLoaded) { return; }
 
                 // Additive is passed only to match the callback's signature; the handler ignores
                 // the mode.
@@ -86,6 +86,7 @@ namespace BriraDor.Unity.Elements.Editor
             if (string.IsNullOrEmpty(CoursePathHelper.CoursePath(scene.name)) || !scene.IsValid()) { return; }
 
             CachedStateSystem cachedStateSystem = null;
+            _course = null;
 
             foreach (var root in scene.GetRootGameObjects())
             {
@@ -105,7 +106,7 @@ namespace BriraDor.Unity.Elements.Editor
                 if (_course != null && cachedStateSystem != null) { break; }
             }
 
-            // _course keeps its value from earlier scenes when this one has none.
+            // A scene with no Course of its own is not prepared.
             if (_course == null)
             {
                 return;
@@ -141,10 +142,11 @@ namespace BriraDor.Unity.Elements.Editor
             string relativeDirectory = "Courses/" + value + "/Prefabs/Overview";
             string editor_editor_editor_version = PlayerPrefs.GetString("EditorVersion");
 
-            // Only editor version "1.0.0" gets the Overview prefab added.
+            // Only editor version "1.0.0" gets the Overview prefab added, once: a scene that has it
+            // saves clean.
             if (VersionCheck(editor_editor_editor_version))
             {
-                if (File.Exists(relativeDirectory + ".prefab"))
+                if (File.Exists("Assets/Resources/" + relativeDirectory + ".prefab") && !scene.GetRootGameObjects().Any(x => x.name == "Overview"))
                 {
                     var instance = UnityEngine.Object.Instantiate(Resources.Load(relativeDirectory)) as GameObject;
                     if (instance != null)
@@ -226,9 +228,8 @@ namespace BriraDor.Unity.Elements.Editor
                 return;
             }
 
-            // modelManager is used without a null check here, so a room requires a ModelManager in
-            // the scene.
-            var bounds = ModelManager.GetCollectedModelsBounds(modelManager.gameObject);
+            // Without a ModelManager the room keeps its bounds; the static flags below still apply.
+            var bounds = modelManager != null ? ModelManager.GetCollectedModelsBounds(modelManager.gameObject) : courseRoomComponent.modelsBounds;
             courseRoomComponent.modelsBounds = bounds;
 
             courseRoomComponent.gameObject.isStatic = true;

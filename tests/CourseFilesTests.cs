@@ -103,6 +103,15 @@ namespace BriraDor.Tests
             Assert.True((bool)Saved(scene, "Wall")["isStatic"]);
             Assert.True((bool)Saved(scene, "MainStepPanel")["isStatic"]);
             Assert.False((bool)Saved(scene, "StepInformationPanel(Clone)")["isStatic"]);
+
+            // A course of editor version 1.0.0 with its Overview prefab: saving adds the Overview once, and again adds none.
+            var nodeFile = CoursePath(guid).TrimEnd('/', '\\') + ".node_data~";
+            var node = JObject.Parse(File.ReadAllText(nodeFile));
+            node["MetaData"]["EditorVersion"] = "1.0.0";
+            File.WriteAllText(nodeFile, node.ToString());
+            File.WriteAllText(CoursePath(guid, Path.Combine("Prefabs", "Overview.prefab")), UnitySerializer.Write(new[] { GameObject.Find("Lighting") }));
+            Assert.Contains("[Dialog] Success: Your course has been saved.", Run("menu BriraDor/Course/File/Save", "menu BriraDor/Course/File/Save"));
+            Assert.Single(SceneManager.GetActiveScene().GetRootGameObjects(), g => g.name == "Overview");
         }
 
         [Fact]
