@@ -86,6 +86,8 @@ namespace BriraDor.Unity.Elements.Editor
 				// happens on this click, so the button must be pressed again.
 				if ((target as CachedState).gameObject.GetComponent<Collider>() == null) {
 					AddCollider((target as CachedState).gameObject);
+					EditorGUILayout.EndHorizontal();
+					GUILayout.EndArea();
 					return;
 				}
 				string currentStep = CachedStateSystem.currentStepId;
@@ -117,6 +119,8 @@ namespace BriraDor.Unity.Elements.Editor
 			if (GUILayout.Button("", mediaStyle)) {
 				if ((target as CachedState).gameObject.GetComponent<Collider>() == null) {
 					AddCollider((target as CachedState).gameObject);
+					EditorGUILayout.EndHorizontal();
+					GUILayout.EndArea();
 					return;
 				}
 				string currentStep = CachedStateSystem.currentStepId;
@@ -136,6 +140,8 @@ namespace BriraDor.Unity.Elements.Editor
 			if (GUILayout.Button("", animStyle)) {
 				if ((target as CachedState).gameObject.GetComponent<Collider>() == null) {
 					AddCollider((target as CachedState).gameObject);
+					EditorGUILayout.EndHorizontal();
+					GUILayout.EndArea();
 					return;
 				}
 				string currentStep = CachedStateSystem.currentStepId;
@@ -368,14 +374,14 @@ namespace BriraDor.Unity.Elements.Editor
 		}
 
 		/// <summary>
-		/// The step is looked up by the current step id. A step with no label list counts as having
-		/// no label.
+		/// The step is looked up by the current step id. No such step, or a step with no label list,
+		/// counts as having no label.
 		/// </summary>
 		public bool HasLabel() {
 			Course course = FindObjectOfType<Course>();
 			string stepID = CachedStateSystem.currentStepId;
 			Step step = course.steps.FirstOrDefault(x => x.idString == stepID);
-			if (step.labels == null) {
+			if (step?.labels == null) {
 				return false;
 			}
 			foreach (var item in step.labels) {
@@ -390,7 +396,7 @@ namespace BriraDor.Unity.Elements.Editor
 			Course course = FindObjectOfType<Course>();
 			string stepID = CachedStateSystem.currentStepId;
 			Step step = course.steps.FirstOrDefault(x => x.idString == stepID);
-			if (step.interactables == null) {
+			if (step?.interactables == null) {
 				return false;
 			}
 			foreach (var item in step.interactables) {
@@ -418,7 +424,7 @@ namespace BriraDor.Unity.Elements.Editor
 			Course course = FindObjectOfType<Course>();
 			string stepID = CachedStateSystem.currentStepId;
 			Step step = course.steps.FirstOrDefault(x => x.idString == stepID);
-			if (step.holdInteractions == null) {
+			if (step?.holdInteractions == null) {
 				return false;
 			}
 			Collider collider = (target as CachedState).gameObject.GetComponent<Collider>();
@@ -439,7 +445,7 @@ namespace BriraDor.Unity.Elements.Editor
 			Course course = FindObjectOfType<Course>();
 			string stepID = CachedStateSystem.currentStepId;
 			Step step = course.steps.FirstOrDefault(x => x.idString == stepID);
-			if (step.holdInteractions == null) {
+			if (step?.holdInteractions == null) {
 				return false;
 			}
 			Collider collider = (target as CachedState).gameObject.GetComponent<Collider>();
@@ -460,7 +466,7 @@ namespace BriraDor.Unity.Elements.Editor
 			Course course = FindObjectOfType<Course>();
 			string stepID = CachedStateSystem.currentStepId;
 			Step step = course.steps.FirstOrDefault(x => x.idString == stepID);
-			if (step.highLights == null) {
+			if (step?.highLights == null) {
 				return false;
 			}
 			// Highlights are matched by GameObject, not by collider, so objects without a collider

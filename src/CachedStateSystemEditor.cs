@@ -83,7 +83,7 @@ namespace BriraDor.Unity.Elements.Editor
                 ReloadCase();
             }
 
-            if (!_cachedStateSystem.stepIds.ContainsValue(CachedStateSystem.currentStepId))
+            if (!course.steps.Any(x => x.idString == CachedStateSystem.currentStepId))
             {
                 ReloadCase();
             }
@@ -445,9 +445,9 @@ namespace BriraDor.Unity.Elements.Editor
             
             SceneCameraSetup(CachedStateSystem.currentStepId);
             SetUpPanel(CachedStateSystem.currentStepId);
-            // infoPanel is found once in Init, so a StepDetailsEditor added later stays unseen,
-            // and if none was found this line throws.
-            infoPanel.UpdateHeight();
+            // infoPanel is found once in Init, so a StepDetailsEditor added later stays unseen;
+            // without one there is no height to update.
+            if (infoPanel != null) infoPanel.UpdateHeight();
             EditorApplication.RepaintHierarchyWindow();
             EditorApplication.DirtyHierarchyWindowSorting();
 

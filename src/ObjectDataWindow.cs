@@ -72,6 +72,12 @@ namespace BriraDor.Unity.Elements.Editor
             }
         }
 
+        private void OnLostFocus()
+        {
+            // Windows opened with closeOnLostFocus go away once another window takes the focus.
+            if (closeOnLostFocus) Close();
+        }
+
         protected override void OnDestroy()
         {
             // Runs however the window closes, so the caller always gets its close callback.

@@ -26,14 +26,14 @@ namespace BriraDor.Unity.Elements.Editor {
         /// Height is read back from the layout so the field tracks changes made elsewhere.
         /// </summary>
         public void UpdateHeight () {
-            height = layout.minHeight;
+            if (layout != null) height = layout.minHeight;
         }
         /// <summary>
         /// Inspector edits to height, limited to 200–700, are pushed into the layout's minimum
-        /// height.
+        /// height, once a layout is assigned.
         /// </summary>
         private void OnValidate () {
-            layout.minHeight = height;
+            if (layout != null) layout.minHeight = height;
         }
 
     }

@@ -1,6 +1,8 @@
 using System.Linq;
+using BriraDor.Unity.Elements.Editor;
 using BriraDor.Unity.Elements.Runtime.Course;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 using static BriraDor.Tests.Editor;
 
@@ -59,6 +61,14 @@ namespace BriraDor.Tests
             Assert.Contains("[Preview PreviewMenuSpace", Window(output, "Desktop Preview: Desktop (1920x1080)"));
             Assert.Contains("[Apply to all steps]", Window(Run("click CopyState", "sceneview", "frame"), "Copy Objects properties"));
             Run("click Accept", "frame");
+
+            // A course whose step panel has no StepDetailsEditor when it is loaded: Go to Step still ends by marking the scene modified.
+            var bare = Unique("Bare");
+            Editor.NewCourse(bare);
+            Object.DestroyImmediate(Object.FindObjectOfType<StepDetailsEditor>());
+            Run("menu BriraDor/Course/File/Save", "menu BriraDor/Course/File/Load", "frame", "click Courses", "frame", $"choose #2 \"{bare}\"", "frame", "frame", "click Load", "frame", "wait");
+            Assert.DoesNotContain("[Error]", Run("select Module/Course", "sceneview", "click \"Go to Step\"", "sceneview"));
+            Assert.True(SceneManager.GetActiveScene().isDirty);
         }
 
         [Fact]
@@ -83,14 +93,22 @@ namespace BriraDor.Tests
             NewCourse();
             var buttons = new[] { "Label", "Interactable", "Joint", "Media", "Animation", "Highlight" };
             Assert.Contains("[LabelButton]", Window(Run("select Module/Models/Box", "sceneview"), "Scene View"));
-            var output = Run(buttons.Select(b => $"click {b}Button").Concat(new[] { "sceneview", "sceneview", "frame" }).ToArray());
+            // Label, Interactable and Joint windows close when the next one takes the focus, so each is drawn before the next click.
+            var output = Run(buttons.SelectMany(b => new[] { $"click {b}Button", "sceneview", "frame" }).Concat(new[] { "sceneview" }).ToArray());
             foreach (var b in buttons)
                 Assert.Contains($"[{b}ButtonHover]", Window(output, "Scene View"));
             foreach (var title in new[] { "Label", "Interactable", "Joint", "Media Attachment", "Animation Attachment", "3D Highlight" })
                 Assert.Contains("[DELETE]", Window(output, title + ": Box"));
 
-            Assert.Contains("(closed)", Window(Run("click DELETE", "frame"), "Label: Box"));
-            Assert.Contains("[LabelButton]", Window(Run("select Module/Models/Box", "sceneview"), "Scene View"));
+            Assert.Contains("(closed)", Window(Run("click DELETE", "frame"), "Media Attachment: Box"));
+            Assert.Contains("[MediaButton]", Window(Run("select Module/Models/Box", "sceneview"), "Scene View"));
+
+            // The current step removed from the course (the steps list's remove button): the toolbar draws and the navigator goes back to step one.
+            Navigator("click Next");
+            Object.FindObjectOfType<Course>().steps.RemoveAt(1);
+            output = Run("select Module/Models/Box", "sceneview");
+            Assert.DoesNotContain("[Error]", output);
+            Assert.Contains("Title: Slide one", Window(output, "Scene View"));
         }
 
         [Fact]
@@ -119,6 +137,8 @@ namespace BriraDor.Tests
             var vr = Inspect("Module/Room/VRPosition(Clone)", "toggle Fade", "type Fadein 0.8");
             Assert.Contains("[ ] Fade", vr);
             Assert.Contains("Fadein: 0.8", vr);
+            // The step changes while this inspector stays open.
+            Assert.DoesNotContain("[Error]", Run("click Next", "sceneview", "inspector"));
 
             Navigator("click Next");
             vr = Inspect("Module/Room/VRPosition(Clone)", "type Fadeout 2");

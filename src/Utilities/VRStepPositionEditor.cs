@@ -24,9 +24,10 @@ namespace BriraDor.Unity.Elements.Editor.Utilities
         {
             serializedObject.Update();
             // The index into teleportParameters is the position of the current step id in stepIDs;
-            // the two lists are read as parallel.
+            // the two lists are read as parallel. A step not cached yet (the current step changed
+            // while this inspector was open) has no parameters to draw.
             var index = ((VRStepPosition)target).stepIDs.IndexOf(CachedStateSystem.currentStepId);
-            EditorGUILayout.PropertyField(teleportParameters.GetArrayElementAtIndex(index));
+            if (index >= 0) EditorGUILayout.PropertyField(teleportParameters.GetArrayElementAtIndex(index));
 
             serializedObject.ApplyModifiedProperties();
         }
