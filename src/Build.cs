@@ -66,7 +66,7 @@ namespace BriraDor.Unity.Elements.Editor
             _node = node;
             _courseDirectoryPath = CoursePathHelper.CoursePath(node.MetaData.IdString, false);
             _unityLaunchPath = EditorApplication.applicationPath;
-            if (!string.IsNullOrEmpty(_courseDirectoryPath)) _courseDirectoryPath = _courseDirectoryPath.Replace("Assets", "");
+            if (!string.IsNullOrEmpty(_courseDirectoryPath)) _courseDirectoryPath = _courseDirectoryPath.Substring("Assets".Length);
             if (!string.IsNullOrEmpty(_courseDirectoryPath)) _logFilePath = _courseDirectoryPath + "/.buildLog";
             DirectoryInfo projectDirectory =Directory.GetParent(Application.dataPath);
             if (projectDirectory != null && projectDirectory.Exists)
@@ -148,8 +148,8 @@ namespace BriraDor.Unity.Elements.Editor
             {
                 KillExistingProcesses();
                 CleanBuilderProject();
-                _builtTargets = CheckBuiltTargets();
                 PopulateBuildList();
+                _builtTargets = CheckBuiltTargets();
 
 
 
@@ -179,11 +179,14 @@ namespace BriraDor.Unity.Elements.Editor
                     }
                 }
                 _building = false;
+                _locked = false;
             }
             catch (Exception e)
             {
+                Debug.Log($"Build failed with exception {e}.");
                 _buildFailed = true;
                 _building = false;
+                _locked = false;
             }
         }
 
@@ -211,7 +214,7 @@ namespace BriraDor.Unity.Elements.Editor
                 bool copied = false;
                 try
                 {
-                    File.Copy(bundlePath, copyDestinationPath);
+                    File.Copy(bundlePath, copyDestinationPath, true);
                     copied = true;
                 }
                 catch (Exception e)
@@ -287,7 +290,7 @@ namespace BriraDor.Unity.Elements.Editor
 
             foreach (Process unityInstance in unityBuilderProcesses)
             {
-                if(selfProcess.Id == unityInstance.Id) continue;
+                if(selfProcess.Id == unityInstance.Id || unityInstance.Id != _processId) continue;
                 
                 _onCompletion = null;
                 _processId = -1;
@@ -334,6 +337,7 @@ namespace BriraDor.Unity.Elements.Editor
             }
             catch (Exception exception)
             {
+                Debug.Log($"Build process failed with exception {exception}.");
                 return false;
             }                    
         }
