@@ -86,6 +86,7 @@ namespace BriraDor.Unity.Elements.Editor
             {
                 _isWorking = true;
                 _isArchiving = true;
+                _archiveError = false;
 
                 // Archiving replaces the zip object, so the upload stage always uses the zip from
                 // the most recent archive run.
@@ -117,6 +118,7 @@ namespace BriraDor.Unity.Elements.Editor
             {
                 _isWorking = true;
                 _isUploading = true;
+                _uploadError = false;
 
                 await BeginExport();
 
@@ -152,12 +154,12 @@ namespace BriraDor.Unity.Elements.Editor
                     throw new Exception("Exception: Unable to reach remote Node");
                 }
 
-                // If there is no zip file, nothing is uploaded, yet the node metadata below is
-                // still updated as if an export had happened.
-                if (File.Exists(_zip.ZipDestination))
+                // Without a zip file there is nothing to upload, so the node is not stamped below.
+                if (!File.Exists(_zip.ZipDestination))
                 {
-                    await ZipExportTask(remoteCourseNode);
+                    throw new Exception("Exception: No scene package to upload");
                 }
+                await ZipExportTask(remoteCourseNode);
             }
             catch (Exception e)
             {
@@ -301,9 +303,9 @@ namespace BriraDor.Unity.Elements.Editor
                         transferToken = null;
                     }
 
-                    // This is set even for an expired token, so the fresh upload below still ends
-                    // with the throw on the last line.
-                    _uploadError = true;
+                    // An expired token is no error by itself (the upload's Error event has set the
+                    // flag already): the fresh upload below decides.
+                    _uploadError = transferToken != null;
                 }
             }
 

@@ -77,7 +77,7 @@ namespace BriraDor.Unity.Elements.Editor
             _node = node;
             // Removing "Assets" leaves a path relative to Application.dataPath, which already ends
             // in Assets.
-            _courseDirectoryPath = CoursePathHelper.CoursePath(node.MetaData.IdString, false)?.Replace("Assets", "");
+            _courseDirectoryPath = CoursePathHelper.CoursePath(node.MetaData.IdString, false)?.Substring("Assets".Length);
             // Bundle files are named "<base><lowercase BuildTarget name>.bundle", for example
             // "..._android.bundle"; BuildCheck and the upload methods rebuild the same name.
             _baseBuildPath = Application.dataPath + _courseDirectoryPath + "/" + _node?.MetaData?.IdString + "_";
@@ -133,6 +133,7 @@ namespace BriraDor.Unity.Elements.Editor
             try
             {
                 _isPublishing = true;
+                _uploadError = false;
 
                 if (_androidBuilt)
                     await UploadAndroidBundleAsset();
@@ -296,9 +297,9 @@ namespace BriraDor.Unity.Elements.Editor
                         BriraDor.Unity.Elements.Editor.Utilities.TransferTokens.DeleteTransferToken(filePath);
                         token = null;
                     }
-                    // The error flag is set even when a fresh upload follows, so this call still
-                    // throws at the end.
-                    _uploadError = true;
+                    // An expired token is no error by itself (the upload's Error event has set the
+                    // flag already): the fresh upload below decides.
+                    _uploadError = token != null;
                 }
             }
 
@@ -325,8 +326,8 @@ namespace BriraDor.Unity.Elements.Editor
                 }
             }
             
-            // _uploadError is also set by the upload's Error event and is never cleared in this
-            // class, so one failure makes every later call throw.
+            // _uploadError is also set by the upload's Error event; StartPublish clears it for
+            // each publish.
             if (_uploadError)
                 throw new Exception("Failed to upload bundle.");
         }
