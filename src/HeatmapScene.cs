@@ -64,6 +64,7 @@ namespace BriraDor.Unity.Elements.Editor
             try
             {
                 _isProcessing = true;
+                _heatmapError = false;
                 // Without a subscriber nobody could complete the completion source, so the await
                 // below would never finish; this is treated as an error instead.
                 if (steps == null || steps.Count <= 0 || this.HeatmapStepsValueChanged == null)
@@ -95,14 +96,13 @@ namespace BriraDor.Unity.Elements.Editor
         }
          
         /// <summary>
-        /// Needs a successful step sync first; otherwise it returns with the processing flag still
-        /// set.
+        /// Needs a successful step sync first; otherwise it returns without doing anything.
         /// </summary>
         public async Task GenerateHeatmapSceneObj()
         {
-            _isProcessing = true;
             if (_stepsSyncd && _steps != null)
             {
+                _isProcessing = true;
                 _heatmapObjStepsRetriever = new HeatmapObjStepsRetriever();
                 // The captured editor context is passed on so object collection can come back to
                 // the main thread for Unity API calls.
@@ -150,7 +150,7 @@ namespace BriraDor.Unity.Elements.Editor
             }
             try
             {
-                await HeatmapAssetExporter
+                _heatmapError |= !await HeatmapAssetExporter
                     .CreateAssetsAndSubmitForPathsForNode(_stepObjPaths, this._node, 0d)
                     .ConfigureAwait(true);
                 _isProcessing = false;
