@@ -19,7 +19,7 @@ namespace BriraDor.Unity.Elements.Editor
 
         public double ZipProgress
         {
-            get { return _zip.Progress; }
+            get { return _zip?.Progress ?? 0; }
         }
 
         /// <summary>
@@ -48,9 +48,9 @@ namespace BriraDor.Unity.Elements.Editor
                     ZipDestination = ZipCleanupPath + scene.name + ".unitypackage";
 
                     var dependencies = AssetDatabase.GetDependencies(scene.path);
-                    // Dependencies whose path contains ".cs" are left out, so scripts never go
+                    // Dependencies whose path ends in ".cs" are left out, so scripts never go
                     // into the package.
-                    AssetDatabase.ExportPackage(dependencies.Where(i => !i.Contains(".cs")).ToArray(), ZipDestination,ExportPackageOptions.Default);
+                    AssetDatabase.ExportPackage(dependencies.Where(i => !i.EndsWith(".cs")).ToArray(), ZipDestination,ExportPackageOptions.Default);
                     AssetDatabase.Refresh();
                 }
                 catch (Exception)
