@@ -54,6 +54,7 @@ namespace BriraDor.Unity.Elements.Editor
             if (!Directory.Exists(ConfigPaths.GetFullCouresDirPath(IdString)))
             {
                 EditorUtility.DisplayDialog("Error", "Course " + IdString + " does not exist in Asset/Resources.", "close");
+                return null;
             }
             var twoDeep = ConfigPaths.GetFullCourseBundlePath(IdString);
             if (!string.IsNullOrEmpty(twoDeep))

@@ -71,8 +71,6 @@ namespace BriraDor.Tests
             try { BuildProfile.BuildProfileForStringID("missing-course"); }
             finally { HostIO.Out = old; }
             Assert.Contains("[Dialog] Error: Course missing-course does not exist in Asset/Resources.", printed.ToString());
-            // It still makes the bundle folder; removed so no half course is left for other tests.
-            Directory.Delete(Path.Combine(Project, "Assets", "Resources", "Courses", "missing-course"), true);
 
             Assert.Equal(new[] { BuildTarget.iOS, BuildTarget.Android, BuildTarget.StandaloneWindows64, BuildTarget.StandaloneOSX },
                 BuildOrder.BuildOrderForStartingTarget(BuildTarget.iOS).suggestedBuildOrder);
