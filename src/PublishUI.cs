@@ -82,8 +82,8 @@ namespace BriraDor.Unity.Elements.Editor
             // category was chosen, CreateRemoteNode returns early and publishing continues with
             // the local node.
             if (_courseNode.ParentId <= 0) await CreateRemoteNode();
-            // Export must exist before step data is synced and the archive is made, since Build
-            // and Publish objects may still be missing here and are resolved later.
+            // Export must exist before step data is synced and the archive is made; Publish may
+            // still be missing here and is resolved later.
             CheckExport();
             // Heatmap steps are synced before archiving so the archived course carries the chosen
             // step flags.
@@ -179,11 +179,12 @@ namespace BriraDor.Unity.Elements.Editor
         }
 
         /// <summary>
-        /// _categoryNode is left untouched here, unlike Reset.
+        /// Clears the chosen category too, as Reset does, so a later course is not created under it.
         /// </summary>
         private void EncounteredErrorReset()
         {
             SelectRemoteCategory.Clear();
+            _categoryNode = null;
             SelectLocalCourse.Clear();
             _courseNode = null;
             _configPaths = null;
@@ -226,9 +227,8 @@ namespace BriraDor.Unity.Elements.Editor
                 return;
             }
             SelectRemoteCategory.IsDisabled = false;
-            // A new lambda is added on every selection of an unparented course and never removed,
-            // so earlier handlers stay subscribed.
-            SelectRemoteCategory.CategorySelected += (node) =>
+            // Assigned, not added, so selecting unparented courses again keeps a single handler.
+            SelectRemoteCategory.CategorySelected = (node) =>
             {
                 _categoryNode = node;
             };
@@ -243,21 +243,22 @@ namespace BriraDor.Unity.Elements.Editor
 
         /// <summary>
         /// Replaces _courseNode with the server-created node, then stamps export user, time and the
-        /// COURSE type and writes it locally. If creation returns null, _courseNode is null
-        /// afterwards.
+        /// COURSE type and writes it locally. If creation returns null, _courseNode stays the local
+        /// node.
         /// </summary>
         private async Task CreateRemoteNode()
         {
             if (_categoryNode == null || string.IsNullOrEmpty(_categoryNode.Name)) return;
 
-            _courseNode = await new NodeCreate
+            var created = await new NodeCreate
             {
                 ParentID = _categoryNode.Id,
                 Name = _courseNode.Name,
                 MetaData = _courseNode.MetaData
             }.CreateAsync();
 
-            if (_courseNode == null) return;
+            if (created == null) return;
+            _courseNode = created;
 
             _courseNode.MetaData.LastExportBy = CurrentUser.Auth.Email;
             _courseNode.MetaData.LastExportOn = DateTime.UtcNow;
@@ -281,10 +282,11 @@ namespace BriraDor.Unity.Elements.Editor
             assetPath += "/Build.asset";
 
             // An existing asset on disk is loaded instead of created, keeping its state between
-            // sessions; it is not re-initialised for the current node.
+            // sessions; it is initialised again, since its node may be an earlier session's.
             if (File.Exists(assetPath))
             {
                 Build = AssetDatabase.LoadAssetAtPath<Build>(assetPath);
+                Build.Init(ref _courseNode);
                 return;
             }
 
@@ -308,6 +310,7 @@ namespace BriraDor.Unity.Elements.Editor
             if (File.Exists(assetPath))
             {
                 Publish = AssetDatabase.LoadAssetAtPath<Publish>(assetPath);
+                Publish.Init(ref _courseNode);
                 return;
             }
 
@@ -331,6 +334,7 @@ namespace BriraDor.Unity.Elements.Editor
             if (File.Exists(assetPath))
             {
                 Export = AssetDatabase.LoadAssetAtPath<Export>(assetPath);
+                Export.Init(ref _courseNode);
                 return;
             }
 
@@ -355,6 +359,7 @@ namespace BriraDor.Unity.Elements.Editor
             if (File.Exists(assetPath))
             {
                 HeatmapScene = AssetDatabase.LoadAssetAtPath<HeatmapScene>(assetPath);
+                HeatmapScene.Init(ref _courseNode);
                 return;
             }
 
@@ -374,7 +379,7 @@ namespace BriraDor.Unity.Elements.Editor
                 return false;
             }
 
-            var courseId = _courseNode?.MetaData.IdString;
+            var courseId = _courseNode.MetaData?.IdString;
             // The scene is expected at Assets/Resources/Courses/{id}/Prefabs/{id}.unity; for id 42
             // that is Assets/Resources/Courses/42/Prefabs/42.unity.
             var path = "Assets/Resources/Courses/" + courseId + "/Prefabs/" + courseId + ".unity";
@@ -463,8 +468,7 @@ namespace BriraDor.Unity.Elements.Editor
             ConfigPaths = new ConfigPaths(Config.DataPath, CourseNode);
 
             overviewMetaSupport = false;
-            // GetAccessTypes returns null on failure, so AccessTypes can be null and
-            // GetAccessTypeForNode would then throw.
+            // GetAccessTypes returns an empty list on failure, so no access type is found.
             AccessTypes = await GetAccessTypes();
 
             // Overview metadata is supported only for editor version exactly "1.0.1"; any other
@@ -497,12 +501,11 @@ namespace BriraDor.Unity.Elements.Editor
             }
             catch (Exception e)
             {
-                // Failures are written to the console, not the Unity log, and the caller receives
-                // null.
-                Console.Write("Exception: " + e.Message);
+                // Failures are written to the Unity log, and the caller receives an empty list.
+                Debug.Log("Exception: " + e.Message);
             }
 
-            return null;
+            return new List<AccessType>();
         }
         
         public async Task UpdateCourseAsync(AccessType accessType, string overviewImagePath, string overviewText, List<string> overviewObjectives)
