@@ -104,6 +104,15 @@ namespace BriraDor.Tests
             Assert.Equal(5, Directory.GetFiles(dir, "*_token~", SearchOption.AllDirectories).Length);
             Assert.Equal(5, Directory.GetFiles(dir, "*.asset_data~", SearchOption.AllDirectories).Length);
 
+            // Publishing again: the platforms can be changed, building over the course's bundles succeeds, and so does the
+            // scene package's upload, though its saved token is one the server has forgotten.
+            Assert.Equal(4, page.Split('\n').Count(l => l.Contains("[x] Build For") && !l.Contains("(disabled)")));
+            File.WriteAllText(package + "_token~", JsonConvert.SerializeObject(new UploadToken { UploadId = "forgotten" }));
+            output = OnMain(new[] { "dialog no" }.Concat(ClickPublish).ToArray());
+            Assert.Contains("Transfer token is expired, clearing upload for retry", output);
+            Assert.Contains("[Dialog] Finished: Course Boiler has finished publishing.", output);
+            Assert.Equal(4, Window(output, "BriraDor").Split('\n').Count(l => l.Contains("[x] Build For") && l.Contains("(color green)")));
+
             OnMain("click Reset", "frame", "wait");
             Assert.Empty(Directory.GetFiles(dir, "*.asset", SearchOption.AllDirectories));
             Assert.Empty(Directory.GetFiles(dir, "*.bundle*"));
@@ -137,8 +146,22 @@ namespace BriraDor.Tests
             var android = Interrupted("android", "ANDROID_CONTENT", true);
             var ios = Interrupted("ios", "IOS_CONTENT", false);
 
-            var output = PublishPage("Winch", null, new[] { "toggle \"Build For Windows\"", "toggle \"Build For Mac\"", "toggle \"Build For IOS\"", "toggle \"Build For Android\"", "frame" }.Concat(ClickPublish).ToArray());
+            // The first try fails: the transfer service is out of reach and the scene cannot be packed (a file holds its folder's name).
+            var temp = Path.Combine(dir, "Prefabs/.temp");
+            File.WriteAllText(temp, "");
+            var transfers = Config.URIs.TransferURI;
+            Config.URIs.TransferURI = "http://127.0.0.1:1";
+            string output;
+            try { output = PublishPage("Winch", null, new[] { "toggle \"Build For Windows\"", "toggle \"Build For Mac\"", "toggle \"Build For IOS\"", "toggle \"Build For Android\"", "frame" }.Concat(ClickPublish).ToArray()); }
+            finally { Config.URIs.TransferURI = transfers; }
+            Assert.Contains("Course Winch has finished with errors!", output);
+
+            // The second try succeeds.
+            File.Delete(temp);
+            output = OnMain(new[] { "dialog no" }.Concat(ClickPublish).ToArray());
             Assert.Contains("Transfer token is expired, clearing upload for retry", output);
+            Assert.Contains("Course Winch has finished publishing.", output);
+            Assert.Equal(File.ReadAllBytes(Path.Combine(temp, id + ".unitypackage")), Download(Sync(() => course.GetNodeAssets()).Single(a => a.MetaData.DataType == "SCENE_ZIP").Key));
             foreach (var (target, sent, resumed) in new[] { ("android", android, true), ("ios", ios, false) })
             {
                 var bundle = Path.Combine(dir, $"{id}_{target}.bundle");
