@@ -123,6 +123,9 @@ namespace BriraDor.Unity.Elements.Editor
 					IsPublic = IsPublic
 				};
 				var categoryNode = await ElriVanNodeCreateExt.CreateAsync(new NodeCreate() { Name = Name, MetaData = metaData });
+				// Re-initialising with the returned node gives the item its server Id, which hides
+				// Create and Cancel and shows Update and Delete, even if the image upload below fails.
+				Init(categoryNode);
 				// The image is uploaded only after the node exists, because the upload needs the
 				// node the server returned.
 				if (!string.IsNullOrWhiteSpace(CategoryImagePath))
@@ -131,9 +134,6 @@ namespace BriraDor.Unity.Elements.Editor
 					await ElriVanNodeExt.UploadAssetImage(categoryNode, uploadType, CategoryImagePath);
 				}
 
-				// Re-initialising with the returned node gives the item its server Id, which hides
-				// Create and Cancel and shows Update and Delete.
-				Init(categoryNode);
 				EditorUtility.DisplayDialog("Message", "Category Created", "Ok");
 			}
 			catch

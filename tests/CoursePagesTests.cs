@@ -39,6 +39,14 @@ namespace BriraDor.Tests
             Assert.Contains("[Dialog] Message: Are you sure you want to delete category?", output);
             Assert.DoesNotContain(Categories(), c => c.Id == created.Id);
             Assert.DoesNotContain("Welding2", Window(output, "BriraDor"));
+
+            // A created category whose image upload fails keeps its Id: no second Create makes a duplicate.
+            output = Run("click \"Add Category\"", "frame", $"type \"Name [{row}]\" Rigging", $"type \"Category Image Path [{row}]\" {image}.missing", "frame",
+                $"click \"Create [{row}]\"", "frame", "wait", $"click \"Create [{row}]\"", "frame", "wait", "frame");
+            Assert.Contains("[Dialog] Error: Error updating category", output);
+            Assert.Contains($"[Update [{row}]]", Window(output, "BriraDor"));
+            Assert.Single(Categories(), c => c.Name == "Rigging");
+            Run("dialog yes", $"click \"Delete [{row}]\"", "frame", "wait");
         }
 
         [Fact]
