@@ -91,9 +91,9 @@ namespace BriraDor.Unity.Elements.Editor
                         var node = JsonConvert.DeserializeObject<Node>(jsonString);
                         if (node != null)
                         {
-                            // Dictionary.Add throws on a duplicate course name, which the catch
-                            // rethrows and ends the scan.
-                            courses.Add(node.Name, node.MetaData.IdString);
+                            // A name already listed gets its GUID added, so courses that share a
+                            // name are each listed and can be picked.
+                            courses.Add(courses.ContainsKey(node.Name) ? node.Name + " (" + node.MetaData.IdString + ")" : node.Name, node.MetaData.IdString);
                         }
                     }
                 }

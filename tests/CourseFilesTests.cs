@@ -67,7 +67,9 @@ namespace BriraDor.Tests
         {
             var name = Unique("Valve");
             var guid = NewCourse(name);
-            NewCourse(Unique("Other"));
+            var other = Unique("Other");
+            NewCourse(other);
+            NewCourse(other);
 
             var output = LoadCourse(name);
             Assert.Contains("[Dialog] Success: Your course has been loaded", output);

@@ -65,7 +65,7 @@ namespace BriraDor.Tests
             return Run("menu BriraDor/Editor", $"type E-Mail {email}", $"type Password {password}", "click Login", "frame", "wait", "frame");
         }
 
-        /// <summary>A course name no other test uses (the Load popup refuses two local courses of one name).</summary>
+        /// <summary>A course name no other test uses (so choosing it by name in a list finds that one course).</summary>
         public static string Unique(string name) => name + " " + Guid.NewGuid().ToString("N").Substring(0, 6);
 
         /// <summary>Makes a course through BriraDor/Course/File/New and returns its GUID.</summary>
