@@ -20,7 +20,9 @@ namespace BriraDor.Unity.Elements.Editor
 		[MenuItem("BriraDor/Course/Utilities/Duplicate Current Course", false, 4)]
 		public static void Duplicate_Current_Case()
 		{
-			previousCourseFolder = CoursePathHelper.CoursePath(null, false);
+			// With no course GUID stored, CoursePath(null) names the Courses folder itself, which is
+			// no course.
+			previousCourseFolder = string.IsNullOrEmpty(CourseHelper.CourseGUID()) ? null : CoursePathHelper.CoursePath(null, false);
 			if (previousCourseFolder == null || !Directory.Exists(previousCourseFolder))
 			{
 				EditorUtility.DisplayDialog("Failed", "Please load a valid course before attempting to duplicate.", "Close");
@@ -52,6 +54,7 @@ namespace BriraDor.Unity.Elements.Editor
 					if (string.IsNullOrEmpty(previousCourseFolder))
 					{
 						EditorUtility.DisplayDialog("Failed", "Please load a valid course before attempting to duplicate.", "Close");
+						GUI.EndGroup();
 						return;
 					}
 					else

@@ -145,6 +145,12 @@ namespace BriraDor.Tests
             var output = Run("menu BriraDor/Course/Utilities/Duplicate Current Course", "frame");
             Assert.Contains("[Dialog] Failed: Please load a valid course before attempting to duplicate.", output);
             Assert.Equal(string.Empty, Window(output, "Duplicate Course"));
+
+            // As in a project where no course was ever made: no course GUID stored.
+            PlayerPrefs.SetString("CourseGUID", "");
+            output = Run("menu BriraDor/Course/Utilities/Duplicate Current Course", "frame");
+            Assert.Contains("[Dialog] Failed: Please load a valid course before attempting to duplicate.", output);
+            Assert.Equal(string.Empty, Window(output, "Duplicate Course"));
         }
 
         [Fact]
