@@ -78,8 +78,9 @@ namespace BriraDor.Unity.Elements.Editor
 
         public static void CloseAllWindows()
         {
-            // Closes every open instance, not only the cached one.
-            var windows = FindObjectsOfType<TELRAFENWindow>();
+            // Closes every open instance, not only the cached one. Editor windows are DontSave,
+            // which FindObjectsOfType skips, so they are looked up with FindObjectsOfTypeAll.
+            var windows = Resources.FindObjectsOfTypeAll<TELRAFENWindow>();
             foreach (var window in windows)
             {
                 window.Close();

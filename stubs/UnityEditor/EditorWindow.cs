@@ -17,6 +17,7 @@ namespace UnityEditor
 
         public EditorWindow()
         {
+            hideFlags = HideFlags.DontSave;
             DefaultReferences.Apply(this);
         }
 

@@ -46,12 +46,12 @@ namespace UnityEngine
 
         internal static List<Object> Snapshot() { lock (Live) return Live.ToList(); }
 
-        /// <summary>Unity's FindObjectsOfType test: assets, inactive and DontSave scene objects are left out.</summary>
+        /// <summary>Unity's FindObjectsOfType test: assets, inactive and DontSave objects (editor windows among them) are left out.</summary>
         internal static bool InLoadedScene(Object o, bool includeInactive)
         {
             var go = o as GameObject ?? (o as Component)?.gameObject;
             if (go == null)
-                return !(o is Component);
+                return !(o is Component) && (o.hideFlags & HideFlags.DontSaveInEditor) == 0;
             return go.scene.isLoaded && (includeInactive || go.activeInHierarchy) && (go.hideFlags & HideFlags.DontSaveInEditor) == 0;
         }
 
