@@ -79,7 +79,7 @@ namespace BriraDor.Unity.Elements.Editor
                 CurrentUser.Auth?.RetrieveAccounts();
             }
 
-            var accountNames = FilterAccounts(CurrentUser.Auth?.Accounts).Select(i => new ValueDropdownItem<Account>(i.Name, i));
+            var accountNames = FilterAccounts(CurrentUser.Auth?.Accounts ?? new List<Account>()).Select(i => new ValueDropdownItem<Account>(i.Name, i));
             categoryList.AddRange(accountNames);
             return categoryList;
         }

@@ -32,7 +32,8 @@ namespace BriraDor.Unity.Elements.Editor
                 return false;
             }
 
-            return !SelectedCourseNode.Equals(null);
+            // A fresh node (initial or after Clear) has no name and is not a chosen course.
+            return !SelectedCourseNode.Equals(null) && !string.IsNullOrEmpty(SelectedCourseNode.Name);
         }
 
         public void Clear()
