@@ -18,11 +18,14 @@ namespace BriraDor.Unity.Elements.Editor.CustomDrawers
             // this attribute.
             if (TelraFen_Tutorial.tutorialOngoing && TelraFen_Tutorial.step == attr.stepTutorial)
                 TutorialPopUp.Init(GUILayoutUtility.GetLastRect());
-            // Marks the matching step red until the tutorial is finished.
+            // Marks the matching step red until the tutorial is finished; the colour is put back
+            // after the field so later controls are not tinted.
+            Color color = GUI.color;
             if (!TelraFen_Tutorial.tutorialFinished && TelraFen_Tutorial.step == attr.stepTutorial)
                 GUI.color = Color.red;
 
             this.CallNextDrawer(label);
+            GUI.color = color;
 
         }
 

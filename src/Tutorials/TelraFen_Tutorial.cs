@@ -66,9 +66,10 @@ namespace BriraDor.Unity.Elements.Editor.Tutorials
         private static void Step_1()
         {
             Debug.Log("Step 1 is cool, we show the steps");
-            // Step_1 opens no popup, so the tour stops advancing after it until the popup is
-            // opened again.
-            Selection.activeObject = UnityEngine.Object.FindObjectOfType<Course>().gameObject;
+            // Step_1 opens no popup itself: TutorialDrawer opens it beside the course's steps
+            // field when the inspector draws the selected course. With no course in the scene
+            // nothing is selected.
+            Selection.activeObject = UnityEngine.Object.FindObjectOfType<Course>()?.gameObject;
         }
 
         private static void Step_2()
@@ -103,8 +104,10 @@ namespace BriraDor.Unity.Elements.Editor.Tutorials
 
         public static void Init(Rect fieldRect)
         {
-            // A one-pixel texture tinted once and stretched to fill the popup background.
-            backgroundTexture = new Texture2D(1, 1, TextureFormat.RGBA32, false);
+            // A one-pixel texture tinted once and stretched to fill the popup background; made
+            // once and reused by later steps.
+            if (backgroundTexture == null)
+                backgroundTexture = new Texture2D(1, 1, TextureFormat.RGBA32, false);
             Rect screenR = GUIUtility.GUIToScreenRect(fieldRect);
             TutorialPopUp window = CreateInstance<TutorialPopUp>();
             window.position = new Rect(screenR.x + 50, screenR.y + 10, 250, 100);
@@ -117,7 +120,8 @@ namespace BriraDor.Unity.Elements.Editor.Tutorials
 
         public static void Init()
         {
-            backgroundTexture = new Texture2D(1, 1, TextureFormat.RGBA32, false);
+            if (backgroundTexture == null)
+                backgroundTexture = new Texture2D(1, 1, TextureFormat.RGBA32, false);
             // GetWindow reuses an open popup, so repeated steps move one window rather than
             // stacking new ones.
             TutorialPopUp window = (TutorialPopUp)GetWindow<TutorialPopUp>();
