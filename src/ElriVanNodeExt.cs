@@ -75,7 +75,7 @@ namespace BriraDor.Unity.Elements.Editor
             catch (Exception e)
             {
                 UnityEngine.Debug.Log(e.Message);
-                throw new Exception(e.Message, e.InnerException);
+                throw new Exception(e.Message, e);
             }
         }
 
@@ -94,7 +94,7 @@ namespace BriraDor.Unity.Elements.Editor
             catch (Exception e)
             {
                 UnityEngine.Debug.Log(e.Message);
-                throw new Exception(e.Message, e.InnerException);
+                throw new Exception(e.Message, e);
             }
         }
 
@@ -110,7 +110,7 @@ namespace BriraDor.Unity.Elements.Editor
             catch (Exception e)
             {
                 UnityEngine.Debug.Log(e.Message);
-                throw new Exception(e.Message, e.InnerException);
+                throw new Exception(e.Message, e);
             }
         }
 
@@ -123,7 +123,7 @@ namespace BriraDor.Unity.Elements.Editor
             catch (Exception e)
             {
                 UnityEngine.Debug.Log(e.Message);
-                throw new Exception(e.Message, e.InnerException);
+                throw new Exception(e.Message, e);
             }
         }
 
@@ -136,7 +136,7 @@ namespace BriraDor.Unity.Elements.Editor
             catch (Exception e)
             {
                 UnityEngine.Debug.Log(e.Message);
-                throw new Exception(e.Message, e.InnerException);
+                throw new Exception(e.Message, e);
             }
         }
 
@@ -149,7 +149,7 @@ namespace BriraDor.Unity.Elements.Editor
             catch (Exception e)
             {
                 UnityEngine.Debug.Log(e.Message);
-                throw new Exception(e.Message, e.InnerException);
+                throw new Exception(e.Message, e);
             }
         }
     }

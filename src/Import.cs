@@ -302,15 +302,18 @@ namespace BriraDor.Unity.Elements.Editor
             }
             if (File.Exists(extractedScenePath))
             {
-                // A new handler is added on every import and never removed; each one deletes the
-                // package only if it still exists, so older handlers firing again do no harm.
-                AssetDatabase.importPackageCompleted += (string name) =>
+                // The handler removes itself once it has run, so handlers do not pile up over
+                // imports; it deletes the package only if it still exists.
+                AssetDatabase.ImportPackageCallback onImported = null;
+                onImported = (string name) =>
                 {
+                    AssetDatabase.importPackageCompleted -= onImported;
                     if (File.Exists(extractedScenePath))
                     {
                         File.Delete(extractedScenePath);
                     }
                 };
+                AssetDatabase.importPackageCompleted += onImported;
                 // Passing true shows Unity's interactive import dialog, so the import waits on the
                 // user after this method has returned.
                 AssetDatabase.ImportPackage(extractedScenePath, true);

@@ -135,7 +135,20 @@ namespace BriraDor.Unity.Elements.Editor
                 Login().ConfigureAwait(true);
         }
 
-        async Task<bool> UserLogin(string email, string password) => await CurrentUser.Auth.LoginAsync(email, password);
+        // A login that throws (no auth object, a failed request) counts as failed, so Login shows
+        // the error and logs out even where its task is not awaited.
+        async Task<bool> UserLogin(string email, string password)
+        {
+            try
+            {
+                return await CurrentUser.Auth.LoginAsync(email, password);
+            }
+            catch (System.Exception e)
+            {
+                Debug.LogException(e);
+                return false;
+            }
+        }
 
         void UserLogout()
         {
