@@ -67,7 +67,9 @@ namespace BriraDor.Tests
         {
             var name = Unique("Valve");
             var guid = NewCourse(name);
-            NewCourse(Unique("Other"));
+            var other = Unique("Other");
+            NewCourse(other);
+            NewCourse(other);
 
             var output = LoadCourse(name);
             Assert.Contains("[Dialog] Success: Your course has been loaded", output);
@@ -150,6 +152,12 @@ namespace BriraDor.Tests
             Directory.Delete(CoursePath(guid), true);
 
             var output = Run("menu BriraDor/Course/Utilities/Duplicate Current Course", "frame");
+            Assert.Contains("[Dialog] Failed: Please load a valid course before attempting to duplicate.", output);
+            Assert.Equal(string.Empty, Window(output, "Duplicate Course"));
+
+            // As in a project where no course was ever made: no course GUID stored.
+            PlayerPrefs.SetString("CourseGUID", "");
+            output = Run("menu BriraDor/Course/Utilities/Duplicate Current Course", "frame");
             Assert.Contains("[Dialog] Failed: Please load a valid course before attempting to duplicate.", output);
             Assert.Equal(string.Empty, Window(output, "Duplicate Course"));
         }
