@@ -52,8 +52,8 @@ namespace BriraDor.Unity.Elements.Editor
                 SceneIsOpening(scene.path, OpenSceneMode.Single);
                 var activeScene = SceneManager.GetSceneByPath(scene.path);
 
-                // A scene that is not loaded yet is left to sceneOpened, which runs when it loads;
-                // waiting for it here would block the main thread that loads it.
+                // A scene that is not loaded yet is not prepared here: waiting for it would block
+                // the main thread that loads it.
                 if (!activeScene.isLoaded) { return; }
 
                 // Additive is passed only to match the callback's signature; the handler ignores
