@@ -25,20 +25,20 @@ namespace BriraDor.Unity.Elements.Editor
         [SerializeField, HideInInspector] private List<BuildTarget> _builtTargets = new List<BuildTarget>();
         
         // Windows
-        [SerializeField, BoxGroup("Platforms"), HorizontalGroup("Platforms/Builds"), HorizontalGroup("Platforms/Builds/Windows"), ColorIf("@WinBuilt"), HideLabel, DisableIf("@_building || _locked"), PropertySpace(SpaceAfter=15)] public bool BuildForWindows = true;
-        [SerializeField, HorizontalGroup("Platforms/Builds/Windows"), DisplayAsString, HideLabel, DisableIf("@_building || _locked"), PropertySpace(SpaceAfter=15)] public string WindowsTitle = "Windows";
+        [SerializeField, BoxGroup(PublishConst.kPlatformBox), HorizontalGroup(PublishConst.kPlatformBuildGroup), HorizontalGroup(PublishConst.kWindowsBuildGroup), ColorIf("@WinBuilt"), HideLabel, DisableIf("@_building || _locked"), PropertySpace(SpaceAfter=15)] public bool BuildForWindows = true;
+        [SerializeField, HorizontalGroup(PublishConst.kWindowsBuildGroup), DisplayAsString, HideLabel, DisableIf("@_building || _locked"), PropertySpace(SpaceAfter=15)] public string WindowsTitle = "Windows";
         
         // Mac
-        [SerializeField, HorizontalGroup("Platforms/Builds/Mac"), ColorIf("@MacBuilt"), HideLabel, DisableIf("@_building || _locked"), PropertySpace(SpaceAfter=15)] public bool BuildForMac = true;
-        [SerializeField, HorizontalGroup("Platforms/Builds/Mac"), DisplayAsString, HideLabel, DisableIf("@_building || _locked"), PropertySpace(SpaceAfter=15)] public string MacTitle = "Mac";
+        [SerializeField, HorizontalGroup(PublishConst.kMacBuildGroup), ColorIf("@MacBuilt"), HideLabel, DisableIf("@_building || _locked"), PropertySpace(SpaceAfter=15)] public bool BuildForMac = true;
+        [SerializeField, HorizontalGroup(PublishConst.kMacBuildGroup), DisplayAsString, HideLabel, DisableIf("@_building || _locked"), PropertySpace(SpaceAfter=15)] public string MacTitle = "Mac";
         
         // IOS
-        [SerializeField, HorizontalGroup("Platforms/Builds/IOS"), ColorIf("@IOSBuilt"), HideLabel, DisableIf("@_building || _locked"), PropertySpace(SpaceAfter=15)] public bool BuildForIOS = true;
-        [SerializeField, HorizontalGroup("Platforms/Builds/IOS"), DisplayAsString, HideLabel, DisableIf("@_building || _locked"), PropertySpace(SpaceAfter=15)] public string IOSTitle = "IOS";
+        [SerializeField, HorizontalGroup(PublishConst.kIOSBuildGroup), ColorIf("@IOSBuilt"), HideLabel, DisableIf("@_building || _locked"), PropertySpace(SpaceAfter=15)] public bool BuildForIOS = true;
+        [SerializeField, HorizontalGroup(PublishConst.kIOSBuildGroup), DisplayAsString, HideLabel, DisableIf("@_building || _locked"), PropertySpace(SpaceAfter=15)] public string IOSTitle = "IOS";
         
         // Android
-        [SerializeField, HorizontalGroup("Platforms/Builds/Android"), ColorIf("@AndroidBuilt"), HideLabel, DisableIf("@_building || _locked"), PropertySpace(SpaceAfter=15)] public bool BuildForAndroid = true;
-        [SerializeField, HorizontalGroup("Platforms/Builds/Android"), DisplayAsString, HideLabel, DisableIf("@_building || _locked"), PropertySpace(SpaceAfter=15)] public string AndroidTitle = "Android";
+        [SerializeField, HorizontalGroup(PublishConst.kAndroidBuildGroup), ColorIf("@AndroidBuilt"), HideLabel, DisableIf("@_building || _locked"), PropertySpace(SpaceAfter=15)] public bool BuildForAndroid = true;
+        [SerializeField, HorizontalGroup(PublishConst.kAndroidBuildGroup), DisplayAsString, HideLabel, DisableIf("@_building || _locked"), PropertySpace(SpaceAfter=15)] public string AndroidTitle = "Android";
 
         [SerializeField, HideInInspector] private int WinBuilt;
         [SerializeField, HideInInspector] private int MacBuilt;

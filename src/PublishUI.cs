@@ -30,30 +30,30 @@ namespace BriraDor.Unity.Elements.Editor
         private ConfigPaths _configPaths;
 
         [ShowInInspector,DisplayAsString,HideLabel,PropertySpace(SpaceBefore = 0, SpaceAfter = 5),HideIf("@_courseNode != null")]
-        private static string CourseSelectionText = "Please select a course local to your system. If prompted, select which category you'd like to assign the course to.";
+        private static string CourseSelectionText = PublishConst.kFirstStepMessage;
 
-        [SerializeField, ShowInInspector, BoxGroup("Publishing", false), PropertyOrder(1), PropertySpace(SpaceBefore = 5)]
+        [SerializeField, ShowInInspector, BoxGroup(PublishConst.kFirstBoxGroup, false), PropertyOrder(1), PropertySpace(SpaceBefore = 5)]
         public SelectLocalCourselist SelectLocalCourse = new SelectLocalCourselist();
 
-        [ShowInInspector, BoxGroup("Publishing"), DisableIf("@_courseNode == null"), PropertyOrder(2), PropertySpace(SpaceBefore = 0, SpaceAfter = 5)]
+        [ShowInInspector, BoxGroup(PublishConst.kFirstBoxGroup), DisableIf("@_courseNode == null"), PropertyOrder(2), PropertySpace(SpaceBefore = 0, SpaceAfter = 5)]
         public SelectRemoteCategoryList SelectRemoteCategory = new SelectRemoteCategoryList();
 
-        [InlineEditor(InlineEditorModes.GUIOnly,ObjectFieldMode = InlineEditorObjectFieldModes.Hidden, Expanded = true), ShowInInspector, BoxGroup("Publishing"), PropertyOrder(5), HideIf("@Build == null")]
+        [InlineEditor(InlineEditorModes.GUIOnly,ObjectFieldMode = InlineEditorObjectFieldModes.Hidden, Expanded = true), ShowInInspector, BoxGroup(PublishConst.kFirstBoxGroup), PropertyOrder(5), HideIf("@Build == null")]
         public Build Build;
 
-        [InlineEditor(InlineEditorModes.GUIOnly,ObjectFieldMode = InlineEditorObjectFieldModes.Hidden, Expanded = true), ShowInInspector, BoxGroup("Publishing"), PropertyOrder(6), HideIf("@Publish == null")]
+        [InlineEditor(InlineEditorModes.GUIOnly,ObjectFieldMode = InlineEditorObjectFieldModes.Hidden, Expanded = true), ShowInInspector, BoxGroup(PublishConst.kFirstBoxGroup), PropertyOrder(6), HideIf("@Publish == null")]
         public Publish Publish;
 
-        [InlineEditor(InlineEditorModes.GUIOnly,ObjectFieldMode = InlineEditorObjectFieldModes.Hidden, Expanded = true), ShowInInspector, BoxGroup("Publishing"), PropertyOrder(7), HideIf("@Export == null")]
+        [InlineEditor(InlineEditorModes.GUIOnly,ObjectFieldMode = InlineEditorObjectFieldModes.Hidden, Expanded = true), ShowInInspector, BoxGroup(PublishConst.kFirstBoxGroup), PropertyOrder(7), HideIf("@Export == null")]
         public Export Export;
 
-        [InlineEditor(InlineEditorModes.GUIOnly, ObjectFieldMode = InlineEditorObjectFieldModes.Hidden, Expanded = true), ShowInInspector, BoxGroup("Publishing"), PropertyOrder(8), HideIf("@HeatmapScene == null")]
+        [InlineEditor(InlineEditorModes.GUIOnly, ObjectFieldMode = InlineEditorObjectFieldModes.Hidden, Expanded = true), ShowInInspector, BoxGroup(PublishConst.kFirstBoxGroup), PropertyOrder(8), HideIf("@HeatmapScene == null")]
         public HeatmapScene HeatmapScene;
 
-        [ShowInInspector, BoxGroup("Publishing"), DisplayAsString, HideLabel, PropertyOrder(3), ShowIf("@_courseNode != null && _heatmapEnabled == true && !HeatmapScene._stepsSyncd"),PropertySpace(SpaceBefore = 5, SpaceAfter = 5)]
-        private static string HeatmapTitle = "Please select any steps you would like Heatmap collections enabled for.";
+        [ShowInInspector, BoxGroup(PublishConst.kFirstBoxGroup), DisplayAsString, HideLabel, PropertyOrder(3), ShowIf("@_courseNode != null && _heatmapEnabled == true && !HeatmapScene._stepsSyncd"),PropertySpace(SpaceBefore = 5, SpaceAfter = 5)]
+        private static string HeatmapTitle = PublishConst.kHeatmapInfo;
 
-        [ShowInInspector, BoxGroup("Publishing"), PropertyOrder(4), ShowIf("@Steps != null && Steps.Count > 0 && _courseNode != null && _heatmapEnabled == true"),
+        [ShowInInspector, BoxGroup(PublishConst.kFirstBoxGroup), PropertyOrder(4), ShowIf("@Steps != null && Steps.Count > 0 && _courseNode != null && _heatmapEnabled == true"),
          ListDrawerSettings(HideAddButton = true, HideRemoveButton = true, DraggableItems = false, IsReadOnly = true, ShowIndexLabels = true, ListElementLabelName = "stepName"), 
          HideReferenceObjectPicker, DisableIf("@HeatmapScene != null && HeatmapScene._stepsSyncd"), LabelText("Heatmap")]
         public List<HeatmapStepData> Steps = new List<HeatmapStepData>();
@@ -75,7 +75,7 @@ namespace BriraDor.Unity.Elements.Editor
 
         private bool _heatmapEnabled => HeatmapEnabled();
 
-        [DisableIf("@_isWorking == true"), HideIf("@_courseNode == null"), ShowInInspector, HorizontalGroup("Actions"), Button("Publish", ButtonSizes.Large, DrawResult = false), GUIColor(0, 1, 0), PropertyOrder(9), PropertySpace(10, 10)]
+        [DisableIf("@_isWorking == true"), HideIf("@_courseNode == null"), ShowInInspector, HorizontalGroup(PublishConst.kPublishSettingsGroup), Button("Publish", ButtonSizes.Large, DrawResult = false), GUIColor(0, 1, 0), PropertyOrder(9), PropertySpace(10, 10)]
         public async void StartPublish()
         {
             // A course with no remote parent is created under the chosen category first; if no
@@ -115,7 +115,7 @@ namespace BriraDor.Unity.Elements.Editor
             if (EditorUtility.DisplayDialog("Finished", "Course " + _courseNode.Name + " has finished publishing.", "Close")) Reset();
         }
 
-        [DisableIf("@_isWorking == true"), HideIf("@_courseNode == null"), ShowInInspector, HorizontalGroup("Actions"), Button("Reset", ButtonSizes.Large, DrawResult = false), GUIColor(1, 0, 0), PropertyOrder(10), PropertySpace(10, 10)]
+        [DisableIf("@_isWorking == true"), HideIf("@_courseNode == null"), ShowInInspector, HorizontalGroup(PublishConst.kPublishSettingsGroup), Button("Reset", ButtonSizes.Large, DrawResult = false), GUIColor(1, 0, 0), PropertyOrder(10), PropertySpace(10, 10)]
         public void Reset()
         {
             // The path is computed before the fields are cleared, because each cleanup callback

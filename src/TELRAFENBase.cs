@@ -40,7 +40,7 @@ namespace BriraDor.Unity.Elements.Editor
         private Color SelectedColor = Color.green;
 
         [PropertyOrder(0)]
-        [ResponsiveButtonGroup("Header Menu"), Button("User", ButtonHeight = 30), ButtonColorIf("@AuthSelected", "@SelectedColor")]
+        [ResponsiveButtonGroup("Header Menu"), Button("User", ButtonHeight = BaseConst.kButtonHeight), ButtonColorIf("@AuthSelected", "@SelectedColor")]
         protected void AuthButton()
         {
             // Every page switch clears all flags first, so only one page is selected at a time.
@@ -49,7 +49,7 @@ namespace BriraDor.Unity.Elements.Editor
         }
 
         [PropertyOrder(0)]
-        [ResponsiveButtonGroup("Header Menu"), Button("Import", ButtonHeight = 30), HideIf("IsOffline", true), ButtonColorIf("@ImportSelected", "@SelectedColor")]
+        [ResponsiveButtonGroup("Header Menu"), Button("Import", ButtonHeight = BaseConst.kButtonHeight), HideIf("IsOffline", true), ButtonColorIf("@ImportSelected", "@SelectedColor")]
         protected void ImportButton()
         {
             ResetButtonState();
@@ -57,7 +57,7 @@ namespace BriraDor.Unity.Elements.Editor
         }
 
         [PropertyOrder(0)]
-        [ResponsiveButtonGroup("Header Menu"), Button("Publish", ButtonHeight = 30), HideIf("IsOffline", true), ButtonColorIf("@PublishSelected", "@SelectedColor")]
+        [ResponsiveButtonGroup("Header Menu"), Button("Publish", ButtonHeight = BaseConst.kButtonHeight), HideIf("IsOffline", true), ButtonColorIf("@PublishSelected", "@SelectedColor")]
         protected void PublishButton()
         {
             ResetButtonState();
@@ -65,7 +65,7 @@ namespace BriraDor.Unity.Elements.Editor
         }
 
         [PropertyOrder(0)]
-        [ResponsiveButtonGroup("Header Menu"), Button("Settings", ButtonHeight = 30), HideIf("IsOffline", true), ButtonColorIf("@SettingsSelected", "@SelectedColor")]
+        [ResponsiveButtonGroup("Header Menu"), Button("Settings", ButtonHeight = BaseConst.kButtonHeight), HideIf("IsOffline", true), ButtonColorIf("@SettingsSelected", "@SelectedColor")]
         protected void SettingsButton()
         {
             ResetButtonState();
@@ -73,7 +73,7 @@ namespace BriraDor.Unity.Elements.Editor
         }
 
         [PropertyOrder(0)]
-        [ResponsiveButtonGroup("Header Menu"), Button("Categories", ButtonHeight = 30), HideIf("IsOffline", true), ButtonColorIf("@CategoriesSelected", "@SelectedColor")]
+        [ResponsiveButtonGroup("Header Menu"), Button("Categories", ButtonHeight = BaseConst.kButtonHeight), HideIf("IsOffline", true), ButtonColorIf("@CategoriesSelected", "@SelectedColor")]
         protected void CategoriesButton()
         {
             ResetButtonState();

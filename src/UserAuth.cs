@@ -18,7 +18,7 @@ namespace BriraDor.Unity.Elements.Editor
         /// </summary>
         [ShowInInspector]
         [HideIf("IsAuthenticated")]
-        [BoxGroup("User Login")]
+        [BoxGroup(UserAuthConst.kFirstBoxGroup)]
         [LabelText("E-Mail")]
         [LabelWidth(100)]
         [PropertySpace(SpaceBefore = 10)]
@@ -27,7 +27,7 @@ namespace BriraDor.Unity.Elements.Editor
         [ShowInInspector]
         [HideIf("IsAuthenticated")]
         [Password("UserPassword")]
-        [BoxGroup("User Login")]
+        [BoxGroup(UserAuthConst.kFirstBoxGroup)]
         [LabelWidth(100)]
         [LabelText("Password")]
         [PropertySpace(SpaceBefore = 0, SpaceAfter = 10)]
@@ -36,7 +36,7 @@ namespace BriraDor.Unity.Elements.Editor
         [ShowInInspector]
         [ShowIf("IsAuthenticated")]
         [DisplayAsString]
-        [BoxGroup("User Login", showLabel: false)]
+        [BoxGroup(UserAuthConst.kFirstBoxGroup, showLabel: false)]
         public string Email
         {
             get
@@ -52,7 +52,7 @@ namespace BriraDor.Unity.Elements.Editor
         [ShowInInspector]
         [ShowIf("IsAuthenticated")]
         [DisplayAsString]
-        [BoxGroup("User Login")]
+        [BoxGroup(UserAuthConst.kFirstBoxGroup)]
         public string FirstName
         {
             get
@@ -66,7 +66,7 @@ namespace BriraDor.Unity.Elements.Editor
         [ShowInInspector]
         [ShowIf("IsAuthenticated")]
         [DisplayAsString]
-        [BoxGroup("User Login")]
+        [BoxGroup(UserAuthConst.kFirstBoxGroup)]
         public string LastName
         {
             get
@@ -111,12 +111,12 @@ namespace BriraDor.Unity.Elements.Editor
         bool HasMultipleAccounts => Runtime.Core.Auth.JwtFile.JwtClaims.MultipleAccounts;
 
         [ShowInInspector]
-        [BoxGroup("User Login")]
+        [BoxGroup(UserAuthConst.kFirstBoxGroup)]
         [HideLabel]
         [DisplayAsString]
         [GUIColor(1,1,1)]
         [HideIf("IsAuthenticated")]
-        public string Instructions = "Please use your BriraDor E-Mail & Password";
+        public string Instructions = UserAuthConst.kInstructionText;
 
         /// <summary>
         /// Runs every inspector repaint so pressing Return in either field submits the login
