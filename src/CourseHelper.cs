@@ -20,13 +20,13 @@ namespace BriraDor.Unity.Elements.Editor
 		/// All course state is kept in PlayerPrefs, so it lasts across editor sessions and domain
 		/// reloads.
 		/// </summary>
-		public static string Name() { return PlayerPrefs.GetString("CourseName"); }
-		public static void SetName(string name) { PlayerPrefs.SetString("CourseName", name); }
+		public static string Name() { return PlayerPrefs.GetString(PlayerPrefKeys.COURSE_NAME); }
+		public static void SetName(string name) { PlayerPrefs.SetString(PlayerPrefKeys.COURSE_NAME, name); }
 
-		public static string CourseGUID() { return PlayerPrefs.GetString("CourseGUID"); }
-		public static void SetCourseGUID(string guid) { PlayerPrefs.SetString("CourseGUID", guid); }
+		public static string CourseGUID() { return PlayerPrefs.GetString(PlayerPrefKeys.COURSE_GUID); }
+		public static void SetCourseGUID(string guid) { PlayerPrefs.SetString(PlayerPrefKeys.COURSE_GUID, guid); }
 
-		public static string OrganizationID() { return PlayerPrefs.GetString("OrganizationID"); }
+		public static string OrganizationID() { return PlayerPrefs.GetString(PlayerPrefKeys.COURSE_ORGANIZATION_ID); }
 		public static void SetCourseOrganizationID()
 		{
 			var node = CourseHelper.GetLoadedNode();
@@ -36,10 +36,10 @@ namespace BriraDor.Unity.Elements.Editor
 				// taken only if that text is empty.
 				if (!string.IsNullOrEmpty(node.OrganizationId.ToString()))
 				{
-					PlayerPrefs.SetString("OrganizationID", node.OrganizationId.ToString());
+					PlayerPrefs.SetString(PlayerPrefKeys.COURSE_ORGANIZATION_ID, node.OrganizationId.ToString());
 				} else
 				{
-					PlayerPrefs.SetString("OrganizationID", null);
+					PlayerPrefs.SetString(PlayerPrefKeys.COURSE_ORGANIZATION_ID, null);
 				}
 			}
 		}
@@ -61,27 +61,27 @@ namespace BriraDor.Unity.Elements.Editor
 			return BaseEditorVersion();
 		}
 
-		public static void SetCourseEditorVersion(string version) { PlayerPrefs.SetString("EditorVersion", version); }
+		public static void SetCourseEditorVersion(string version) { PlayerPrefs.SetString(PlayerPrefKeys.COURSE_EDITOR_VERSION, version); }
 
-		public static bool IsCourseLoaded() { return PlayerPrefs.GetInt("CourseLoaded") == 1; }
-		public static void SetCourseLoaded() { PlayerPrefs.SetInt("CourseLoaded", 1); }
-		public static void SetCourseUnloaded() { PlayerPrefs.SetInt("CourseLoaded", 0); }
+		public static bool IsCourseLoaded() { return PlayerPrefs.GetInt(PlayerPrefKeys.COURSE_LOADED) == 1; }
+		public static void SetCourseLoaded() { PlayerPrefs.SetInt(PlayerPrefKeys.COURSE_LOADED, 1); }
+		public static void SetCourseUnloaded() { PlayerPrefs.SetInt(PlayerPrefKeys.COURSE_LOADED, 0); }
 
-		public static bool IsCourseBuilding() { return PlayerPrefs.GetInt("CourseBuilding") == 1; }
-		public static void SetCourseIsBuilding() { PlayerPrefs.SetInt("CourseBuilding", 1); }
-		public static void SetCourseNotBuilding() { PlayerPrefs.SetInt("CourseBuilding", 0); }
+		public static bool IsCourseBuilding() { return PlayerPrefs.GetInt(PlayerPrefKeys.COURSE_IS_BUILDING) == 1; }
+		public static void SetCourseIsBuilding() { PlayerPrefs.SetInt(PlayerPrefKeys.COURSE_IS_BUILDING, 1); }
+		public static void SetCourseNotBuilding() { PlayerPrefs.SetInt(PlayerPrefKeys.COURSE_IS_BUILDING, 0); }
 
-		public static bool IsLoadDialogueSuppressed() { return PlayerPrefs.GetInt("SupressLoadDialogue") == 1; }
-		public static void SetLoadDialogueUnsuppressed() { PlayerPrefs.SetInt("SupressLoadDialogue", 0); }
-		public static void SetLoadDialogueSuppressed() { PlayerPrefs.SetInt("SupressLoadDialogue", 1); }
+		public static bool IsLoadDialogueSuppressed() { return PlayerPrefs.GetInt(PlayerPrefKeys.COURSE_SUPRESS_LOAD_DIALOGUE) == 1; }
+		public static void SetLoadDialogueUnsuppressed() { PlayerPrefs.SetInt(PlayerPrefKeys.COURSE_SUPRESS_LOAD_DIALOGUE, 0); }
+		public static void SetLoadDialogueSuppressed() { PlayerPrefs.SetInt(PlayerPrefKeys.COURSE_SUPRESS_LOAD_DIALOGUE, 1); }
 
-		public static bool IsSaveDialogueSuppressed() { return PlayerPrefs.GetInt("SupressSaveDialogue") == 1; }
-		public static void SetSaveDialogueUnsuppressed() { PlayerPrefs.SetInt("SupressSaveDialogue", 0); }
-		public static void SetSaveDialogueSuppressed() { PlayerPrefs.SetInt("SupressSaveDialogue", 1); }
+		public static bool IsSaveDialogueSuppressed() { return PlayerPrefs.GetInt(PlayerPrefKeys.COURSE_SUPRESS_SAVE_DIALOGUE) == 1; }
+		public static void SetSaveDialogueUnsuppressed() { PlayerPrefs.SetInt(PlayerPrefKeys.COURSE_SUPRESS_SAVE_DIALOGUE, 0); }
+		public static void SetSaveDialogueSuppressed() { PlayerPrefs.SetInt(PlayerPrefKeys.COURSE_SUPRESS_SAVE_DIALOGUE, 1); }
 
-		public static bool IsCourseDuplicating() { return PlayerPrefs.GetInt("CourseDuplication") == 1; }
-		public static void SetCourseIsDuplicating() { PlayerPrefs.SetInt("CourseDuplication", 1); }
-		public static void SetCourseNotDuplicating() { PlayerPrefs.SetInt("CourseDuplication", 0); }
+		public static bool IsCourseDuplicating() { return PlayerPrefs.GetInt(PlayerPrefKeys.COURSE_IS_DUPLICATING) == 1; }
+		public static void SetCourseIsDuplicating() { PlayerPrefs.SetInt(PlayerPrefKeys.COURSE_IS_DUPLICATING, 1); }
+		public static void SetCourseNotDuplicating() { PlayerPrefs.SetInt(PlayerPrefKeys.COURSE_IS_DUPLICATING, 0); }
 
 		public static bool LoadCourseData(string courseGUID)
 		{
@@ -246,7 +246,7 @@ namespace BriraDor.Unity.Elements.Editor
 			CourseHelper.SetCourseGUID(null);
 			CourseHelper.SetCourseNotBuilding();
 			CourseHelper.SetCourseNotDuplicating();
-			PlayerPrefs.SetString("OrganizationID", null);
+			PlayerPrefs.SetString(PlayerPrefKeys.COURSE_ORGANIZATION_ID, null);
 		}
 
 		public static void CloseElriVanWindows()

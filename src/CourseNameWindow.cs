@@ -64,11 +64,11 @@ namespace BriraDor.Unity.Elements.Editor
             {
                 EditorUtility.DisplayDialog("Unable to save Course", "Please specify a valid course name.", "Close");
                 // Clearing the stored name makes the next New_Course call ask for a name again.
-                PlayerPrefs.SetString("CourseName", null);
+                PlayerPrefs.SetString(PlayerPrefKeys.COURSE_NAME, null);
             }
             else
             {
-                PlayerPrefs.SetString("CourseName", courseName);
+                PlayerPrefs.SetString(PlayerPrefKeys.COURSE_NAME, courseName);
                 // Must be set before New_Course, which otherwise reopens this window instead of
                 // creating the course.
                 NewCourse.hasTriggered = true;

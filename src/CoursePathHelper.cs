@@ -164,7 +164,7 @@ namespace BriraDor.Unity.Elements.Editor
 			{
 				// If no course GUID is stored, [GUID] is replaced with an empty string, so the
 				// path points at the Courses folder itself.
-				return path.Replace("[GUID]", PlayerPrefs.GetString("CourseGUID"));
+				return path.Replace("[GUID]", PlayerPrefs.GetString(PlayerPrefKeys.COURSE_GUID));
 			}
 			else
 			{

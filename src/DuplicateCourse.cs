@@ -82,11 +82,11 @@ namespace BriraDor.Unity.Elements.Editor
 			{
 				EditorUtility.DisplayDialog("Unable to save Course", "Please specify a valid course name.", "Close");
 				// An invalid name also clears the stored course name.
-				PlayerPrefs.SetString("CourseName", null);
+				PlayerPrefs.SetString(PlayerPrefKeys.COURSE_NAME, null);
 				return;
 			}
 
-			PlayerPrefs.SetString("CourseName", courseName);
+			PlayerPrefs.SetString(PlayerPrefKeys.COURSE_NAME, courseName);
 
 			// Duplication is handed off to NewDuplicateCourse; this window only collects and
 			// stores the new name.

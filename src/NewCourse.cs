@@ -23,7 +23,7 @@ namespace BriraDor.Unity.Elements.Editor
 
         public static void New_Course()
         {
-            string savedCaseName = PlayerPrefs.GetString("CourseName");
+            string savedCaseName = PlayerPrefs.GetString(PlayerPrefKeys.COURSE_NAME);
             
             // Without a stored name or a confirmed name from the window, the name is asked for
             // first.
@@ -52,7 +52,7 @@ namespace BriraDor.Unity.Elements.Editor
             }
             else
             {
-                PlayerPrefs.SetString("CourseName", null);
+                PlayerPrefs.SetString(PlayerPrefKeys.COURSE_NAME, null);
                 CourseNameWindow.Init();
                 
                 return;
@@ -63,7 +63,7 @@ namespace BriraDor.Unity.Elements.Editor
             Guid caseGuid = Guid.NewGuid();
             
             //create directories 
-            CreateCourseDirectories("Assets/Resources/Courses/[GUID]".Replace("[GUID]", caseGuid.ToString()));
+            CreateCourseDirectories(CoursePathHelper.COURSE_PATH.Replace("[GUID]", caseGuid.ToString()));
             
             // Create new scene
             CreateNewCourseScene(caseGuid.ToString());
@@ -92,7 +92,7 @@ namespace BriraDor.Unity.Elements.Editor
             };
 
             // Save case properties to the course folder
-            string coursePath = "Assets/Resources/Courses/[GUID]".Replace("[GUID]", caseGuid.ToString());
+            string coursePath = CoursePathHelper.COURSE_PATH.Replace("[GUID]", caseGuid.ToString());
 
             // Blocks until the node file is written so it exists before the scene is saved.
             Task.Run(() => WriteLocalNode(courseNode, coursePath)).GetAwaiter().GetResult();

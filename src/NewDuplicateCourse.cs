@@ -24,7 +24,7 @@ namespace BriraDor.Unity.Elements.Editor
         public static void New_Course()
         {
             
-            string courseName = PlayerPrefs.GetString("CourseName");
+            string courseName = PlayerPrefs.GetString(PlayerPrefKeys.COURSE_NAME);
             //Check whether the course has a name
             if (string.IsNullOrEmpty(courseName) && !hasTriggered)
             {
@@ -43,7 +43,7 @@ namespace BriraDor.Unity.Elements.Editor
             if (!triggered)
             {
                 // Clears the stored name so the next New_Course call asks for a name again.
-                PlayerPrefs.SetString("CourseName", null);
+                PlayerPrefs.SetString(PlayerPrefKeys.COURSE_NAME, null);
                 DuplicateCourse.Init();
                 return;
             }
@@ -52,7 +52,7 @@ namespace BriraDor.Unity.Elements.Editor
             Stopwatch stopwatch = Stopwatch.StartNew();
             Guid guid = Guid.NewGuid();
             // Each course gets a new GUID folder under Resources, so course paths never collide.
-            var CoursePath = "Assets/Resources/Courses/[GUID]".Replace("[GUID]", guid.ToString());
+            var CoursePath = CoursePathHelper.COURSE_PATH.Replace("[GUID]", guid.ToString());
             CourseHelper.CreateCourseDirectories(CoursePath);
             CourseHelper.SetCourseGUID(guid.ToString());
             CourseHelper.SetCourseEditorVersion(CourseHelper.LatestEditorVersion());
@@ -69,7 +69,7 @@ namespace BriraDor.Unity.Elements.Editor
                     EditorVersion = CourseHelper.LatestEditorVersion(),
                 },
             };
-            var courseDirectoryPath = "Assets/Resources/Courses/[GUID]".Replace("[GUID]", guid.ToString());
+            var courseDirectoryPath = CoursePathHelper.COURSE_PATH.Replace("[GUID]", guid.ToString());
             
             // Blocks the editor thread until the node file is written, so the scene step below
             // finds it already on disk.

@@ -138,9 +138,9 @@ namespace BriraDor.Unity.Elements.Editor
 
             AddPreviewCameraIfMissing(scene);
 
-            string value = PlayerPrefs.GetString("CourseGUID");
+            string value = PlayerPrefs.GetString(PlayerPrefKeys.COURSE_GUID);
             string relativeDirectory = "Courses/" + value + "/Prefabs/Overview";
-            string editor_editor_editor_version = PlayerPrefs.GetString("EditorVersion");
+            string editor_editor_editor_version = PlayerPrefs.GetString(PlayerPrefKeys.COURSE_EDITOR_VERSION);
 
             // Only editor version "1.0.0" gets the Overview prefab added, once: a scene that has it
             // saves clean.
