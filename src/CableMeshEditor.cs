@@ -33,7 +33,7 @@ namespace BriraDor.Unity.Elements.Editor
         {
             cable = (CableMesh)target;
 
-            ((Component)cable).GetComponent<MeshFilter>().sharedMesh = null;
+            cable.GetComponent<MeshFilter>().sharedMesh = null;
             cable.tubeMesh = null;
             UpdateTransformPoints();
             cable.RecreateMesh();
@@ -52,9 +52,9 @@ namespace BriraDor.Unity.Elements.Editor
 
             polygonCount = TubeMath.getTriangleIndexCount(cable.points.Count, cable.stacks, cable.slices, false);
 
-            pos = ((Component)cable).transform.position;
-            rot = ((Component)cable).transform.rotation;
-            scale = ((Component)cable).transform.localScale;
+            pos = cable.transform.position;
+            rot = cable.transform.rotation;
+            scale = cable.transform.localScale;
         }
 
         private void CustomOnSceneGUI(SceneView scene)
@@ -63,42 +63,42 @@ namespace BriraDor.Unity.Elements.Editor
 
             // Anchored 30 pixels above the bottom of the scene view camera so the toolbar stays at
             // the lower edge when the view is resized.
-            GUILayout.BeginArea(new Rect(20f, (float)(SceneView.currentDrawingSceneView.camera.pixelHeight - 30), 320f, 220f));
-            EditorGUILayout.BeginHorizontal(Array.Empty<GUILayoutOption>());
+            GUILayout.BeginArea(new Rect(20f, SceneView.currentDrawingSceneView.camera.pixelHeight - 30, 320f, 220f));
+            EditorGUILayout.BeginHorizontal();
             GUI.Box(new Rect(0f, 0f, 360f, 25f), "");
             GUILayout.Space(2f);
-            if (GUILayout.Button("E", Array.Empty<GUILayoutOption>()))
+            if (GUILayout.Button("E"))
             {
                 editing = !editing;
 
                 if (!editing)
                 {
-                    ((Component)cable).transform.position = (cable.points[0] + cable.points[cable.points.Count - 1]) / 2f;
+                    cable.transform.position = (cable.points[0] + cable.points[cable.points.Count - 1]) / 2f;
                     cable.UpdateMesh();
                 }
             }
 
             GUILayout.Space(2f);
-            if (GUILayout.Button("<+", Array.Empty<GUILayoutOption>()) && canAddPoints)
+            if (GUILayout.Button("<+") && canAddPoints)
             {
                 AddPointLeft();
             }
 
             GUILayout.Space(2f);
-            if (GUILayout.Button("+>", Array.Empty<GUILayoutOption>()) && canAddPoints)
+            if (GUILayout.Button("+>") && canAddPoints)
             {
                 AddPointRight();
             }
 
             GUILayout.Space(2f);
             // At least three points are kept; fewer would leave no interior point to select.
-            if (GUILayout.Button("-", Array.Empty<GUILayoutOption>()) && canAddPoints && cable.points.Count > 3)
+            if (GUILayout.Button("-") && canAddPoints && cable.points.Count > 3)
             {
                 RemovePoint();
                 currentHandle = cable.points[0];
             }
 
-            if (GUILayout.Button("R+", Array.Empty<GUILayoutOption>()))
+            if (GUILayout.Button("R+"))
             {
                 // Scales by 10% each click; repeated R+ then R- does not return exactly to the
                 // start (1.1 * 0.9 = 0.99).
@@ -106,14 +106,14 @@ namespace BriraDor.Unity.Elements.Editor
                 cable.UpdateMesh();
             }
 
-            if (GUILayout.Button("R-", Array.Empty<GUILayoutOption>()))
+            if (GUILayout.Button("R-"))
             {
                 cable.radius *= 0.9f;
                 cable.UpdateMesh();
             }
 
             GUILayout.Space(2f);
-            GUILayout.Label("Polygons: " + polygonCount.ToString(), Array.Empty<GUILayoutOption>());
+            GUILayout.Label("Polygons: " + polygonCount);
 
             EditorGUILayout.EndHorizontal();
             GUILayout.EndArea();
@@ -130,21 +130,21 @@ namespace BriraDor.Unity.Elements.Editor
             EditorGUILayout.PropertyField(loopRadius);
             EditorGUILayout.PropertyField(pointsperloop);
 
-            if (GUILayout.Button("Create", Array.Empty<GUILayoutOption>()))
+            if (GUILayout.Button("Create"))
             {
                 cable.InitializeCable();
                 polygonCount = TubeMath.getTriangleIndexCount(cable.points.Count, cable.stacks, cable.slices, false);
 
             }
 
-            if (GUILayout.Button("Create Loop", Array.Empty<GUILayoutOption>()))
+            if (GUILayout.Button("Create Loop"))
             {
                 cable.InitializeLoop();
                 polygonCount = TubeMath.getTriangleIndexCount(cable.points.Count, cable.stacks, cable.slices, false);
 
             }
 
-            if (GUILayout.Button("Higher Quality", Array.Empty<GUILayoutOption>()))
+            if (GUILayout.Button("Higher Quality"))
             {
                 Undo.RecordObject(target, "Quality");
                 cable.stacks++;
@@ -154,7 +154,7 @@ namespace BriraDor.Unity.Elements.Editor
                 currentHandle = cable.points[0];
             }
 
-            if (GUILayout.Button("Lower Quality", Array.Empty<GUILayoutOption>()))
+            if (GUILayout.Button("Lower Quality"))
             {
                 Undo.RecordObject(target, "Quality");
                 // Nothing here stops stacks or slices from dropping to zero or below.
@@ -165,7 +165,7 @@ namespace BriraDor.Unity.Elements.Editor
                 currentHandle = cable.points[0];
             }
 
-            if (GUILayout.Button("Export", Array.Empty<GUILayoutOption>()))
+            if (GUILayout.Button("Export"))
             {
                 ExportObj();
             }
@@ -179,7 +179,7 @@ namespace BriraDor.Unity.Elements.Editor
 
             // The transform was changed outside this editor, for example from the inspector or by
             // undo, so world points are rebuilt before anything is drawn.
-            if (pos != ((Component)cable).transform.position || rot != ((Component)cable).transform.rotation || scale != ((Component)cable).transform.localScale)
+            if (pos != cable.transform.position || rot != cable.transform.rotation || scale != cable.transform.localScale)
             {
                 Undo.RecordObject(cable, "Moving transform");
                 UpdateTransformPoints();
@@ -192,9 +192,9 @@ namespace BriraDor.Unity.Elements.Editor
 
             // Cached after the change check, so the next frame compares against the values handled
             // here.
-            pos = ((Component)cable).transform.position;
-            rot = ((Component)cable).transform.rotation;
-            scale = ((Component)cable).transform.localScale;
+            pos = cable.transform.position;
+            rot = cable.transform.rotation;
+            scale = cable.transform.localScale;
 
             updateMesh = false;
             // Hides Unity's own tool gizmo so it does not compete with the cable handles.
@@ -212,10 +212,10 @@ namespace BriraDor.Unity.Elements.Editor
                 Handles.TransformHandle(ref pos, ref rot, ref scale);
                 if (EditorGUI.EndChangeCheck())
                 {
-                    Undo.RecordObject(((Component)cable).transform, "Moving transform");
-                    ((Component)cable).transform.position = pos;
-                    ((Component)cable).transform.rotation = rot;
-                    ((Component)cable).transform.localScale = scale;
+                    Undo.RecordObject(cable.transform, "Moving transform");
+                    cable.transform.position = pos;
+                    cable.transform.rotation = rot;
+                    cable.transform.localScale = scale;
 
                     Undo.RecordObject(cable, "Moving cable");
                     UpdateTransformPoints();
@@ -232,35 +232,32 @@ namespace BriraDor.Unity.Elements.Editor
 
         private void AddPointLeft()
         {
-            if (!cable.points.Any((Vector3 v) => v.Equals(currentHandle)))
+            if (!cable.points.Any(v => v.Equals(currentHandle)))
             {
                 return;
             }
 
-            int num = cable.points.IndexOf(cable.points.First(delegate (Vector3 v)
-            {
-                return v.Equals(currentHandle);
-            }));
+            int index = cable.points.IndexOf(cable.points.First(v => v.Equals(currentHandle)));
 
             // End points have no neighbour on one side, so no point is inserted next to them.
-            if (num == cable.points.Count - 1 || num == 0)
+            if (index == cable.points.Count - 1 || index == 0)
             {
                 return;
             }
 
             // Screen-space x decides which side is "left" from the current camera view, so the
             // button acts on what the user sees rather than on list order.
-            if (SceneView.currentDrawingSceneView.camera.WorldToScreenPoint(cable.points[num + 1]).x > SceneView.currentDrawingSceneView.camera.WorldToScreenPoint(cable.points[num - 1]).x)
+            if (SceneView.currentDrawingSceneView.camera.WorldToScreenPoint(cable.points[index + 1]).x > SceneView.currentDrawingSceneView.camera.WorldToScreenPoint(cable.points[index - 1]).x)
             {
-                InsertPoint(num - 1);
-                // After inserting at num - 1 the new point lands at index num and the selected
-                // point shifts to num + 1; selection follows the new point.
-                currentHandle = cable.points[num];
+                InsertPoint(index - 1);
+                // After inserting at index - 1 the new point lands at index index and the selected
+                // point shifts to index + 1; selection follows the new point.
+                currentHandle = cable.points[index];
             }
             else
             {
-                InsertPoint(num);
-                currentHandle = cable.points[num + 1];
+                InsertPoint(index);
+                currentHandle = cable.points[index + 1];
             }
 
             cable.CreateMesh();
@@ -268,30 +265,27 @@ namespace BriraDor.Unity.Elements.Editor
 
         private void AddPointRight()
         {
-            if (!cable.points.Any((Vector3 v) => v.Equals(currentHandle)))
+            if (!cable.points.Any(v => v.Equals(currentHandle)))
             {
                 return;
             }
 
-            int num = cable.points.IndexOf(cable.points.First(delegate (Vector3 v)
-            {
-                return v.Equals(currentHandle);
-            }));
+            int index = cable.points.IndexOf(cable.points.First(v => v.Equals(currentHandle)));
 
-            if (num == cable.points.Count - 1 || num == 0)
+            if (index == cable.points.Count - 1 || index == 0)
             {
                 return;
             }
 
-            if (SceneView.currentDrawingSceneView.camera.WorldToScreenPoint(cable.points[num - 1]).x < SceneView.currentDrawingSceneView.camera.WorldToScreenPoint(cable.points[num + 1]).x)
+            if (SceneView.currentDrawingSceneView.camera.WorldToScreenPoint(cable.points[index - 1]).x < SceneView.currentDrawingSceneView.camera.WorldToScreenPoint(cable.points[index + 1]).x)
             {
-                InsertPoint(num);
-                currentHandle = cable.points[num + 1];
+                InsertPoint(index);
+                currentHandle = cable.points[index + 1];
             }
             else
             {
-                InsertPoint(num - 1);
-                currentHandle = cable.points[num];
+                InsertPoint(index - 1);
+                currentHandle = cable.points[index];
             }
 
             cable.CreateMesh();
@@ -299,24 +293,21 @@ namespace BriraDor.Unity.Elements.Editor
 
         private void RemovePoint()
         {
-            if (!cable.points.Any((Vector3 v) => v.Equals(currentHandle)))
+            if (!cable.points.Any(v => v.Equals(currentHandle)))
             {
                 return;
             }
 
             Undo.RecordObject(target, "Modifying points");
 
-            int num = cable.points.IndexOf(cable.points.First(delegate (Vector3 v)
-            {
-                return v.Equals(currentHandle);
-            }));
+            int index = cable.points.IndexOf(cable.points.First(v => v.Equals(currentHandle)));
 
-            cable.points.RemoveAt(num);
-            cable.controlPoints.RemoveAt(num);
+            cable.points.RemoveAt(index);
+            cable.controlPoints.RemoveAt(index);
             // The point after the removed one takes its index. Removing the last point would leave
-            // num out of range, which the caller's canAddPoints check prevents by excluding both
+            // index out of range, which the caller's canAddPoints check prevents by excluding both
             // ends.
-            currentHandle = cable.points[num];
+            currentHandle = cable.points[index];
             cable.CreateMesh();
         }
 
@@ -324,7 +315,7 @@ namespace BriraDor.Unity.Elements.Editor
         {
             // Marks which point is selected; only that point gets position and rotation handles in
             // the later loops.
-            bool[] array = new bool[cable.points.Count];
+            bool[] selected = new bool[cable.points.Count];
             Handles.color = Color.yellow;
 
             for (int i = 0; i < cable.points.Count; i++)
@@ -339,42 +330,39 @@ namespace BriraDor.Unity.Elements.Editor
 
                 if (currentHandle.Equals(cable.points[i]))
                 {
-                    array[i] = true;
+                    selected[i] = true;
                 }
             }
 
             for (int j = 0; j < cable.points.Count; j++)
             {
-                _ = cable.points[j];
-                if (!array[j])
+                if (!selected[j])
                 {
                     continue;
                 }
 
-                Vector3 vector = cable.points[j];
-                HandleUtility.GetHandleSize(vector);
+                Vector3 point = cable.points[j];
                 // Offset of the control point from its point, kept so that moving a point drags
                 // its control point with it.
-                Vector3 vector2 = cable.controlPoints[j] - vector;
+                Vector3 controlOffset = cable.controlPoints[j] - point;
                 EditorGUI.BeginChangeCheck();
-                Vector3 vector3 = Handles.PositionHandle(vector, Quaternion.identity);
+                Vector3 newPoint = Handles.PositionHandle(point, Quaternion.identity);
                 if (EditorGUI.EndChangeCheck())
                 {
                     Undo.RecordObject(target, "Bezier point");
                     updateMesh = true;
-                    cable.points[j] = vector3;
+                    cable.points[j] = newPoint;
                     // Selection is matched by value, so currentHandle must follow the moved point
                     // or the selection would be lost on the next frame.
-                    currentHandle = vector3;
-                    cable.controlPoints[j] = vector3 + vector2;
+                    currentHandle = newPoint;
+                    cable.controlPoints[j] = newPoint + controlOffset;
                 }
             }
 
             Handles.color = Color.blue;
             for (int k = 0; k < cable.controlPoints.Count; k++)
             {
-                _ = cable.controlPoints[k];
-                if (!array[k])
+                if (!selected[k])
                 {
                     continue;
                 }
@@ -383,36 +371,35 @@ namespace BriraDor.Unity.Elements.Editor
                 // it is frozen so LookRotation does not flip as the handle moves.
                 if (restartUpVector)
                 {
-                    upControl = ((Component)cable).transform.rotation * cable.upVectors[k];
+                    upControl = cable.transform.rotation * cable.upVectors[k];
                 }
 
-                Vector3 vector4 = cable.controlPoints[k];
-                HandleUtility.GetHandleSize(vector4);
+                Vector3 controlPoint = cable.controlPoints[k];
                 EditorGUI.BeginChangeCheck();
-                Quaternion quaternion = Handles.RotationHandle(Quaternion.LookRotation(vector4 - cable.points[k], upControl), cable.points[k]);
+                Quaternion rotation = Handles.RotationHandle(Quaternion.LookRotation(controlPoint - cable.points[k], upControl), cable.points[k]);
                 // Distance from the point to the dragged control point, at least 0.01 so the
                 // control point never sits on its point; the rotation handle supplies the
                 // direction and this supplies the length.
-                float num = (Handles.FreeMoveHandle(vector4, Quaternion.identity, 0.2f * HandleUtility.GetHandleSize(vector4), Vector3.one * 0.1f, Handles.CubeHandleCap) - cable.points[k]).magnitude;
-                num = Mathf.Max(num, 0.01f);
-                if (num < 0f)
+                float distance = (Handles.FreeMoveHandle(controlPoint, Quaternion.identity, 0.2f * HandleUtility.GetHandleSize(controlPoint), Vector3.one * 0.1f, Handles.CubeHandleCap) - cable.points[k]).magnitude;
+                distance = Mathf.Max(distance, 0.01f);
+                if (distance < 0f)
                 {
                     return;
                 }
 
-                Vector3 vector5 = quaternion * Vector3.forward * num;
-                Vector3 vector6 = cable.points[k] + vector5;
+                Vector3 offset = rotation * Vector3.forward * distance;
+                Vector3 newControlPoint = cable.points[k] + offset;
                 if (EditorGUI.EndChangeCheck())
                 {
                     if (restartUpVector)
                     {
-                        upControl = ((Component)cable).transform.rotation * cable.upVectors[k];
+                        upControl = cable.transform.rotation * cable.upVectors[k];
                         restartUpVector = false;
                     }
 
                     Undo.RecordObject(target, "Control point");
                     updateMesh = true;
-                    cable.controlPoints[k] = vector6;
+                    cable.controlPoints[k] = newControlPoint;
                     currentHandle = cable.points[k];
                 }
             }
@@ -443,9 +430,8 @@ namespace BriraDor.Unity.Elements.Editor
         {
             for (int i = 0; i < cable.points.Count; i++)
             {
-                cable.points[i] = ((Component)cable).transform.TransformPoint(cable.ep[i]);
-                cable.controlPoints[i] = ((Component)cable).transform.TransformPoint(cable.cp[i]);
-                cable.upVectors[i] = cable.upVectors[i];
+                cable.points[i] = cable.transform.TransformPoint(cable.ep[i]);
+                cable.controlPoints[i] = cable.transform.TransformPoint(cable.cp[i]);
             }
         }
 
@@ -470,26 +456,26 @@ namespace BriraDor.Unity.Elements.Editor
             // Index into the sampled curve arrays: each segment contributes stacks - 1 samples, so
             // this picks the middle sample of segment index. With stacks = 8 and index = 2 this is
             // 2 * 7 + 4 = 18.
-            int index2 = index * (cable.stacks - 1) + (int)Mathf.Ceil((float)cable.stacks / 2f);
+            int sampleIndex = index * (cable.stacks - 1) + (int)Mathf.Ceil(cable.stacks / 2f);
             // The curve sample is in local space and is moved to world space to match points,
             // which are kept in world coordinates.
-            Vector3 vector = ((Component)cable).transform.TransformPoint(cable.curveOrigins[index2]);
-            cable.points.Insert(index + 1, vector);
+            Vector3 newPoint = cable.transform.TransformPoint(cable.curveOrigins[sampleIndex]);
+            cable.points.Insert(index + 1, newPoint);
             // The new control point sits one radius back along the curve tangent at the insertion
             // spot, so the new point starts with a short handle aligned to the existing curve.
-            cable.controlPoints.Insert(index + 1, vector - cable.curveTangents[index2].normalized * cable.radius);
+            cable.controlPoints.Insert(index + 1, newPoint - cable.curveTangents[sampleIndex].normalized * cable.radius);
         }
 
         private void ExportObj()
         {
-            Renderer component = ((Component)cable).GetComponent<Renderer>();
-            Material sharedMaterial = component.sharedMaterial;
+            Renderer meshRenderer = cable.GetComponent<Renderer>();
+            Material originalMaterial = meshRenderer.sharedMaterial;
             // The renderer is given a plain Standard material only for the export and the original
             // is restored afterwards, so the scene keeps its own look.
-            component.sharedMaterial = new Material(Shader.Find("Standard"));
-            string text = EditorUtility.SaveFilePanel("Export .obj file", "", ((Component)cable).gameObject.name, "obj");
-            ScriptableObject.CreateInstance<ObjExporterSO>().DoExport(makeSubmeshes: true, ((Component)cable).transform, text);
-            component.sharedMaterial = sharedMaterial;
+            meshRenderer.sharedMaterial = new Material(Shader.Find("Standard"));
+            string path = EditorUtility.SaveFilePanel("Export .obj file", "", cable.gameObject.name, "obj");
+            ScriptableObject.CreateInstance<ObjExporterSO>().DoExport(makeSubmeshes: true, cable.transform, path);
+            meshRenderer.sharedMaterial = originalMaterial;
         }
 
         [MenuItem("GameObject/Cable", false, -10)]
