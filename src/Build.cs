@@ -103,8 +103,8 @@ namespace BriraDor.Unity.Elements.Editor
             var time = DateTime.Now.Subtract( _buildStartTime);           
             string hourDisplay = time.Hours > 0 ? string.Format("Hours: {0} ", time.Hours) : string.Empty;
             string minuteDisplay = time.Minutes > 0 ? string.Format("Minutes: {0} ", time.Minutes) : string.Empty;
-            string secondsDislay = time.Seconds > 0 ? string.Format("Seconds: {0}", time.Seconds) : string.Empty;
-            string timeStringDisplay = hourDisplay + minuteDisplay + secondsDislay;
+            string secondsDisplay = time.Seconds > 0 ? string.Format("Seconds: {0}", time.Seconds) : string.Empty;
+            string timeStringDisplay = hourDisplay + minuteDisplay + secondsDisplay;
             
             GUILayout.Label("Building: " + _currentBuildTarget.ToString() + " \n" + timeStringDisplay);
            

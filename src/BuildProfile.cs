@@ -56,10 +56,10 @@ namespace BriraDor.Unity.Elements.Editor
                 EditorUtility.DisplayDialog("Error", "Course " + IdString + " does not exist in Asset/Resources.", "close");
                 return null;
             }
-            var twoDeep = ConfigPaths.GetFullCourseBundlePath(IdString);
-            if (!string.IsNullOrEmpty(twoDeep))
+            var bundlePath = ConfigPaths.GetFullCourseBundlePath(IdString);
+            if (!string.IsNullOrEmpty(bundlePath))
             {
-                Directory.CreateDirectory(twoDeep);
+                Directory.CreateDirectory(bundlePath);
             }
             
             var profile = CreateInstance<BuildProfile>();

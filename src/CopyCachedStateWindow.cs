@@ -137,10 +137,10 @@ namespace BriraDor.Unity.Elements.Editor
 				SavePanels(obj, courseRoom, course, stepId);
 
 				//Cache the transform last. 
-				var transform = obj.GetComponentInChildren<VRStepPosition>(true);
-				if (transform != null)
+				var vrStepPosition = obj.GetComponentInChildren<VRStepPosition>(true);
+				if (vrStepPosition != null)
 				{
-					transform.SaveStepCache(stepId);
+					vrStepPosition.SaveStepCache(stepId);
 				}
 			}
 		}

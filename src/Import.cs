@@ -378,19 +378,19 @@ namespace BriraDor.Unity.Elements.Editor
             if (nodeAssets.Count(i => i.MetaData.DataType.Replace(" ", "") == metaData) > 1)
                 throw new Exception("Multiple assets found on server: " + metaData);
 
-            var cAsset = nodeAssets.SingleOrDefault(i => i.MetaData.DataType == metaData);
+            var asset = nodeAssets.SingleOrDefault(i => i.MetaData.DataType == metaData);
             // A missing asset of this type is skipped without error.
-            if (cAsset == null) return;
+            if (asset == null) return;
 
            try
             {
                 var api = new BriraDor.Unity.Elements.Runtime.Transfers.API(
                     new ApiAuth(Runtime.Core.Config.Config.URIs.TransferURI,
-                        Application.temporaryCachePath + "/" + "Jwt.json"),
+                        Application.temporaryCachePath + "/Jwt.json"),
                     Runtime.Core.Config.Config.URIs.TransferURI);
-                var presignedDownload = await api.GetPresignedDownload(cAsset.Key);
+                var presignedDownload = await api.GetPresignedDownload(asset.Key);
 
-                var cDownload = new BriraDor.Unity.Elements.Runtime.Transfers.Download(
+                var download = new BriraDor.Unity.Elements.Runtime.Transfers.Download(
                     presignedDownload.url, filePath);
 
                 // Each type reports to its own progress fields, so the concurrent prefab and media
@@ -398,21 +398,21 @@ namespace BriraDor.Unity.Elements.Editor
                 switch (type)
                 {
                     case ExportType.Media:
-                        cDownload.Progress += (TransferBase upload, double progress) =>
+                        download.Progress += (TransferBase upload, double progress) =>
                         {
                             this.MediaImportProgressDetailsText = upload.Statistics.PrettyFormattedDetails();
                             this.MediaImportProgress = progress;
                         };
                         break;
                     case ExportType.Prefab:
-                        cDownload.Progress += (TransferBase upload, double progress) =>
+                        download.Progress += (TransferBase upload, double progress) =>
                         {
                             this.PrefabImportProgressDetailsText = upload.Statistics.PrettyFormattedDetails();
                             this.PrefabImportProgress = progress;
                         };
                         break;
                     case ExportType.Scene:
-                        cDownload.Progress += (TransferBase upload, double progress) =>
+                        download.Progress += (TransferBase upload, double progress) =>
                         {
                             this.SceneZipImportProgressDetailsText = upload.Statistics.PrettyFormattedDetails();
                             this.SceneZipProgress = progress;
@@ -420,7 +420,7 @@ namespace BriraDor.Unity.Elements.Editor
                         break;
                 }
 
-                await cDownload.Start(s => { });
+                await download.Start(s => { });
 
             }
             catch (Exception e)

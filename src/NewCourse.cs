@@ -113,23 +113,23 @@ namespace BriraDor.Unity.Elements.Editor
             modelGameObject.AddComponent<ModelManager>();
 
             // Create the anchors and room
-            GameObject rGameObject = new GameObject("Room");
-            rGameObject.transform.parent = module.transform;
-            CourseRoom rObject = rGameObject.AddComponent<CourseRoom>();
+            GameObject roomGameObject = new GameObject("Room");
+            roomGameObject.transform.parent = module.transform;
+            CourseRoom room = roomGameObject.AddComponent<CourseRoom>();
             // Assumes CourseRoom brings a BoxCollider with it; GetComponent returns null otherwise
             // and this line throws.
-            rGameObject.GetComponent<BoxCollider>().enabled = false;
+            roomGameObject.GetComponent<BoxCollider>().enabled = false;
 
-            GameObject overview = AssetDatabase.LoadAssetAtPath<GameObject>(
+            GameObject stepInformationPanel = AssetDatabase.LoadAssetAtPath<GameObject>(
                 "Assets/Resources/EditorAssets/StepInformationPanel.prefab");
 
             // Each panel prefab is optional; a missing one leaves its anchor field unset.
-            if (overview != null)
+            if (stepInformationPanel != null)
             {
-                var spawnOverview = Instantiate(overview, rGameObject.transform);
-                if (spawnOverview != null)
+                var spawnInformationPanel = Instantiate(stepInformationPanel, roomGameObject.transform);
+                if (spawnInformationPanel != null)
                 {
-                    rObject.stepInformationAnchorObj = spawnOverview;
+                    room.stepInformationAnchorObj = spawnInformationPanel;
                 }
             }
             
@@ -138,10 +138,10 @@ namespace BriraDor.Unity.Elements.Editor
 
             if (attachment != null)
             {
-                var spawnAttachment = Instantiate(attachment, rGameObject.transform);
+                var spawnAttachment = Instantiate(attachment, roomGameObject.transform);
                 if (spawnAttachment != null)
                 {
-                    rObject.stepAttachmentsAnchorObj = spawnAttachment;
+                    room.stepAttachmentsAnchorObj = spawnAttachment;
                 }
             }
 
@@ -150,10 +150,10 @@ namespace BriraDor.Unity.Elements.Editor
 
             if (proctoringPanel != null)
             {
-                var proctoringClone = Instantiate(proctoringPanel, rGameObject.transform);
+                var proctoringClone = Instantiate(proctoringPanel, roomGameObject.transform);
                 if (proctoringClone != null)
                 {
-                    rObject.proctoringAnchorObj = proctoringClone;
+                    room.proctoringAnchorObj = proctoringClone;
                 }
             }
 
@@ -162,7 +162,7 @@ namespace BriraDor.Unity.Elements.Editor
 
             if (vrPosition != null)
             {
-                Instantiate(vrPosition, rGameObject.transform);
+                Instantiate(vrPosition, roomGameObject.transform);
             }
 
             // Create the lighting

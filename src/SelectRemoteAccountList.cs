@@ -71,7 +71,7 @@ namespace BriraDor.Unity.Elements.Editor
 
         private ValueDropdownList<Account> AccountsList()
         {
-            var categoryList = new ValueDropdownList<Account>();
+            var accountList = new ValueDropdownList<Account>();
             if (CurrentUser.Auth?.Accounts == null || CurrentUser.Auth?.Accounts.Count <= 0)
             {
                 // When no accounts are loaded, a fetch is started without being awaited, so the
@@ -80,8 +80,8 @@ namespace BriraDor.Unity.Elements.Editor
             }
 
             var accountNames = FilterAccounts(CurrentUser.Auth?.Accounts ?? new List<Account>()).Select(i => new ValueDropdownItem<Account>(i.Name, i));
-            categoryList.AddRange(accountNames);
-            return categoryList;
+            accountList.AddRange(accountNames);
+            return accountList;
         }
 
         private async void OnAccountChange()

@@ -48,8 +48,8 @@ namespace BriraDor.Unity.Elements.Editor
         #region Named Window
                 public static void NewBriraDorWindow()
                 {
-                    var Window = GetWindow<TELRAFENWindow>("BriraDor");
-                    Window.Show();
+                    var window = GetWindow<TELRAFENWindow>("BriraDor");
+                    window.Show();
                 }
         #endregion
 

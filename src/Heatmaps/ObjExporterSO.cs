@@ -27,11 +27,11 @@ namespace BriraDor.Unity.Elements.Editor.Heatmaps
             Directory.CreateDirectory(Application.dataPath + "/.Temp");
             // The file is named from Time.time. Unity skips importing folders whose name starts
             // with a dot, so .Temp stays out of the asset database.
-            string file_path = Application.dataPath + "/.Temp/" + Time.time.ToString() + ".obj";
+            string filePath = Application.dataPath + "/.Temp/" + Time.time + ".obj";
             try
             {
                 //Create the export script on the fly and export
-                success = CreateInstance<ObjExporterSO>().DoExport(true, temp.transform, file_path);
+                success = CreateInstance<ObjExporterSO>().DoExport(true, temp.transform, filePath);
             }
             catch (Exception e)
             {
@@ -48,8 +48,8 @@ namespace BriraDor.Unity.Elements.Editor.Heatmaps
                 {
                     if (success)
                     {
-                        string success_string = "Your selection/s were exported to - \n \"" + file_path + "\"";
-                        EditorUtility.DisplayDialog("OBJ Exporter", success_string, "OK");
+                        string successMessage = "Your selection/s were exported to - \n \"" + filePath + "\"";
+                        EditorUtility.DisplayDialog("OBJ Exporter", successMessage, "OK");
                     }
                     else
                     {
@@ -70,14 +70,14 @@ namespace BriraDor.Unity.Elements.Editor.Heatmaps
 
             // Only the name part is checked, so "/a/b.obj" gives "b". A path with no file name
             // returns false.
-            String filePath = Path.GetFileNameWithoutExtension(suggestedFilePath);
-            if (string.IsNullOrEmpty(filePath))
+            String fileName = Path.GetFileNameWithoutExtension(suggestedFilePath);
+            if (string.IsNullOrEmpty(fileName))
                 return false;
 
             ObjExporter.Start();
 
             StringBuilder meshString = new StringBuilder();
-            meshString.Append("#" + filePath + ".obj"
+            meshString.Append("#" + fileName + ".obj"
                     + "\n#" + System.DateTime.Now.ToLongDateString()
                     + "\n#" + System.DateTime.Now.ToLongTimeString()
                     + "\n#-------"

@@ -90,7 +90,7 @@ namespace BriraDor.Unity.Elements.Editor.Tutorials
         internal static GUIStyle cardStylePadding;
         internal static GUIStyle cardStyle;
         internal static GUIStyle headerBtnStyle;
-        private Vector2 scrollPoss;
+        private Vector2 scrollPos;
         private SlidePageNavigationHelper<Page> pager;
         private float width;
 
@@ -217,23 +217,23 @@ namespace BriraDor.Unity.Elements.Editor.Tutorials
         {
             // A 70 pixel strip with the logo label centred vertically in 45 pixels and lines at
             // its top and bottom.
-            Rect toolbarHeight = GUILayoutUtility.GetRect(0, 70);
-            GUI.Label(toolbarHeight.AlignCenterY(45), new GUIContent(" BriraDor SDK", TelraFenLogo), logoTitleStyle);
-            SirenixEditorGUI.DrawHorizontalLineSeperator(toolbarHeight.x, toolbarHeight.y, toolbarHeight.width, 0.5f);
-            SirenixEditorGUI.DrawHorizontalLineSeperator(toolbarHeight.x, toolbarHeight.yMax, toolbarHeight.width, 0.5f);
+            Rect toolbarRect = GUILayoutUtility.GetRect(0, 70);
+            GUI.Label(toolbarRect.AlignCenterY(45), new GUIContent(" BriraDor SDK", TelraFenLogo), logoTitleStyle);
+            SirenixEditorGUI.DrawHorizontalLineSeperator(toolbarRect.x, toolbarRect.y, toolbarRect.width, 0.5f);
+            SirenixEditorGUI.DrawHorizontalLineSeperator(toolbarRect.x, toolbarRect.yMax, toolbarRect.width, 0.5f);
         }
 
 
         private void DrawPaging()
         {
-            Rect toolbarHeight = GUILayoutUtility.GetRect(0, 25);
-            pager.DrawPageNavigation(toolbarHeight);
+            Rect toolbarRect = GUILayoutUtility.GetRect(0, 25);
+            pager.DrawPageNavigation(toolbarRect);
         }
 
         private void DrawPages()
         {
             GUIHelper.PushLabelWidth(10);
-            scrollPoss = EditorGUILayout.BeginScrollView(scrollPoss, GUILayoutOptions.ExpandHeight(true));
+            scrollPos = EditorGUILayout.BeginScrollView(scrollPos, GUILayoutOptions.ExpandHeight(true));
 
             Rect rect = EditorGUILayout.BeginVertical();
             // Width is taken only on Repaint, since layout events report a zero rect; the zero
@@ -378,8 +378,8 @@ namespace BriraDor.Unity.Elements.Editor.Tutorials
             // Reset per card because Button stacks each card's buttons upward by this count.
             currBtnCount = 0;
             // True when a path is given but no file exists there; buttons are then drawn disabled.
-            bool assetExists = card.AssetPathFromPackage != null && ! File.Exists(card.AssetPathFromPackage);
-            if (assetExists)
+            bool assetMissing = card.AssetPathFromPackage != null && ! File.Exists(card.AssetPathFromPackage);
+            if (assetMissing)
             {
                 GUIHelper.PushGUIEnabled(false);
             }
@@ -407,14 +407,14 @@ namespace BriraDor.Unity.Elements.Editor.Tutorials
                 }
             }
             
-            if (assetExists)
+            if (assetMissing)
             {
                 GUIHelper.PopGUIEnabled();
             }
 
             // The import button is offered only while the asset is absent, and is enabled only if
             // the package file exists.
-            if (assetExists && card.Package != null)
+            if (assetMissing && card.Package != null)
             {
                 bool packageExists = File.Exists(card.Package);
                 var label = "Import " + Path.GetFileNameWithoutExtension(card.Package);
