@@ -41,13 +41,13 @@ namespace BriraDor.Unity.Elements.Editor
                 var scene = EditorSceneManager.GetSceneManagerSetup().FirstOrDefault();
                 if (scene == null) { return; }
 
-                string guid = CoursePathHelper.CoursePath(Path.GetFileNameWithoutExtension(scene.path));
+                string coursePath = CoursePathHelper.CoursePath(Path.GetFileNameWithoutExtension(scene.path));
 
                 bool isCourseBuilding = CourseHelper.IsCourseBuilding();
                 bool isCourseLoaded = CourseHelper.IsCourseLoaded();
 
                 // Skips non-course scenes, builds in progress and courses already loaded.
-                if (string.IsNullOrEmpty(guid) || isCourseBuilding || isCourseLoaded) { return; }
+                if (string.IsNullOrEmpty(coursePath) || isCourseBuilding || isCourseLoaded) { return; }
 
                 SceneIsOpening(scene.path, OpenSceneMode.Single);
                 var activeScene = SceneManager.GetSceneByPath(scene.path);
@@ -128,23 +128,15 @@ namespace BriraDor.Unity.Elements.Editor
         /// </summary>
         private static void SceneIsSaved(Scene scene)
         {
-            if (scene.IsValid())
-            {
-                foreach (var root in scene.GetRootGameObjects())
-                {
-                    var comp = root.GetComponentInChildren<Course>(true);
-                }
-            }
-
             AddPreviewCameraIfMissing(scene);
 
-            string value = PlayerPrefs.GetString(PlayerPrefKeys.COURSE_GUID);
-            string relativeDirectory = "Courses/" + value + "/Prefabs/Overview";
-            string editor_editor_editor_version = PlayerPrefs.GetString(PlayerPrefKeys.COURSE_EDITOR_VERSION);
+            string courseGuid = PlayerPrefs.GetString(PlayerPrefKeys.COURSE_GUID);
+            string relativeDirectory = "Courses/" + courseGuid + "/Prefabs/Overview";
+            string editorVersion = PlayerPrefs.GetString(PlayerPrefKeys.COURSE_EDITOR_VERSION);
 
             // Only editor version "1.0.0" gets the Overview prefab added, once: a scene that has it
             // saves clean.
-            if (VersionCheck(editor_editor_editor_version))
+            if (VersionCheck(editorVersion))
             {
                 if (File.Exists("Assets/Resources/" + relativeDirectory + ".prefab") && !scene.GetRootGameObjects().Any(x => x.name == "Overview"))
                 {
@@ -186,7 +178,7 @@ namespace BriraDor.Unity.Elements.Editor
                 cachedStateSystem.RemoveEmptySteps();
                 var course = cachedStateSystem.GetComponent<Course>();
                 course.OnValidate();
-                cachedStateSystem.CacheStep((CachedStateSystem.currentStepId));
+                cachedStateSystem.CacheStep(CachedStateSystem.currentStepId);
             }
 
             foreach (var go in GameObject.FindGameObjectsWithTag("EditorOnly"))
