@@ -69,7 +69,7 @@ namespace BriraDor.Unity.Elements.Editor
 			// Label Button
 			if (GUILayout.Button("", labelStyle)) {
 				string currentStep = CachedStateSystem.currentStepId;
-				CourseLabel label = ((target as CachedState).AddLabel(currentStep) as CourseLabel);
+				CourseLabel label = (target as CachedState).AddLabel(currentStep);
 				// RemoveLabel runs here, while the arguments are built. The window receives
 				// whatever it returns.
 				ObjectDataWindow.ShowWindow("Label: " + target.name, label, (target as CachedState).RemoveLabel(label, currentStep),
@@ -91,7 +91,7 @@ namespace BriraDor.Unity.Elements.Editor
 					return;
 				}
 				string currentStep = CachedStateSystem.currentStepId;
-				InteractableObject interactable = (target as CachedState).AddInteractable(currentStep) as InteractableObject;
+				InteractableObject interactable = (target as CachedState).AddInteractable(currentStep);
 				ObjectDataWindow.ShowWindow("Interactable: " + (target as CachedState).name, interactable, 
 					(target as CachedState).RemoveInteractible(interactable, currentStep),
 					() => { }, true);
@@ -124,7 +124,7 @@ namespace BriraDor.Unity.Elements.Editor
 					return;
 				}
 				string currentStep = CachedStateSystem.currentStepId;
-				ObjectiveAttachment attachment = (target as CachedState).AddMediaAttachment(currentStep) as ObjectiveAttachment;
+				ObjectiveAttachment attachment = (target as CachedState).AddMediaAttachment(currentStep);
 				ObjectDataWindow.ShowWindow("Media Attachment: " + (target as CachedState).name, attachment,
 					(target as CachedState).RemoveMediaAttachment(attachment, currentStep),
 					() => { DestroyImmediate(attachmentPanelInstance); VRPanelSelected = false; }, false);
@@ -145,7 +145,7 @@ namespace BriraDor.Unity.Elements.Editor
 					return;
 				}
 				string currentStep = CachedStateSystem.currentStepId;
-				CourseAnimationEvent attachment = (target as CachedState).AddAnimAttachment(currentStep) as CourseAnimationEvent;
+				CourseAnimationEvent attachment = (target as CachedState).AddAnimAttachment(currentStep);
 				ObjectDataWindow.ShowWindow("Animation Attachment: " + (target as CachedState).name, attachment,
 					(target as CachedState).RemoveAnimAttachment(attachment, currentStep),
 					() => { DestroyImmediate(attachmentPanelInstance); VRPanelSelected = false; }, false);
@@ -185,7 +185,7 @@ namespace BriraDor.Unity.Elements.Editor
 		void LoadCourseDataOnObject() {
 			if (HasLabel()) {
 				Texture2D hoverBackground = labelSkin.button.hover.background;
-				Texture2D normalBackgound = labelSkin.button.normal.background;
+				Texture2D normalBackground = labelSkin.button.normal.background;
 				Texture2D activeBackground = labelSkin.button.active.background;
 				labelStyle = new GUIStyle();
 				labelStyle.fixedHeight = labelSkin.button.fixedHeight;
@@ -193,123 +193,123 @@ namespace BriraDor.Unity.Elements.Editor
 				// An item that already exists for this object in the current step gets its normal
 				// and hover textures swapped, so its button shows the hover look while idle. That
 				// swap is the only thing marking existing items on the toolbar.
-				labelStyle.hover.background = normalBackgound;
+				labelStyle.hover.background = normalBackground;
 				labelStyle.normal.background = hoverBackground;
 				labelStyle.active.background = activeBackground;
 			} else {
 				Texture2D hoverBackground = labelSkin.button.hover.background;
-				Texture2D normalBackgound = labelSkin.button.normal.background;
+				Texture2D normalBackground = labelSkin.button.normal.background;
 				Texture2D activeBackground = labelSkin.button.active.background;
 				labelStyle = new GUIStyle();
 				labelStyle.fixedHeight = labelSkin.button.fixedHeight;
 				labelStyle.fixedWidth = labelSkin.button.fixedWidth;
 				labelStyle.hover.background = hoverBackground;
-				labelStyle.normal.background = normalBackgound;
+				labelStyle.normal.background = normalBackground;
 				labelStyle.active.background = activeBackground;
 			}
 			if (HasInteractable()) {
 				Texture2D hoverBackground = interactorSkin.button.hover.background;
-				Texture2D normalBackgound = interactorSkin.button.normal.background;
+				Texture2D normalBackground = interactorSkin.button.normal.background;
 				Texture2D activeBackground = interactorSkin.button.active.background;
 				interactorStyle = new GUIStyle();
 				interactorStyle.fixedHeight = interactorSkin.button.fixedHeight;
 				interactorStyle.fixedWidth = interactorSkin.button.fixedWidth;
-				interactorStyle.hover.background = normalBackgound;
+				interactorStyle.hover.background = normalBackground;
 				interactorStyle.normal.background = hoverBackground;
 				interactorStyle.active.background = activeBackground;
 			} else {
 				Texture2D hoverBackground = interactorSkin.button.hover.background;
-				Texture2D normalBackgound = interactorSkin.button.normal.background;
+				Texture2D normalBackground = interactorSkin.button.normal.background;
 				Texture2D activeBackground = interactorSkin.button.active.background;
 				interactorStyle = new GUIStyle();
 				interactorStyle.fixedHeight = interactorSkin.button.fixedHeight;
 				interactorStyle.fixedWidth = interactorSkin.button.fixedWidth;
 				interactorStyle.hover.background = hoverBackground;
-				interactorStyle.normal.background = normalBackgound;
+				interactorStyle.normal.background = normalBackground;
 				interactorStyle.active.background = activeBackground;
 			}
 			if (HasJoint()) {
 				Texture2D hoverBackground = jointSkin.button.hover.background;
-				Texture2D normalBackgound = jointSkin.button.normal.background;
+				Texture2D normalBackground = jointSkin.button.normal.background;
 				Texture2D activeBackground = jointSkin.button.active.background;
 				jointStyle = new GUIStyle();
 				jointStyle.fixedHeight = jointSkin.button.fixedHeight;
 				jointStyle.fixedWidth = jointSkin.button.fixedWidth;
-				jointStyle.hover.background = normalBackgound;
+				jointStyle.hover.background = normalBackground;
 				jointStyle.normal.background = hoverBackground;
 				jointStyle.active.background = activeBackground;
 			} else {
 				Texture2D hoverBackground = jointSkin.button.hover.background;
-				Texture2D normalBackgound = jointSkin.button.normal.background;
+				Texture2D normalBackground = jointSkin.button.normal.background;
 				Texture2D activeBackground = jointSkin.button.active.background;
 				jointStyle = new GUIStyle();
 				jointStyle.fixedHeight = jointSkin.button.fixedHeight;
 				jointStyle.fixedWidth = jointSkin.button.fixedWidth;
 				jointStyle.hover.background = hoverBackground;
-				jointStyle.normal.background = normalBackgound;
+				jointStyle.normal.background = normalBackground;
 				jointStyle.active.background = activeBackground;
 			}
 			if (HasMediaAttachment()) {
 				Texture2D hoverBackground = mediaSkin.button.hover.background;
-				Texture2D normalBackgound = mediaSkin.button.normal.background;
+				Texture2D normalBackground = mediaSkin.button.normal.background;
 				Texture2D activeBackground = mediaSkin.button.active.background;
 				mediaStyle = new GUIStyle();
 				mediaStyle.fixedHeight = mediaSkin.button.fixedHeight;
 				mediaStyle.fixedWidth = mediaSkin.button.fixedWidth;
-				mediaStyle.hover.background = normalBackgound;
+				mediaStyle.hover.background = normalBackground;
 				mediaStyle.normal.background = hoverBackground;
 				mediaStyle.active.background = activeBackground;
 			} else {
 				Texture2D hoverBackground = mediaSkin.button.hover.background;
-				Texture2D normalBackgound = mediaSkin.button.normal.background;
+				Texture2D normalBackground = mediaSkin.button.normal.background;
 				Texture2D activeBackground = mediaSkin.button.active.background;
 				mediaStyle = new GUIStyle();
 				mediaStyle.fixedHeight = mediaSkin.button.fixedHeight;
 				mediaStyle.fixedWidth = mediaSkin.button.fixedWidth;
 				mediaStyle.hover.background = hoverBackground;
-				mediaStyle.normal.background = normalBackgound;
+				mediaStyle.normal.background = normalBackground;
 				mediaStyle.active.background = activeBackground;
 			}
 			if (HasAnimAttachment()) {
 				Texture2D hoverBackground = animSkin.button.hover.background;
-				Texture2D normalBackgound = animSkin.button.normal.background;
+				Texture2D normalBackground = animSkin.button.normal.background;
 				Texture2D activeBackground = animSkin.button.active.background;
 				animStyle = new GUIStyle();
 				animStyle.fixedHeight = animSkin.button.fixedHeight;
 				animStyle.fixedWidth = animSkin.button.fixedWidth;
-				animStyle.hover.background = normalBackgound;
+				animStyle.hover.background = normalBackground;
 				animStyle.normal.background = hoverBackground;
 				animStyle.active.background = activeBackground;
 			} else {
 				Texture2D hoverBackground = animSkin.button.hover.background;
-				Texture2D normalBackgound = animSkin.button.normal.background;
+				Texture2D normalBackground = animSkin.button.normal.background;
 				Texture2D activeBackground = animSkin.button.active.background;
 				animStyle = new GUIStyle();
 				animStyle.fixedHeight = animSkin.button.fixedHeight;
 				animStyle.fixedWidth = animSkin.button.fixedWidth;
 				animStyle.hover.background = hoverBackground;
-				animStyle.normal.background = normalBackgound;
+				animStyle.normal.background = normalBackground;
 				animStyle.active.background = activeBackground;
 			}
 			if (Has3Dhighlight()) {
 				Texture2D hoverBackground = highlightSkin.button.hover.background;
-				Texture2D normalBackgound = highlightSkin.button.normal.background;
+				Texture2D normalBackground = highlightSkin.button.normal.background;
 				Texture2D activeBackground = highlightSkin.button.active.background;
 				highlightStyle = new GUIStyle();
 				highlightStyle.fixedHeight = highlightSkin.button.fixedHeight;
 				highlightStyle.fixedWidth = highlightSkin.button.fixedWidth;
-				highlightStyle.hover.background = normalBackgound;
+				highlightStyle.hover.background = normalBackground;
 				highlightStyle.normal.background = hoverBackground;
 				highlightStyle.active.background = activeBackground;
 			} else {
 				Texture2D hoverBackground = highlightSkin.button.hover.background;
-				Texture2D normalBackgound = highlightSkin.button.normal.background;
+				Texture2D normalBackground = highlightSkin.button.normal.background;
 				Texture2D activeBackground = highlightSkin.button.active.background;
 				highlightStyle = new GUIStyle();
 				highlightStyle.fixedHeight = highlightSkin.button.fixedHeight;
 				highlightStyle.fixedWidth = highlightSkin.button.fixedWidth;
 				highlightStyle.hover.background = hoverBackground;
-				highlightStyle.normal.background = normalBackgound;
+				highlightStyle.normal.background = normalBackground;
 				highlightStyle.active.background = activeBackground;
 			}
 		}

@@ -75,7 +75,6 @@ namespace BriraDor.Unity.Elements.Editor
 
         void CustomOnSceneGUI(SceneView scene)
         {
-            var _cachedStateSystem = system;
             // An empty or stale current id, for example after steps were removed, resets to the
             // first step before any lookup below uses it.
             if (string.IsNullOrEmpty(CachedStateSystem.currentStepId))
@@ -100,7 +99,7 @@ namespace BriraDor.Unity.Elements.Editor
             GUILayout.Space(10);
             // FirstOrDefault on a dictionary that has no match returns key 0, which would show
             // "1". The reset above keeps a match present.
-            GUILayout.Label(("Current Step: " + (_cachedStateSystem.stepIds.FirstOrDefault(x => x.Value == CachedStateSystem.currentStepId).Key + 1)));
+            GUILayout.Label("Current Step: " + (system.stepIds.FirstOrDefault(x => x.Value == CachedStateSystem.currentStepId).Key + 1));
             GUILayout.FlexibleSpace();
 
             GUI.color = Color.white;
@@ -123,7 +122,7 @@ namespace BriraDor.Unity.Elements.Editor
             GUILayout.Label("Choose Step");
             GUI.color = Color.white;
             GUILayout.FlexibleSpace();
-            index = EditorGUILayout.Popup(index, _cachedStateSystem.stepIds.Keys.Select(x => (x + 1).ToString()).ToArray());
+            index = EditorGUILayout.Popup(index, system.stepIds.Keys.Select(x => (x + 1).ToString()).ToArray());
             GUILayout.Space(10);
             GUILayout.EndHorizontal();
 
@@ -166,13 +165,13 @@ namespace BriraDor.Unity.Elements.Editor
             if (GUILayout.Button("", recordButton))
             {
                 // stepIds is indexed by position, so currentStepIndex must be a key of stepIds.
-                RecordCameraFrame(_cachedStateSystem.stepIds[CachedStateSystem.currentStepIndex]);
+                RecordCameraFrame(system.stepIds[CachedStateSystem.currentStepIndex]);
             }
            GUILayout.FlexibleSpace();
 
             if (GUILayout.Button("Next"))
             {
-                if (CachedStateSystem.currentStepIndex < _cachedStateSystem.stepIds.Count - 1)
+                if (CachedStateSystem.currentStepIndex < system.stepIds.Count - 1)
                 {
                     GoToStep(CachedStateSystem.currentStepIndex + 1);
                 }
@@ -208,7 +207,7 @@ namespace BriraDor.Unity.Elements.Editor
             var copyButton = new GUIStyle(copySkin.button);
             if (GUILayout.Button("", copyButton))
             {
-                CopyCachedStateWindow.ShowWindow(_cachedStateSystem);
+                CopyCachedStateWindow.ShowWindow(system);
             }
             GUILayout.EndArea();
             Handles.EndGUI();
@@ -611,7 +610,7 @@ namespace BriraDor.Unity.Elements.Editor
         public void Save()
         {
             system.RemoveEmptySteps();
-            (system.GetComponent<Course>()).OnValidate();
+            system.GetComponent<Course>().OnValidate();
             system.CacheStep(CachedStateSystem.currentStepId);
         }
 

@@ -137,9 +137,9 @@ namespace BriraDor.Unity.Elements.Editor
             if (isMobile)
             {
                 EditorGUI.DrawPreviewTexture(new Rect(0,
-                    height - (((height * ratio * (float)fixedMobileMenuHeight) / (float)referenceWidthMobile)),
+                    height - (((height * ratio * fixedMobileMenuHeight) / referenceWidthMobile)),
                     (int)(ratio * (int)height),
-                    ((height * ratio * (float)fixedMobileMenuHeight) / (float)referenceWidthMobile)),
+                    ((height * ratio * fixedMobileMenuHeight) / referenceWidthMobile)),
                     menuSpaceTexture);
             }
             else

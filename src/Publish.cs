@@ -19,7 +19,7 @@ namespace BriraDor.Unity.Elements.Editor
 {
     public class Publish : ScriptableObject
     {
-        #region Serealized Data
+        #region Serialized Data
 
         [SerializeField, HideInInspector]
         public Node _node = new Node();
@@ -162,7 +162,7 @@ namespace BriraDor.Unity.Elements.Editor
             string dataType = "ANDROID_CONTENT";
             string filePath = _baseBuildPath + BuildTarget.Android.ToString().ToLower() + ".bundle";
             
-            var fileInfo = new System.IO.FileInfo(filePath);
+            var fileInfo = new FileInfo(filePath);
             var androidAsset = await GetAsset(dataType, _node, filePath, name);
             // The length sent to the server is the current file size, which can differ from the
             // size recorded when the asset was first created.
@@ -189,7 +189,7 @@ namespace BriraDor.Unity.Elements.Editor
             string dataType = "IOS_CONTENT";
             string filePath = _baseBuildPath + BuildTarget.iOS.ToString().ToLower() + ".bundle";
             
-            var fileInfo = new System.IO.FileInfo(filePath);
+            var fileInfo = new FileInfo(filePath);
             var iosAsset = await GetAsset(dataType, _node, filePath, name);
             iosAsset.Length = fileInfo.Length;
 
@@ -212,7 +212,7 @@ namespace BriraDor.Unity.Elements.Editor
             string dataType = "STANDALONE_MAC_CONTENT";
             string filePath = _baseBuildPath + BuildTarget.StandaloneOSX.ToString().ToLower() + ".bundle";
             
-            var fileInfo = new System.IO.FileInfo(filePath);
+            var fileInfo = new FileInfo(filePath);
             var macAsset = await GetAsset(dataType, _node, filePath, name);
             macAsset.Length = fileInfo.Length;
 
@@ -235,7 +235,7 @@ namespace BriraDor.Unity.Elements.Editor
             string dataType = "STANDALONE_CONTENT";
             string filePath = _baseBuildPath + BuildTarget.StandaloneWindows64.ToString().ToLower() + ".bundle";
             
-            var fileInfo = new System.IO.FileInfo(filePath);
+            var fileInfo = new FileInfo(filePath);
             var winAsset = await GetAsset(dataType, _node, filePath, name);
             winAsset.Length = fileInfo.Length;
 
@@ -283,7 +283,7 @@ namespace BriraDor.Unity.Elements.Editor
                         {
                             // Token saves are skipped once the upload is cancelled or stopped.
                             if (upload.IsCancelled || upload.IsStopped) return;
-                            await BriraDor.Unity.Elements.Editor.Utilities.TransferTokens.SaveTransferToken(str, filePath);
+                            await TransferTokens.SaveTransferToken(str, filePath);
                         });
                     }
                 }
@@ -294,7 +294,7 @@ namespace BriraDor.Unity.Elements.Editor
                     if (e.Message == "Token is expired")
                     {
                         Debug.Log("Transfer token is expired, clearing upload for retry");
-                        BriraDor.Unity.Elements.Editor.Utilities.TransferTokens.DeleteTransferToken(filePath);
+                        TransferTokens.DeleteTransferToken(filePath);
                         token = null;
                     }
                     // An expired token is no error by itself (the upload's Error event has set the
@@ -311,7 +311,7 @@ namespace BriraDor.Unity.Elements.Editor
                     await upload.Start(async (str) => 
                     {
                         if (upload.IsCancelled || upload.IsStopped) return;
-                        await BriraDor.Unity.Elements.Editor.Utilities.TransferTokens.SaveTransferToken(str, filePath);
+                        await TransferTokens.SaveTransferToken(str, filePath);
                     });
                 }
                 catch (Exception e)
@@ -319,7 +319,7 @@ namespace BriraDor.Unity.Elements.Editor
                     if (e.Message == "Token is expired")
                     {
                         Debug.Log("Transfer token is expired, clearing upload for retry");
-                        BriraDor.Unity.Elements.Editor.Utilities.TransferTokens.DeleteTransferToken(filePath);
+                        TransferTokens.DeleteTransferToken(filePath);
                         token = null;
                     }
                     _uploadError = true;

@@ -84,9 +84,9 @@ namespace BriraDor.Unity.Elements.Editor.Tutorials
         /// Looks up an internal editor window type by full name in the editor assembly and opens it
         /// to read its screen rect.
         /// </summary>
-        static Rect WindowRect(string WindowAssemblyName)
+        static Rect WindowRect(string windowTypeName)
         {
-            return EditorWindow.GetWindow(typeof(EditorWindow).Assembly.GetType(WindowAssemblyName)).position;
+            return EditorWindow.GetWindow(typeof(EditorWindow).Assembly.GetType(windowTypeName)).position;
         }
         static Rect WindowRect(Type T)
         {
@@ -124,7 +124,7 @@ namespace BriraDor.Unity.Elements.Editor.Tutorials
                 backgroundTexture = new Texture2D(1, 1, TextureFormat.RGBA32, false);
             // GetWindow reuses an open popup, so repeated steps move one window rather than
             // stacking new ones.
-            TutorialPopUp window = (TutorialPopUp)GetWindow<TutorialPopUp>();
+            TutorialPopUp window = GetWindow<TutorialPopUp>();
             window.position = new Rect(TelraFen_Tutorial.displayRect.x + 50, TelraFen_Tutorial.displayRect.y + 10, 250, 100);
             window.ShowPopup();
             TelraFen_Tutorial.tutorialOngoing = false;
