@@ -73,18 +73,18 @@ namespace BriraDor.Unity.Elements.Editor
                     _isProcessing = false;
                     return;
                 }
-                var t = new TaskCompletionSource<bool>();
-                var a = new StepHeatmapArgs() {
-                    OnCompletion = t,
+                var completion = new TaskCompletionSource<bool>();
+                var args = new StepHeatmapArgs() {
+                    OnCompletion = completion,
                     HeatmapStepData = steps
                 };
-                HeatmapStepsValueChanged?.Invoke(this, a);
+                HeatmapStepsValueChanged?.Invoke(this, args);
                 // Waits until the subscriber sets a result on OnCompletion; if it never does, this
                 // call and the processing flag stay pending.
-                await t.Task;
+                await completion.Task;
                 // The steps are kept even when the subscriber reports false, but generation below
                 // only runs when this is true.
-                _stepsSyncd = t.Task.Result;
+                _stepsSyncd = completion.Task.Result;
                 _steps = steps;
                 _isProcessing = false;
             }
@@ -109,11 +109,10 @@ namespace BriraDor.Unity.Elements.Editor
                 var context = System.Threading.SynchronizationContext.Current;
                 // Only steps with heatmapEnabled set are collected, e.g. three synced steps with
                 // one disabled yield two step ids.
-                var steps = _steps.Where(s => s.heatmapEnabled).ToList().Select(hSd => hSd.stepIdString).ToList();
+                var steps = _steps.Where(s => s.heatmapEnabled).Select(hSd => hSd.stepIdString).ToList();
                 try
                 {
-                    var collectObjsForStepIDs = await _heatmapObjStepsRetriever.CollectObjsForStepIDs(steps, context).ConfigureAwait(true);
-                    _stepObjPaths = collectObjsForStepIDs;
+                    _stepObjPaths = await _heatmapObjStepsRetriever.CollectObjsForStepIDs(steps, context).ConfigureAwait(true);
                     _isProcessing = false;
                 }
                 catch (Exception e)

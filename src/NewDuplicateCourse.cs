@@ -52,8 +52,8 @@ namespace BriraDor.Unity.Elements.Editor
             Stopwatch stopwatch = Stopwatch.StartNew();
             Guid guid = Guid.NewGuid();
             // Each course gets a new GUID folder under Resources, so course paths never collide.
-            var CoursePath = CoursePathHelper.COURSE_PATH.Replace("[GUID]", guid.ToString());
-            CourseHelper.CreateCourseDirectories(CoursePath);
+            var coursePath = CoursePathHelper.COURSE_PATH.Replace("[GUID]", guid.ToString());
+            CourseHelper.CreateCourseDirectories(coursePath);
             CourseHelper.SetCourseGUID(guid.ToString());
             CourseHelper.SetCourseEditorVersion(CourseHelper.LatestEditorVersion());
             CourseHelper.SetName(courseName);
@@ -69,11 +69,10 @@ namespace BriraDor.Unity.Elements.Editor
                     EditorVersion = CourseHelper.LatestEditorVersion(),
                 },
             };
-            var courseDirectoryPath = CoursePathHelper.COURSE_PATH.Replace("[GUID]", guid.ToString());
             
             // Blocks the editor thread until the node file is written, so the scene step below
             // finds it already on disk.
-            Task.Run(() => WriteLocalNode(courseNode, courseDirectoryPath)).GetAwaiter().GetResult();
+            Task.Run(() => WriteLocalNode(courseNode, coursePath)).GetAwaiter().GetResult();
 
             Scene scene = SceneManager.GetActiveScene();
 
