@@ -11,7 +11,7 @@ using UnityEditor;
 namespace BriraDor.Unity.Elements.Editor
 {
 	/// <summary>
-	/// Class for edittig course categories.
+	/// Class for editing course categories.
 	/// </summary>
 	[Serializable]
 	public class CategoryTableItem
@@ -49,7 +49,7 @@ namespace BriraDor.Unity.Elements.Editor
 		}
 
 		/// <summary>
-		/// Initializes the item with a new or exisitng node
+		/// Initializes the item with a new or existing node
 		/// </summary>
 		void Init(Node categoryNode)
 		{

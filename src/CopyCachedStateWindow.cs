@@ -25,7 +25,7 @@ namespace BriraDor.Unity.Elements.Editor
 		int index = 0;
 		
 		/// <summary>
-		/// Opens the copy cached sate window. 
+		/// Opens the copy cached state window. 
 		/// </summary>
 		/// <param name="currentSystem">System.</param>
 		public static void ShowWindow(CachedStateSystem currentSystem)

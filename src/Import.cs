@@ -360,7 +360,7 @@ namespace BriraDor.Unity.Elements.Editor
         private async Task DownloadSceneZip(System.Collections.Generic.List<Runtime.Core.Models.Asset> courseAssets)
         {
             this.SceneIsDownloading = true;
-            var metadata = "SCENE_ZIP";
+            var dataType = "SCENE_ZIP";
             var path = CoursePathHelper.CoursePath(CourseNode?.MetaData.IdString, false);
             if (string.IsNullOrEmpty(path))
             {
@@ -368,17 +368,17 @@ namespace BriraDor.Unity.Elements.Editor
                 return;
             }
             var sceneToExtractPath = path + "/." + CourseNode?.MetaData.IdString + ".unitypackage";
-            await DownloadAssetAsync(ExportType.Scene, courseAssets, metadata, sceneToExtractPath);
+            await DownloadAssetAsync(ExportType.Scene, courseAssets, dataType, sceneToExtractPath);
         }
 
-        private async Task DownloadAssetAsync(ExportType type, System.Collections.Generic.List<Runtime.Core.Models.Asset> nodeAssets, string metaData, string filePath)
+        private async Task DownloadAssetAsync(ExportType type, System.Collections.Generic.List<Runtime.Core.Models.Asset> nodeAssets, string dataType, string filePath)
         {
             // The duplicate check ignores spaces in the data type, but the lookup below does not,
             // so "SCENE ZIP" counts as a duplicate yet is never downloaded.
-            if (nodeAssets.Count(i => i.MetaData.DataType.Replace(" ", "") == metaData) > 1)
-                throw new Exception("Multiple assets found on server: " + metaData);
+            if (nodeAssets.Count(i => i.MetaData.DataType.Replace(" ", "") == dataType) > 1)
+                throw new Exception("Multiple assets found on server: " + dataType);
 
-            var asset = nodeAssets.SingleOrDefault(i => i.MetaData.DataType == metaData);
+            var asset = nodeAssets.SingleOrDefault(i => i.MetaData.DataType == dataType);
             // A missing asset of this type is skipped without error.
             if (asset == null) return;
 

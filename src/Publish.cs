@@ -95,7 +95,7 @@ namespace BriraDor.Unity.Elements.Editor
 
         public void CleanUp(Action onCompletion)
         {
-            string? path = CoursePathHelper.CoursePath(_node?.MetaData?.IdString, false);
+            string path = CoursePathHelper.CoursePath(_node?.MetaData?.IdString, false);
             // These are the local asset data and resume token files left beside the bundles.
             foreach (string file in Directory.GetFiles(path ?? "", "*.asset_data~"))
             {
@@ -253,7 +253,7 @@ namespace BriraDor.Unity.Elements.Editor
             await winAsset.WriteLocalAssetAsync(filePath);
         }
 
-        private async Task UploadAssetAsync(Asset asset, string filePath, Action<Runtime.Transfers.TransferBase, double>? progress)
+        private async Task UploadAssetAsync(Asset asset, string filePath, Action<Runtime.Transfers.TransferBase, double> progress)
         {
             API api = new API(
                 new ApiAuth(Config.URIs.TransferURI, Application.temporaryCachePath + "/Jwt.json"),

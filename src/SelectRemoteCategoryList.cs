@@ -56,20 +56,13 @@ namespace BriraDor.Unity.Elements.Editor
         {
             var categoryList = new List<Node>();
 
-            try
+            // The async server call is run on the thread pool and blocked on, so the dropdown
+            // callback can stay synchronous; any failure surfaces as an AggregateException.
+            Task.Run(async () =>
             {
-                // The async server call is run on the thread pool and blocked on, so the dropdown
-                // callback can stay synchronous; any failure surfaces as an AggregateException.
-                Task.Run(async () =>
-                {
-                    var result = await Runtime.Core.Models.Node.GetNodesByMetaDataAsync(CategoryMetaData.DataType).ConfigureAwait(true);
-                    categoryList = result;
-                }).Wait();
-            }
-            catch
-            {
-                throw;
-            }
+                var result = await Runtime.Core.Models.Node.GetNodesByMetaDataAsync(CategoryMetaData.DataType).ConfigureAwait(true);
+                categoryList = result;
+            }).Wait();
 
             return categoryList;
         }

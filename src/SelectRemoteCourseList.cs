@@ -59,20 +59,13 @@ namespace BriraDor.Unity.Elements.Editor
                 return courses;
             }
 
-            try
+            // Blocks the calling thread until the child nodes of the category come back from
+            // the server.
+            Task.Run(async () =>
             {
-                // Blocks the calling thread until the child nodes of the category come back from
-                // the server.
-                Task.Run(async () =>
-                {
-                    var result = await CategoryNode.GetChildNodesAsync().ConfigureAwait(true);
-                    courses = result;
-                }).Wait();
-            }
-            catch
-            {
-                throw;
-            }
+                var result = await CategoryNode.GetChildNodesAsync().ConfigureAwait(true);
+                courses = result;
+            }).Wait();
 
             return courses;
         }
