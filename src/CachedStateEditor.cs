@@ -79,7 +79,7 @@ namespace BriraDor.Unity.Elements.Editor
 				LoadCourseDataOnObject();
 			}
 			// Interactor Button
-			GUILayout.Space(10);
+			GUILayout.Space(BaseConst.kButtonSpace);
 			if (GUILayout.Button("", interactorStyle)) {
 				// Interactables and media or animation tooltips are matched by the object's
 				// Collider. Without one, the author is offered a BoxCollider and nothing else
@@ -99,7 +99,7 @@ namespace BriraDor.Unity.Elements.Editor
 			}
 
 			// Joint Button
-			GUILayout.Space(10);
+			GUILayout.Space(BaseConst.kButtonSpace);
 			if (GUILayout.Button("", jointStyle)) {
 				string currentStep = CachedStateSystem.currentStepId;
 				// An existing MovableJoint is reused, so this button never adds a second one to
@@ -115,7 +115,7 @@ namespace BriraDor.Unity.Elements.Editor
 			}
 
 			// Media Button
-			GUILayout.Space(10);
+			GUILayout.Space(BaseConst.kButtonSpace);
 			if (GUILayout.Button("", mediaStyle)) {
 				if ((target as CachedState).gameObject.GetComponent<Collider>() == null) {
 					AddCollider((target as CachedState).gameObject);
@@ -136,7 +136,7 @@ namespace BriraDor.Unity.Elements.Editor
 			}
 
 			// Anim Button
-			GUILayout.Space(10);
+			GUILayout.Space(BaseConst.kButtonSpace);
 			if (GUILayout.Button("", animStyle)) {
 				if ((target as CachedState).gameObject.GetComponent<Collider>() == null) {
 					AddCollider((target as CachedState).gameObject);
@@ -155,7 +155,7 @@ namespace BriraDor.Unity.Elements.Editor
 			}
 
 			// Highlight Button
-			GUILayout.Space(10);
+			GUILayout.Space(BaseConst.kButtonSpace);
 			if (GUILayout.Button("", highlightStyle)) {
 				string currentStep = CachedStateSystem.currentStepId;
 				CourseHighlight3D highlight = (target as CachedState).Add3DHighlight(currentStep);

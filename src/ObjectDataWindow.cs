@@ -40,7 +40,7 @@ namespace BriraDor.Unity.Elements.Editor
 
             EditorGUILayout.BeginHorizontal();
             // Step index is zero-based, shown plus one.
-            EditorGUILayout.LabelField("Step number: " + (CachedStateSystem.currentStepIndex + 1), new GUILayoutOption[]{});
+            EditorGUILayout.LabelField("Step number: " + (CachedStateSystem.currentStepIndex + 1));
             // Changing selection closes the window so it never edits data of another object.
             if (Selection.activeGameObject != selectedObject)
             {
