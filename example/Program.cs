@@ -13,8 +13,8 @@ namespace BriraDor.Host
         {
             if (args.Contains("-batchmode"))
                 return Builder(args);
-            var at = Array.IndexOf(args, "--project");
-            var host = EditorHost.Start(at >= 0 && at + 1 < args.Length ? args[at + 1] : ".");
+            var projectIndex = Array.IndexOf(args, "--project");
+            var host = EditorHost.Start(projectIndex >= 0 && projectIndex + 1 < args.Length ? args[projectIndex + 1] : ".");
             string line;
             while (!host.HasQuit && (line = Console.In.ReadLine()) != null)
             {

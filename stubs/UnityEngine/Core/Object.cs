@@ -35,8 +35,8 @@ namespace UnityEngine
         internal static bool IsDead(Object o) => ReferenceEquals(o, null) || o.m_Destroyed;
         public static bool operator ==(Object a, Object b)
         {
-            bool an = IsDead(a), bn = IsDead(b);
-            return an || bn ? an && bn : ReferenceEquals(a, b);
+            bool aDead = IsDead(a), bDead = IsDead(b);
+            return aDead || bDead ? aDead && bDead : ReferenceEquals(a, b);
         }
         public static bool operator !=(Object a, Object b) => !(a == b);
         public static implicit operator bool(Object o) => !IsDead(o);
